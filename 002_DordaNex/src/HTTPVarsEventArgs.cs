@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+
+namespace DordaNex
+{
+    /// <summary>
+    /// Passes null as the base error, so the base Error stays null; a failure is reported only
+    /// through the exception field.
+    /// </summary>
+    public class HTTPVarsEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    {
+        private Dictionary<string, string> m_httpVars;
+        public Exception exception;
+        public HttpStatusCode StatusCode;
+
+        public Dictionary<string, string> HTTPVars
+        {
+            get { return m_httpVars; }
+        }
+
+        public HTTPVarsEventArgs(Dictionary<string, string> httpVars, 
+            object state, Exception m_exception, HttpStatusCode Status)
+            : base(null, false, state)
+        {
+            m_httpVars = httpVars;
+            exception = m_exception;
+            StatusCode = Status;
+        }
+    }
+}

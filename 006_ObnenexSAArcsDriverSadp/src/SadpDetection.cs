@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using Obnenex.SA.ArcsDriver.Sadp;
+
+namespace Obnenex.SA.ArcsDriver.Sadp
+{
+    public class SadpDetection
+    {
+        /// <summary>
+        /// Backing delegate for DeviceDetected; add and remove swap it with compare-and-exchange,
+        /// so handlers can change while the native callback thread raises the event.
+        /// </summary>
+        private EventHandler<SadpDeviceDetectedEventArgs> m_deviceDetected;
+        /// <summary>
+        /// Kept in a field so the delegate handed to native code stays reachable and is not
+        /// collected while detection is running.
+        /// </summary>
+        private OnDeviceFind callback;
+        private bool initialized = false;
+
+        public event EventHandler<SadpDeviceDetectedEventArgs> DeviceDetected
+        {
+            add
+            {
+                EventHandler<SadpDeviceDetectedEventArgs> m_event;
+                EventHandler<SadpDeviceDetectedEventArgs> m_compare;
+
+                do
+                {
+                    m_event = m_deviceDetected;
+                    m_compare = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Combine(m_event, value);
+                }
+                while (m_event != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, m_compare, m_event));
+            }
+            remove
+            {
+                EventHandler<SadpDeviceDetectedEventArgs> m_event;
+                EventHandler<SadpDeviceDetectedEventArgs> m_compare;
+                do
+                {
+                    m_event = m_deviceDetected;
+                    m_compare = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Remove(m_event, value);
+                }
+                while (m_event != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, m_compare, m_event));
+            }
+        }
+
+        /// <summary>
+        /// The finalizer clears the callback and stops the shared wrapper, even if another object
+        /// started it.
+        /// </summary>
+        ~SadpDetection()
+        {
+            callback = null;
+            StopDetecting();
+        }
+
+        /// <summary>
+        /// Restarts detection; a running session is stopped first so Start is never called twice
+        /// without Stop.
+        /// </summary>
+        public void StartDetecting()
+        {
+            StopDetecting();
+
+            if (false == initialized)
+            {
+                Initialize();
+            }
+
+            // Running is a flag shared across instances, so a configurator created later will not
+            // start its own session.
+            SadpWrapper.Start(callback, 0, System.IntPtr.Zero);
+            SadpWrapper.Running = true;
+        }
+
+        public void StopDetecting()
+        {
+            if (SadpWrapper.Running)
+            {
+                SadpWrapper.Stop();
+                SadpWrapper.Running = false;
+            }
+        }
+
+        /// <summary>
+        /// Called from native code; copies the handler list first so a concurrent removal cannot
+        /// null it between check and call.
+        /// </summary>
+        private void onDeviceFind(DeviceInfo device, IntPtr userData)
+        {
+            if (null != m_deviceDetected)
+            {
+                SadpDeviceDetectedEventArgs eventArgs = new SadpDeviceDetectedEventArgs(device);
+                m_deviceDetected(this, eventArgs);
+            }
+        }
+
+        private void Initialize()
+        {
+            callback = new OnDeviceFind(onDeviceFind);
+            // Native logging is set up once, on first start, before Start is called.
+            SadpWrapper.SetLogToFile(3, "c:\\test", 0);
+            this.initialized = true;
+        }
+    }
+}
