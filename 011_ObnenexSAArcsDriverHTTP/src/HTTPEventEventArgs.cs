@@ -1,6 +1,6 @@
 using System;
 
-namespace DordaNex
+namespace Obnenex.SA.ArcsDriver.HTTP
 {
     /// <summary>
     /// Carries an event text together with the Guid of the producer that raised it.
