@@ -93,9 +93,17 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         /// SadpWrapper.log in directory.
         /// </summary>
         /// <param name="autoDelete">Unused (the callers pass 0).</param>
+        /// <returns>False, logging nothing, when the directory cannot be made.</returns>
         public static bool SetLogToFile(int level, string directory, int autoDelete)
         {
-            Directory.CreateDirectory(directory);
+            try
+            {
+                Directory.CreateDirectory(directory);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
             m_logFile = Path.Combine(directory, "SadpWrapper.log");
             m_logLevel = level;
             return true;
