@@ -259,7 +259,7 @@ namespace Obnenex.OM.Logging
         /// Entries are dropped while Enabled is false. Entlib configuration errors are swallowed,
         /// so they never reach callers. A FormatException from text and list is not caught here.
         /// </summary>
-        protected void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
+        protected virtual void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
         {
             if (!Enabled)
                 return;

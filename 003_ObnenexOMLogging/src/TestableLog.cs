@@ -41,10 +41,9 @@ namespace Obnenex.OM.Logging
         }
 
         /// <summary>
-        /// This hides rather than overrides the base method. It runs only when called through a
-        /// TestableLog reference.
+        /// Every entry the static Log methods write while this is the singleton comes here.
         /// </summary>
-        protected new void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
+        protected override void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
         {
             m_logger.WriteEntry(severity, cat, text, list);
         }
