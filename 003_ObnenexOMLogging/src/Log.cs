@@ -39,7 +39,7 @@ namespace Obnenex.OM.Logging
         private const string CATEGORY_WINDOWS_EVENT_LOG = "WindowsEventLog";
         private const string WINDOWS_EVENT_LOG_CATEGORY = "Vamos";
         private const string DEFAULT_EXT = ".log";
-        private const string LOG_FILE_DIRECTORY = @"Obnenex\Logging";
+        private static readonly string LOG_FILE_DIRECTORY = Path.Combine("Obnenex", "Logging");
         private const string DEFAULT_NAME = "vamos_{0}";
 
         /// <summary>
