@@ -22,8 +22,10 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
             TimeStamp = DateTime.Now;
             Message = string.Empty;
             Severity = TraceEventType.Information;
-            // The operating system's id of the creating thread (under Mono, its native thread).
-            Win32ThreadId = AppDomain.GetCurrentThreadId().ToString(CultureInfo.InvariantCulture);
+            // The Windows id of the creating thread; other systems have none, and the managed id is used.
+            Win32ThreadId = (Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? AppDomain.GetCurrentThreadId()
+                : System.Threading.Thread.CurrentThread.ManagedThreadId).ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>The category names the entry goes to; none means the default category.</summary>
