@@ -9,21 +9,24 @@ namespace Obnenex.OM.Utility
         /// Hours and minutes are padded with zero's if requested.
         /// Format: (+|-)hh:mm
         /// </summary>
-        public static string HoursMinutesToString(this TimeSpan timeSpan, bool hoursLeadingZero = true, bool minutesLeadingZero = true)
+        /// <param name="prefix">Pads the hours with a leading zero: "+02:00" rather than "+2:00".</param>
+        /// <param name="minutesLeadingZero">Pads the minutes with a leading zero.</param>
+        /// <param name="alwaysShowPositive">Writes '+' before a positive span too; a negative one always gets '-'.</param>
+        public static string HoursMinutesToString(this TimeSpan timeSpan, bool prefix = true, bool minutesLeadingZero = true, bool alwaysShowPositive = true)
         {
-            // Zero is shown with a plus sign.
-            char sign = '+';
+            // Zero is shown as positive.
+            string sign = alwaysShowPositive ? "+" : string.Empty;
             if (timeSpan < TimeSpan.Zero)
             {
-                sign = '-';
+                sign = "-";
                 // The custom format emits no sign, so it is added separately; TimeSpan.MinValue
                 // cannot be negated and throws OverflowException.
                 timeSpan = timeSpan.Negate();
             }
             string format;
-            if (hoursLeadingZero && minutesLeadingZero)
+            if (prefix && minutesLeadingZero)
                 format = @"hh\:mm";
-            else if (hoursLeadingZero)
+            else if (prefix)
                 format = @"hh\:m";
             else if (minutesLeadingZero)
                 format = @"h\:mm";
