@@ -34,8 +34,7 @@ namespace Obnenex.OM.Logging
         public TestableLog(ILogger logger)
         {
             // Registers itself as the singleton, so later static calls do not create a real Log.
-            // The protected base constructor skips the Entlib setup and leaves Enabled false, so
-            // the base WriteEntry returns early.
+            // The protected base constructor skips the Entlib setup.
             s_instance = this;
             m_logger = logger;
         }
