@@ -34,17 +34,15 @@ namespace Obnenex.OM.Logging
         public TestableLog(ILogger logger)
         {
             // Registers itself as the singleton, so later static calls do not create a real Log.
-            // The protected base constructor skips the Entlib setup and leaves Enabled false, so
-            // the base WriteEntry returns early.
+            // The protected base constructor skips the Entlib setup.
             s_instance = this;
             m_logger = logger;
         }
 
         /// <summary>
-        /// This hides rather than overrides the base method. It runs only when called through a
-        /// TestableLog reference.
+        /// Every entry the static Log methods write while this is the singleton comes here.
         /// </summary>
-        protected new void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
+        protected override void WriteEntry(TraceEventType severity, LoggingCategory cat, string text, params object[] list)
         {
             m_logger.WriteEntry(severity, cat, text, list);
         }
