@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.RenvoTec;
-using Obnenex.SA.ArcsDriver.CalmeBex_Info;
+using ArcsInformation = Obnenex.SA.ArcsDriver.CalmeBex_Info.ArcsInformation;
 
 namespace Obnenex.SA.ArcsDriver.CalmeBex
 {

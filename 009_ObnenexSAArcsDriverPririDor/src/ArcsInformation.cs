@@ -5,7 +5,7 @@ using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.HTTP;
 using Obnenex.SA.ArcsDriver.RenvoTec;
 
-namespace Obnenex.SA.ArcsDriver.PririDor
+namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
 {
     /// <summary>
     /// ARCS implementation of Obnenex BC_6x_FD_6x camera driver.

@@ -1,6 +1,6 @@
 using Obnenex.SA.ArcsDriver.Common;
 
-namespace Obnenex.SA.ArcsDriver.PririDor
+namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
 {
     public class ConstValues
     {

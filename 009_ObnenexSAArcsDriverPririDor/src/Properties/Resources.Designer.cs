@@ -1,4 +1,4 @@
-namespace Obnenex.SA.ArcsDriver.PririDor.Properties {
+namespace Obnenex.SA.ArcsDriver.CalmeBex_Info.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
