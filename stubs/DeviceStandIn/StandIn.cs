@@ -24,14 +24,14 @@ namespace DeviceStandIn
     {
         readonly List<IStandInService> m_services;
 
-        /// <summary>Devices given as family@address, e.g. lantedor@127.0.0.2.</summary>
+        /// <summary>Devices given as family@address[@model], e.g. lantedor@127.0.0.2, oem@127.0.0.4@FD62.</summary>
         public StandIn(IEnumerable<string> specs)
         {
             m_services = typeof(StandIn).Assembly.GetTypes()
                 .Where(t => typeof(IStandInService).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
                 .Select(t => (IStandInService)Activator.CreateInstance(t)).ToList();
             Devices = specs.Select(spec => spec.Split('@'))
-                .Select(p => new StandInDevice(p[0].ToLowerInvariant(), IPAddress.Parse(p[1]))).ToList();
+                .Select(p => new StandInDevice(p[0].ToLowerInvariant(), IPAddress.Parse(p[1])) { Model = p.Length > 2 ? p[2] : null }).ToList();
             foreach (StandInDevice device in Devices)
             {
                 m_services.ForEach(s => s.Initialize(device));

@@ -19,6 +19,8 @@ namespace DeviceStandIn
         /// <summary>lantedor, oem, hik or mxip.</summary>
         public string Family { get; private set; }
         public IPAddress Address { get; set; }
+        /// <summary>The model given in the spec (family@address@model), or null.</summary>
+        public string Model;
         public string UserName = "Admin";
         public string Password = "1234";
 
