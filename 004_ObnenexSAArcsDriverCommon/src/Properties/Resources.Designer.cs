@@ -27,6 +27,8 @@ namespace Obnenex.SA.ArcsDriver.Common.Properties {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Obnenex.SA.ArcsDriver.Common.Properties.Resources", typeof(Resources).Assembly);
+                    // Resource names may differ only in case (ENUM_SubType_MJPEG for the alias Mjpeg).
+                    temp.IgnoreCase = true;
                     resourceMan = temp;
                 }
                 return resourceMan;
