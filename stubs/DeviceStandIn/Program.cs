@@ -7,7 +7,7 @@ namespace DeviceStandIn
     static class Program
     {
         /// <summary>
-        /// DeviceStandIn.exe family@address... (lantedor, oem, hik, mxip; addresses 127.0.0.2 and up).
+        /// DeviceStandIn.exe family@address[@model]... (lantedor, oem, hik, mxip; addresses 127.0.0.2 and up).
         /// Runs until killed.
         /// </summary>
         static void Main(string[] args)
