@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Net;
-using Obnenex.Logging;
 using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.HTTP;
 using Obnenex.SA.ArcsDriver.Lantedor.Properties;
