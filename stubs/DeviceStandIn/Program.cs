@@ -12,7 +12,7 @@ namespace DeviceStandIn
         /// </summary>
         static void Main(string[] args)
         {
-            using (StandIn standIn = new StandIn(args).Start())
+            using (StandIn standIn = new StandIn(args) { ToggleEvents = true }.Start())
             {
                 foreach (StandInDevice device in standIn.Devices)
                 {

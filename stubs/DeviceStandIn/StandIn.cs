@@ -43,6 +43,9 @@ namespace DeviceStandIn
         /// <summary>HTTP port of every device (80 unless set).</summary>
         public int HttpPort = 80;
 
+        /// <summary>Devices change their event states (motion, inputs) by themselves every few seconds; the program sets it.</summary>
+        public bool ToggleEvents;
+
         public IEnumerable<StandInDevice> Of(string family)
         {
             return Devices.Where(d => d.Family == family);
