@@ -7,11 +7,11 @@ using System.Windows.Forms;
 using Obnenex.OM.Logging;
 using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.CalmeBex;
-using Obnenex.SA.ArcsDriver.Obnenex_SC_5x_6x;
+using Obnenex.SA.ArcsDriver.Lantedor;
 using Obnenex.SA.ArcsDriver.Sadp;
 using DordaNex.Properties;
 using OemArcsDriver = Obnenex.SA.ArcsDriver.CalmeBex.ArcsDriver;
-using Sc56xArcsDriver = Obnenex.SA.ArcsDriver.Obnenex_SC_5x_6x.ArcsDriver;
+using Sc56xArcsDriver = Obnenex.SA.ArcsDriver.Lantedor.ArcsDriver;
 
 namespace DordaNex
 {

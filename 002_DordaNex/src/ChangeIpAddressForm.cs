@@ -107,7 +107,7 @@ namespace DordaNex
                 else if (reply.Status != IPStatus.TimedOut && reply.Status != IPStatus.DestinationHostUnreachable)
                 {
                     // probably IP address is not on network, timeout is expected
-                    string message = string.Format(resource.GetString("Ping returned {0}. Aborting configuration. "), reply.Status);
+                    string message = string.Format(resource.GetString("Ping returned {0}. Aborting configuration."), reply.Status);
                     string caption = resource.GetString("Error");
 
                     MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -170,7 +170,7 @@ namespace DordaNex
                             if (m_subnetAddress == "Invalid subnet")
                             {
                                 ResourceManager rm = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
-                                m_subnetAddress = rm.GetString("Invalid subnet");
+                                m_subnetAddress = rm.GetString("Invalid Subnet");
                             }
                         }
                         RaiseDeviceChanged();
@@ -304,7 +304,7 @@ namespace DordaNex
                             if (m_subnetAddress == "Invalid subnet")
                             {
                                 ResourceManager rm = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
-                                m_subnetAddress = rm.GetString("Invalid subnet");
+                                m_subnetAddress = rm.GetString("Invalid Subnet");
                             }
                             // Once set from a non-null value, the mask counts as valid and stays
                             // so.

@@ -14,7 +14,6 @@ using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.HTTP;
 using System.Web;
 using System.Threading;
-using DordaNex.Common;
 
 namespace DordaNex
 {

@@ -60,7 +60,7 @@ namespace DordaNex
     /// <summary>
     /// Units of the NTP update interval.
     /// </summary>
-    public enum NTPUPDATEINTERVAL
+    public enum NtpUpdateInterval
     {
         /// <summary>
         /// Marks an interval with no valid unit; the valid units start at 0.
