@@ -319,7 +319,7 @@ namespace DordaNex
                 {
                     TreeNode newViewNode = viewNode.Nodes.Add(currentNode.NodeName);
 
-                    if (currentNode.WhatAmI == DeviceSettingsTreeNode.NodeType.Node)
+                    if (currentNode.WhatAmI == DeviceSettingsTreeNode.NodeType.Branch)
                     {
                         AddChildNodes(ref currentNode, newViewNode);
                     }
@@ -411,7 +411,7 @@ namespace DordaNex
                         // default colour but still get a tooltip.
                         if (currentNode.WhatAmI == DeviceSettingsTreeNode.NodeType.Leaf)
                         {
-                            if (currentNode.Capabilities.Access == DeviceSettingsTreeNode.LeafAccess.NoAccess)
+                            if (currentNode.Capabilities.Access == DeviceSettingsTreeNode.LeafAccess.Empty)
                             {
                                 newViewNode.ForeColor = Color.Gray;
                             }
@@ -439,7 +439,7 @@ namespace DordaNex
 
             if (settingSelected != null)
             {
-                if (settingSelected.Capabilities.Access != DeviceSettingsTreeNode.LeafAccess.NoAccess)
+                if (settingSelected.Capabilities.Access != DeviceSettingsTreeNode.LeafAccess.Empty)
                 {
                     // Only R_W settings are read back after the dialog. For W_O settings
                     // settingValue stays empty, so the node shows "name = " with no value.

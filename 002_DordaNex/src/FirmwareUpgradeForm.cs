@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Resources;
 using System.Reflection;
 using System.ComponentModel;
+using Obnenex.SA.ArcsDriver.Common;
 using Json = System.Web.Script.Serialization.JavaScriptSerializer;
 
 namespace DordaNex

@@ -66,7 +66,7 @@ namespace DordaNex
 
                 // If this node is a parent then recursively merge
                 // its children
-                if (NodeType.Parent == m_whatAmI)
+                if (NodeType.Branch == m_whatAmI)
                 {
                     m_children = new List<MultiDeviceSettingsTreeNode>();
                     foreach (DeviceSettingsTreeNode deviceChild in node.Children)
@@ -217,7 +217,7 @@ namespace DordaNex
                             m_capabilities.RMinRange = m_capabilities.RMaxRange;
                         }
                         // Keep only the enumeration values both trees have in common
-                        if (DeviceSettingsTreeNode.DataTypes.DataTypeEnumerated == m_capabilities.Type)
+                        if (DeviceSettingsTreeNode.LeafType.Enum == m_capabilities.Type)
                         {
                             List<string> joint = new List<string>();
                             // Both lists are sorted in place, including the list owned by the

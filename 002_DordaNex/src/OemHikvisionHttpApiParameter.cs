@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -52,6 +54,55 @@ namespace DordaNex
                 // skips the reboot.
                 await SendRebootCommand(client);
             });
+        }
+
+        public override void UnitNameSet(Device inTarget, string name)
+        {
+            CompleteNotImplemented(inTarget, OpType.UNITNAMESET);
+        }
+
+        public override void GetAllSettings(Device inTarget)
+        {
+            CompleteNotImplemented(inTarget, OpType.ALLSETTINGSGET);
+        }
+
+        public override ErrorCode GetAllPlainSettings(Device device, ref List<string> responseLines)
+        {
+            return ConvertHttpApiExceptionToErrorCode(new NotImplementedException(), HttpStatusCode.NotImplemented);
+        }
+
+        public override void PostSettingsFile(Device inTarget, string inFile)
+        {
+            CompleteNotImplemented(inTarget, OpType.ALLSETTINGSSET);
+        }
+
+        public override void SetDateTime(Device device, DateTime dateTime, bool sync, TimeSpan timeZoneGmtOffset, DaylightSavingsTimeInfo dstInfo)
+        {
+            CompleteNotImplemented(device, OpType.SETDATETIME);
+        }
+
+        public override void SetNTPServer(Device device, IPAddress ntpServer, NtpUpdateInterval update, TimeSpan timeZoneGmtOffset, DaylightSavingsTimeInfo dstInfo)
+        {
+            CompleteNotImplemented(device, OpType.SETDATETIME);
+        }
+
+        public override void SetTreeElement(Device inTarget, string treeKey, string value)
+        {
+            CompleteNotImplemented(inTarget, OpType.TREEKEYSET);
+        }
+
+        /// <summary>
+        /// This family has no code for the operation: it completes with NOT_IMPLEMENTED, raised
+        /// later on the caller's context as the HTTP requests are, so callers that subscribe after
+        /// the call still see it.
+        /// </summary>
+        private void CompleteNotImplemented(Device target, OpType requestType)
+        {
+            Target = target;
+            RequestType = requestType;
+            Error = ConvertHttpApiExceptionToErrorCode(new NotImplementedException(), HttpStatusCode.NotImplemented);
+            AsyncOperation asyncOp = AsyncOperationManager.CreateOperation(null);
+            asyncOp.PostOperationCompleted(state => RaiseRequestCompleted(this), null);
         }
 
         /// <summary>

@@ -172,7 +172,7 @@ namespace DordaNex
                         ObnenexHttpApiParameter parms = new ObnenexHttpApiParameter();
                         parms.RequestCompleted += RestoreLoaded;
 
-                        parms.postSettingsFile(d, fileName);
+                        parms.PostSettingsFile(d, fileName);
                     }
                     else if (d.DeviceType == ArcsDeviceType.OEM)
                     {
@@ -181,7 +181,7 @@ namespace DordaNex
                         OemHttpApiParameter parms = new OemHttpApiParameter();
                         parms.RequestCompleted += RestoreLoaded;
 
-                        parms.postSettingsFile(d, fileName);
+                        parms.PostSettingsFile(d, fileName);
                     }
                 }
             }
