@@ -56,6 +56,8 @@ namespace DordaNex
             Controls.Add(toolStrip);
 
             StatusStrip statusStrip = new StatusStrip();
+            // Holds the strip's height while the progress items are hidden.
+            statusStrip.Items.Add(new ToolStripStatusLabel { Spring = true });
             m_actionProgress = new ActionProgress(statusStrip);
             m_actionProgress.Width = 150;
             Controls.Add(statusStrip);
