@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using DeviceStandIn;
+using DordaNex;
+using Obnenex.SA.ArcsDriver.Common;
+using Xunit;
+
+namespace DordaNex.Tests
+{
+    /// <summary>
+    /// P2: continuous detection fills DeviceListData, one Device per device.
+    /// </summary>
+    public class DeviceListTests
+    {
+        static readonly IPAddress Local = IPAddress.Parse("127.0.0.1");
+        static readonly IPAddress Mask = IPAddress.Parse("255.255.255.0");
+
+        /// <summary>
+        /// Runs detection until the list holds count devices (or 30 s pass) and returns them.
+        /// </summary>
+        static List<Device> Detect(int count)
+        {
+            // No context: the list and the devices work on the calling thread.
+            SynchronizationContext.SetSynchronizationContext(null);
+            DeviceListData list = new DeviceListData();
+            DeviceDetector detector = new DeviceDetector(list);
+            detector.ChangeNetworkInterface(Local, Mask);
+            detector.StartDetection();
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            while (list.Count < count && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+            Thread.Sleep(3000);
+            detector.StopDetection();
+            List<Device> devices = list.Devices;
+            list.ClearList();
+            return devices;
+        }
+
+        [Fact]
+        public void ContinuousDetectionListsEachDeviceOnce()
+        {
+            using (new StandIn(new[] { "lantedor@127.0.0.2", "oem@127.0.0.3", "hik@127.0.0.4" }).Start())
+            {
+                List<Device> devices = Detect(3);
+
+                Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, devices.Select(d => d.IPAddress.ToString()).OrderBy(a => a));
+                Assert.Equal(ArcsDeviceType.DEVICE_TYPE_OEM, devices.Single(d => d.IPAddress.ToString() == "127.0.0.3").DeviceType);
+            }
+        }
+
+        /// <summary>
+        /// One device reported by two sources (same serial number, or a MAC written another way)
+        /// is one Device; the same IP with another serial number is another device.
+        /// </summary>
+        [Fact]
+        public void SourcesReportingOneDeviceAreMerged()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            DeviceListData list = new DeviceListData();
+            ArcsSettings settings = new ArcsSettings { LocalInterface = Local, LocalMask = Mask };
+            Func<string, string, string, ArcsDeviceBE> report = (ip, serial, mac) => new ArcsDeviceBE(Guid.NewGuid())
+            {
+                IPAddress = IPAddress.Parse(ip), SerialNumber = serial, MACAddress = mac, DeviceType = ArcsDeviceType.DEVICE_TYPE_OBNENEX,
+            };
+
+            list.AddDeviceFromAutoDetect(report("127.0.0.50", "SN1", "00:1A:2B:00:00:01"), AutoDetect.DetectionMethod.UPNP, settings);
+            list.AddDeviceFromAutoDetect(report("127.0.0.51", "SN1", ""), AutoDetect.DetectionMethod.MXIP, settings);
+            list.AddDeviceFromAutoDetect(report("127.0.0.51", "", "00-1a-2b-00-00-01"), AutoDetect.DetectionMethod.IRC, settings);
+            Device device = list.Devices.Single();
+            list.AddDeviceFromAutoDetect(report("127.0.0.51", "SN2", ""), AutoDetect.DetectionMethod.SADP, settings);
+
+            Assert.Equal(2, list.Count);
+            Assert.Equal("127.0.0.51", device.IPAddress.ToString());
+            Assert.True(device.GetDetectionProtocol(AutoDetect.DetectionMethod.MXIP) && device.GetDetectionProtocol(AutoDetect.DetectionMethod.IRC));
+            Assert.True(list.Exists(IPAddress.Parse("127.0.0.51")));
+            list.ClearList();
+            Assert.Equal(0, list.Count);
+        }
+    }
+}
