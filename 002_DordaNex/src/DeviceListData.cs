@@ -69,7 +69,7 @@ namespace DordaNex
                 Device device = Find(info);
                 if (device == null)
                 {
-                    device = new Device(info.IPAddress, info.Name, info.Subnet, info.Gateway, info.Brand, info.Model, info.Firmware, info.SerialNumber, info.Slot, info.MACAddress, info.Project, info.DeviceType, info.UserName, info.Password, method, settings.LocalInterface, settings.LocalMask);
+                    device = new Device(info.IPAddress, info.Name, info.Subnet, info.Gateway, info.Brand, info.Model, info.Firmware, info.SerialNumber, info.Slot, info.MACAddress, info.Project, info.DeviceType, Credential(info.UserName), Credential(info.Password), method, settings.LocalInterface, settings.LocalMask);
                     device.HttpPort = info.HttpPort;
                     device.Port = info.Port;
                     Add(device);
@@ -95,7 +95,7 @@ namespace DordaNex
         {
             RunOnGuiThread(() =>
             {
-                var device = new Device(info.IPAddress, info.Name, info.Subnet, info.Gateway, info.Brand, info.Model, info.Firmware, info.SerialNumber, info.Slot, info.MACAddress, info.Project, info.DeviceType, info.UserName, info.Password, AutoDetect.DetectionMethod.UNKNOWN, null, null);
+                var device = new Device(info.IPAddress, info.Name, info.Subnet, info.Gateway, info.Brand, info.Model, info.Firmware, info.SerialNumber, info.Slot, info.MACAddress, info.Project, info.DeviceType, Credential(info.UserName), Credential(info.Password), AutoDetect.DetectionMethod.UNKNOWN, null, null);
                 device.Status_new = isNew;
                 device.Status_detectedSinceRefresh = detected;
                 if (!string.IsNullOrEmpty(oemHttpApiProtocol))
@@ -145,6 +145,14 @@ namespace DordaNex
                     (serialNumber.Length == 0 || device.SerialNumber.Length == 0));
             }
             return found;
+        }
+
+        /// <summary>
+        /// The sources report no credentials as "": null lets Device use its default credentials.
+        /// </summary>
+        private static string Credential(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : value;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace DordaNex.Tests
 {
     /// <summary>
-    /// P2: continuous detection fills DeviceListData, one Device per device.
+    /// P2: continuous detection fills DeviceListData, one Device per device, which reads itself.
     /// </summary>
     public class DeviceListTests
     {
@@ -49,7 +49,11 @@ namespace DordaNex.Tests
                 List<Device> devices = Detect(3);
 
                 Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, devices.Select(d => d.IPAddress.ToString()).OrderBy(a => a));
-                Assert.Equal(ArcsDeviceType.DEVICE_TYPE_OEM, devices.Single(d => d.IPAddress.ToString() == "127.0.0.3").DeviceType);
+                Device oem = devices.Single(d => d.IPAddress.ToString() == "127.0.0.3");
+                Assert.Equal(ArcsDeviceType.DEVICE_TYPE_OEM, oem.DeviceType);
+                // The first HTTP read (with the default credentials) has filled the device in.
+                Assert.Equal("BC-21", oem.DeviceModel);
+                Assert.False(oem.Status_invalidCredentials);
             }
         }
 
