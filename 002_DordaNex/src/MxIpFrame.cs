@@ -232,6 +232,17 @@ namespace DordaNex
         }
 
         /// <summary>
+        /// Constructor for MxIpFrame without data, e.g. a GET request.
+        /// </summary>
+        /// <param name="Grp">Group portion of MxIp Frame.</param>
+        /// <param name="Var">Variable part of MxIp Frame</param>
+        /// <param name="mAction">Action to perform</param>
+        public MxIpFrame(byte Grp, byte Var, ACTION mAction)
+            : this(Grp, Var, mAction, null)
+        {
+        }
+
+        /// <summary>
         /// Adds a data array to the end of the frame, the frame MxIpFrame must have been constructed with a big enough buffer
         /// to contain the complete data array.
         /// </summary>
