@@ -8,6 +8,9 @@ using DordaNex;
 using Obnenex.SA.ArcsDriver.Common;
 using Xunit;
 
+// The detection tests share the detection ports (and MxIpDetection's shared detector): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DordaNex.Tests
 {
     /// <summary>
