@@ -2,23 +2,34 @@ using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
 using System.Resources;
+using System.Text;
+using System.Windows.Forms;
 
 namespace DordaNex
 {
     /// <summary>
-    /// Tells the user which imported addresses did not answer.
+    /// Tells the user which addresses of an import never answered. They are already in the device
+    /// list as bare entries when this is shown.
     /// </summary>
     public static class ImportDevicesWarningBox
     {
+        /// <summary>
+        /// Shows one warning that lists every address not found, one per line.
+        /// </summary>
+        /// <param name="notFound">The addresses that did not answer the import scan.</param>
         public static void Show(List<IPAddress> notFound)
         {
-            ResourceManager resourceManager = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
-            DigestMessageBox digest = new DigestMessageBox(resourceManager.GetString("The IP address could not be found."));
+            ResourceManager resource = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
+
+            StringBuilder message = new StringBuilder(resource.GetString("The IP address could not be found."));
+            message.Append("\n");
             foreach (IPAddress address in notFound)
             {
-                digest.AddErrorMessage(string.Format("{0}: {1}", address, resourceManager.GetString("IP address not found")));
+                message.Append("\n");
+                message.Append(address);
             }
-            digest.ShowDialog();
+
+            MessageBox.Show(message.ToString(), resource.GetString("IP address not found"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
     }
 }
