@@ -13,7 +13,6 @@ namespace DordaNex.Tests
     /// <summary>
     /// MXIP detection and IP change (UDP 8655) against stand-in devices, run in stubs/loopback-net.
     /// </summary>
-    [Collection("MXIP")]
     public class MxIpTests
     {
         static readonly IPAddress Local = IPAddress.Parse("127.0.0.1");
