@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -72,6 +73,8 @@ namespace DordaNex.Tests
                     Assert.Equal(IPAddress.Parse("127.0.0.3"), args.CurrentIp);
                     Assert.Equal(IPAddress.Parse("127.0.0.9"), args.NewIp);
                     Assert.False(args.Dhcp);
+                    // The device moves when the activation that follows the confirmation reaches it.
+                    SpinWait.SpinUntil(() => standIn.Devices[0].Address.Equals(IPAddress.Parse("127.0.0.9")), 5000);
                     Assert.Equal(IPAddress.Parse("127.0.0.9"), standIn.Devices[0].Address);
                 }
                 finally
