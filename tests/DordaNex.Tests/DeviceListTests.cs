@@ -47,11 +47,11 @@ namespace DordaNex.Tests
         [Fact]
         public void ContinuousDetectionListsEachDeviceOnce()
         {
-            using (new StandIn(new[] { "lantedor@127.0.0.2", "oem@127.0.0.3", "hik@127.0.0.4" }).Start())
+            using (new StandIn(new[] { "lantedor@127.0.0.2", "oem@127.0.0.3", "hik@127.0.0.4", "mxip@127.0.0.5" }).Start())
             {
-                List<Device> devices = Detect(3);
+                List<Device> devices = Detect(4);
 
-                Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, devices.Select(d => d.IPAddress.ToString()).OrderBy(a => a));
+                Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4", "127.0.0.5" }, devices.Select(d => d.IPAddress.ToString()).OrderBy(a => a));
                 Device oem = devices.Single(d => d.IPAddress.ToString() == "127.0.0.3");
                 Assert.Equal(ArcsDeviceType.DEVICE_TYPE_OEM, oem.DeviceType);
                 // The first HTTP read (with the default credentials) has filled the device in.
