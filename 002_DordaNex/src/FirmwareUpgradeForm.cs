@@ -180,8 +180,6 @@ namespace DordaNex
                 foreach (Device dev in m_deviceList)
                 {
                     WebClientBase client = null;
-                    // A device of any other type leaves client null, and the calls on it below
-                    // throw.
                     if (ArcsDeviceType.HX_Series == dev.DeviceType)
                     {
                         client = new ObnenexWebClient(dev, fileStr);
@@ -189,6 +187,14 @@ namespace DordaNex
                     else if (ArcsDeviceType.OEM == dev.DeviceType)
                     {
                         client = new OemWebClient(dev, fileStr);
+                    }
+                    else
+                    {
+                        // A device of any other type has no upload client: it is reported as not
+                        // supported.
+                        m_digestMessageBox.AddErrorMessage(m_resource.GetString("Firmware upgrade for this device is not supported!"));
+                        dev.EnableDeviceRefresh();
+                        continue;
                     }
                     // Added before the upload starts so completion handlers always see every
                     // client of this run in the list.
@@ -204,6 +210,11 @@ namespace DordaNex
                         client.UploadProgressChanged += OnUploadProgressChanged;
                         client.StartFileUploadAsync();
                     }
+                }
+                // With no client started no upload completes, so the run ends here.
+                if (m_clientList.Count == 0)
+                {
+                    OnFileUploadAsyncCompleted(this, EventArgs.Empty);
                 }
             }
             catch (WebException ex)
