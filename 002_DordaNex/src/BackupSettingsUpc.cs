@@ -133,21 +133,23 @@ namespace DordaNex
             foreach (var device in Devices)
             {
                 var settingFileNamePath = Path.Combine(BackupFolder, device.IPAddress + ".txt");
-                // Passing false overwrites an existing file for the same address. ASCII encoding
-                // turns any non-ASCII character into '?'.
-                using (var streamWriter = new StreamWriter(settingFileNamePath, false, Encoding.ASCII))
+                if (m_bgWorker.CancellationPending)
                 {
-                    streamWriter.AutoFlush = false;
-                    if (m_bgWorker.CancellationPending)
-                    {
-                        args.Cancel = true;
-                        break;
-                    }
+                    args.Cancel = true;
+                    break;
+                }
 
-                    List<string> deviceConfigurationSettings;
-                    var errorCode = GetDeviceSettings(device, out deviceConfigurationSettings);
-                    if (errorCode == ErrorCode.OK && deviceConfigurationSettings != null)
+                // The file is written only when the settings came: a failed device keeps its
+                // previous backup.
+                List<string> deviceConfigurationSettings;
+                var errorCode = GetDeviceSettings(device, out deviceConfigurationSettings);
+                if (errorCode == ErrorCode.OK && deviceConfigurationSettings != null)
+                {
+                    // Passing false overwrites an existing file for the same address. ASCII
+                    // encoding turns any non-ASCII character into '?'.
+                    using (var streamWriter = new StreamWriter(settingFileNamePath, false, Encoding.ASCII))
                     {
+                        streamWriter.AutoFlush = false;
                         foreach (var setting in deviceConfigurationSettings)
                         {
                             streamWriter.WriteLine(setting);
@@ -155,17 +157,17 @@ namespace DordaNex
                         streamWriter.Flush();
                         streamWriter.Close();
                     }
-                    else
-                    {
-                        DigestMessageBox.AddErrorMessage(CreateErrorMessage(errorCode, device));
-                    }
-
-                    backupCounter++;
-                    // The value is truncated, so 2 of 3 devices gives 66, and the last device
-                    // always gives 100.
-                    var progressPercentage = (int)(((float)backupCounter / Devices.Count) * 100d);
-                    m_bgWorker.ReportProgress(progressPercentage);
                 }
+                else
+                {
+                    DigestMessageBox.AddErrorMessage(CreateErrorMessage(errorCode, device));
+                }
+
+                backupCounter++;
+                // The value is truncated, so 2 of 3 devices gives 66, and the last device
+                // always gives 100.
+                var progressPercentage = (int)(((float)backupCounter / Devices.Count) * 100d);
+                m_bgWorker.ReportProgress(progressPercentage);
             }
         }
 
@@ -186,6 +188,7 @@ namespace DordaNex
                 case ErrorCode.UNAUTHORIZED:
                     return string.Format(Properties.Resources.IncorrectCredentialsForDevice, device.IPAddress);
                 case ErrorCode.INCOMPATIBLE_DEVICE:
+                case ErrorCode.NOT_IMPLEMENTED:
                     return string.Format(Properties.Resources.IncompatibleOperationForDevice, device.IPAddress);
                 default:
                     return string.Format(Properties.Resources.UnreachableForDevice, device.IPAddress);
