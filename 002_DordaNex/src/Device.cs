@@ -937,7 +937,6 @@ namespace DordaNex
                     ObnenexHttpApiParameter Param = new ObnenexHttpApiParameter(null);
                     Param.RequestCompleted += ObnenexCapabilitiesTreeCompleted;
                     Param.getCapabilities(this);
-                    FillTreeSettings();
                 }
                 else if (DeviceType == ArcsDeviceType.DEVICE_TYPE_OEM && bcFdTemplate.Count > 0)
                 {

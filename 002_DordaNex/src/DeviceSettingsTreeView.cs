@@ -124,6 +124,11 @@ namespace DordaNex
                     MessageBox.Show(msg, capt, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     returnResult = false;
                 }
+                else
+                {
+                    // BC_FD devices take their capabilities from the file (Device.FillTree).
+                    returnResult = LoadOEMCapabilities();
+                }
             }
 
             // Exclusive-or leaves only two accepted mixes: HWaccess devices alone, or BC_FD
@@ -654,7 +659,7 @@ namespace DordaNex
             bool results = false;
             try
             {
-                string[] capabilityText = System.IO.File.ReadAllLines(Application.StartupPath + "\\BC_FD_capabilities.txt");
+                string[] capabilityText = System.IO.File.ReadAllLines(System.IO.Path.Combine(Application.StartupPath, "BC_FD_capabilities.txt"));
                 foreach (String line in capabilityText)
                 {
                     string trimmedLine = line.Trim();
