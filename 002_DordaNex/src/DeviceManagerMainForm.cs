@@ -319,7 +319,14 @@ namespace DordaNex
         {
             List<Device> devices = CheckSelection(true);
             if (devices == null) return;
-            var param = new ObnenexHttpApiParameter();
+            // Only the Obnenex family's class has an identify request.
+            var param = devices[0].GetHttpApi() as ObnenexHttpApiParameter;
+            if (param == null)
+            {
+                MessageBox.Show(m_resourceManager.GetString("Identification of this device is not supported"),
+                    string.Format(m_resourceManager.GetString("Identify {0} {1}"), devices[0].IPAddress, devices[0].DeviceName));
+                return;
+            }
             param.RequestCompleted += OnIdentifyCompleted;
             param.IdentifyDevice(devices[0]);
         }

@@ -32,6 +32,9 @@ namespace DordaNex
         public DeviceSettingsTreeView(Device[] devices)
         {
             InitializeComponent();
+            // Mono lays a tool strip text box out at the width of its text, none at first; the
+            // minimum keeps the filter box as wide as its layout says.
+            m_filterTextBox.TextBox.MinimumSize = new Size(m_filterTextBox.Width, 0);
 
             m_bcFdCapabilities = new Dictionary<string, string>();
             m_resource = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
