@@ -81,7 +81,7 @@ namespace DordaNex
         {
             bool hasBCFDDevices = false;
             bool hasHwAccessDevices = false;
-            bool hasTypelessHwAccessDevices = false;
+            bool hasTypelessBCFDDevices = false;
 
             //ensure that the whole range of devices can use the same tree
             foreach (Device device in m_devices)
@@ -89,34 +89,20 @@ namespace DordaNex
                 if (device.DeviceType == ArcsDeviceType.HWaccess)
                 {
                     hasHwAccessDevices = true;
-                    if (device.DeviceSettings.WhatAmI == DeviceSettingsTreeNode.NodeType.Empty)
-                    {
-                        hasTypelessHwAccessDevices = true;
-                    }
                 }
                 else if (device.DeviceType == ArcsDeviceType.BC_FD)
                 {
                     hasBCFDDevices = true;
+                    if (device.DeviceSettings.WhatAmI == DeviceSettingsTreeNode.NodeType.Empty)
+                    {
+                        hasTypelessBCFDDevices = true;
+                    }
                 }
             }
 
             bool returnResult = true;
 
-            if (hasHwAccessDevices && !hasBCFDDevices)
-            {
-                // A HWaccess device whose settings tree is still Empty needs the capability file
-                // loaded into m_bcFdCapabilities. FillTree later receives that dictionary, so
-                // PreValidate has to run before the form is shown.
-                if (hasTypelessHwAccessDevices)
-                {
-                    returnResult = LoadOEMCapabilities();
-                }
-                else
-                {
-                    returnResult = true;
-                }
-            }
-            else if(hasBCFDDevices)
+            if(hasBCFDDevices)
             {
                 if (hasHwAccessDevices)
                 {
@@ -127,9 +113,12 @@ namespace DordaNex
                     MessageBox.Show(msg, capt, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     returnResult = false;
                 }
-                else
+                else if (hasTypelessBCFDDevices)
                 {
-                    // BC_FD devices take their capabilities from the file (Device.FillTree).
+                    // A BC_FD device whose settings tree is still Empty needs the capability file
+                    // loaded into m_bcFdCapabilities (HWaccess devices ask the device itself).
+                    // FillTree later receives that dictionary, so PreValidate has to run before
+                    // the form is shown.
                     returnResult = LoadOEMCapabilities();
                 }
             }
