@@ -32,6 +32,9 @@ namespace DordaNex
         public DeviceSettingsTreeView(Device[] devices)
         {
             InitializeComponent();
+            // Mono lays a tool strip text box out at the width of its text, none at first; the
+            // minimum keeps the filter box as wide as its layout says.
+            m_filterTextBox.TextBox.MinimumSize = new Size(m_filterTextBox.Width, 0);
 
             m_bcFdCapabilities = new Dictionary<string, string>();
             m_resource = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
@@ -78,7 +81,7 @@ namespace DordaNex
         {
             bool hasBCFDDevices = false;
             bool hasHwAccessDevices = false;
-            bool hasTypelessHwAccessDevices = false;
+            bool hasTypelessBCFDDevices = false;
 
             //ensure that the whole range of devices can use the same tree
             foreach (Device device in m_devices)
@@ -86,34 +89,20 @@ namespace DordaNex
                 if (device.DeviceType == ArcsDeviceType.HWaccess)
                 {
                     hasHwAccessDevices = true;
-                    if (device.DeviceSettings.WhatAmI == DeviceSettingsTreeNode.NodeType.Empty)
-                    {
-                        hasTypelessHwAccessDevices = true;
-                    }
                 }
                 else if (device.DeviceType == ArcsDeviceType.BC_FD)
                 {
                     hasBCFDDevices = true;
+                    if (device.DeviceSettings.WhatAmI == DeviceSettingsTreeNode.NodeType.Empty)
+                    {
+                        hasTypelessBCFDDevices = true;
+                    }
                 }
             }
 
             bool returnResult = true;
 
-            if (hasHwAccessDevices && !hasBCFDDevices)
-            {
-                // A HWaccess device whose settings tree is still Empty needs the capability file
-                // loaded into m_bcFdCapabilities. FillTree later receives that dictionary, so
-                // PreValidate has to run before the form is shown.
-                if (hasTypelessHwAccessDevices)
-                {
-                    returnResult = LoadOEMCapabilities();
-                }
-                else
-                {
-                    returnResult = true;
-                }
-            }
-            else if(hasBCFDDevices)
+            if(hasBCFDDevices)
             {
                 if (hasHwAccessDevices)
                 {
@@ -123,6 +112,14 @@ namespace DordaNex
 
                     MessageBox.Show(msg, capt, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     returnResult = false;
+                }
+                else if (hasTypelessBCFDDevices)
+                {
+                    // A BC_FD device whose settings tree is still Empty needs the capability file
+                    // loaded into m_bcFdCapabilities (HWaccess devices ask the device itself).
+                    // FillTree later receives that dictionary, so PreValidate has to run before
+                    // the form is shown.
+                    returnResult = LoadOEMCapabilities();
                 }
             }
 
@@ -654,7 +651,7 @@ namespace DordaNex
             bool results = false;
             try
             {
-                string[] capabilityText = System.IO.File.ReadAllLines(Application.StartupPath + "\\BC_FD_capabilities.txt");
+                string[] capabilityText = System.IO.File.ReadAllLines(System.IO.Path.Combine(Application.StartupPath, "BC_FD_capabilities.txt"));
                 foreach (String line in capabilityText)
                 {
                     string trimmedLine = line.Trim();
