@@ -17,6 +17,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         /// </summary>
         private OnDeviceFind callback;
         private bool initialized = false;
+        private bool started = false;
 
         public event EventHandler<SadpDeviceDetectedEventArgs> DeviceDetected
         {
@@ -46,13 +47,16 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         }
 
         /// <summary>
-        /// The finalizer clears the callback and stops the shared wrapper, even if another object
-        /// started it.
+        /// The finalizer clears the callback and stops the shared wrapper only if this instance's
+        /// detection is still running, so a detection started later by another instance goes on.
         /// </summary>
         ~SadpDetection()
         {
             callback = null;
-            StopDetecting();
+            if (started)
+            {
+                StopDetecting();
+            }
         }
 
         /// <summary>
@@ -72,6 +76,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
             // start its own session.
             SadpWrapper.Start(callback, 0, System.IntPtr.Zero);
             SadpWrapper.Running = true;
+            started = true;
         }
 
         public void StopDetecting()
@@ -81,6 +86,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
                 SadpWrapper.Stop();
                 SadpWrapper.Running = false;
             }
+            started = false;
         }
 
         /// <summary>

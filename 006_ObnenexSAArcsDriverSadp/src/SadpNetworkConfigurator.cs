@@ -25,7 +25,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         /// </summary>
         ~SadpNetworkConfigurator()
         {
-            if (_sadpStartedByConfigurator)
+            if (_sadpStartedByConfigurator && !SadpWrapper.Running)
             {
                 SadpWrapper.Stop();
             }
