@@ -82,6 +82,7 @@ namespace DordaNex
                         case ErrorCode.UNAUTHORIZED:
                             message = String.Format(resources.GetString("Name change failed of device {0} because device credentials are incorrect"), sender.Target.IPAddress.ToString());
                             break;
+                        case ErrorCode.NOT_IMPLEMENTED:
                         case ErrorCode.INCOMPATIBLE_DEVICE:
                             message = String.Format(resources.GetString("Name changed failed of device {0} because this operation is incompatible with this device"), sender.Target.IPAddress.ToString());
                             break;
