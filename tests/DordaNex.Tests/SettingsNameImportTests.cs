@@ -27,11 +27,16 @@ namespace DordaNex.Tests
         static readonly IPAddress Mask = IPAddress.Parse("255.255.255.0");
 
         /// <summary>
-        /// A device list and a detector on the interface, created on the window's thread.
+        /// A device list and a detector on the interface, created on the window's thread (this
+        /// one). Mono's context posts through one control, made on the first thread that used
+        /// Windows Forms (another test's, maybe): it is made again on this thread.
         /// </summary>
         static DeviceDetector Detector(out DeviceListData list)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            Control poster = new Control();
+            poster.CreateControl();
+            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, poster);
             list = new DeviceListData();
             DeviceDetector detector = new DeviceDetector(list);
             detector.ChangeNetworkInterface(Local, Mask);
@@ -92,7 +97,7 @@ namespace DordaNex.Tests
         [Fact]
         public void SettingsAreSavedAndDetectionRestartsWithThem()
         {
-            using (new StandIn(new[] { "lantedor@127.0.0.2", "hik@127.0.0.4" }).Start())
+            using (new StandIn(new[] { "lantedor@127.0.0.2", "oem@127.0.0.3" }).Start())
             {
                 DeviceListData list;
                 DeviceDetector detector = Detector(out list);
@@ -123,7 +128,7 @@ namespace DordaNex.Tests
                     list.ClearList();
                     Pump(() => false, 8, boxes);
 
-                    Assert.Equal(new[] { "127.0.0.4" }, Addresses(list));
+                    Assert.Equal(new[] { "127.0.0.3" }, Addresses(list));
                     Assert.Empty(boxes);
                 }
                 finally
