@@ -27,7 +27,7 @@ namespace DordaNex.Tests
         public BackupRestoreFirmwareTests()
         {
             // Replies and device events come back on this thread, inside the dialog's loop.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowsFormsContext.UseThisThread();
         }
 
         public void Dispose()

@@ -27,16 +27,11 @@ namespace DordaNex.Tests
         static readonly IPAddress Mask = IPAddress.Parse("255.255.255.0");
 
         /// <summary>
-        /// A device list and a detector on the interface, created on the window's thread (this
-        /// one). Mono's context posts through one control, made on the first thread that used
-        /// Windows Forms (another test's, maybe): it is made again on this thread.
+        /// A device list and a detector on the interface, created on the window's thread (this one).
         /// </summary>
         static DeviceDetector Detector(out DeviceListData list)
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Control poster = new Control();
-            poster.CreateControl();
-            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, poster);
+            WindowsFormsContext.UseThisThread();
             list = new DeviceListData();
             DeviceDetector detector = new DeviceDetector(list);
             detector.ChangeNetworkInterface(Local, Mask);
