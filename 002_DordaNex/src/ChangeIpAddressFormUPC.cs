@@ -196,7 +196,11 @@ namespace DordaNex
             {
                 HttpApiParameter param = m_device.GetHttpApi();
                 // Subscribed before the request is sent so that the completion is not missed.
-                param.RequestCompleted += OnHttpRequestCompleted;
+                // FD6x reports its success below, so its completion is not reported a second time.
+                if (m_device.DeviceType != Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.FD6x)
+                {
+                    param.RequestCompleted += OnHttpRequestCompleted;
+                }
                 param.IpAddressSet(m_device, m_newDeviceSettings.IpAddress, m_newDeviceSettings.Netmask, m_newDeviceSettings.Gateway, m_newDeviceSettings.DhcpEnabled);
 
                 // For FD6x, success is reported as soon as the request is issued. Other device
