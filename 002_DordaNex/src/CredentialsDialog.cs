@@ -121,8 +121,8 @@ namespace DordaNex
             string hash;
             foreach (Device device in Devices)
             {
-                // Only SQSM devices are handled. Other types are skipped without any message and
-                // get no request.
+                // SQSM devices take the new password through the settings API and BC6x devices
+                // through pwdgrp.cgi; other types get no request, only a "not supported" line in the digest.
                 switch (device.DeviceType)
                 {
                     case Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.SQSM:
@@ -159,11 +159,26 @@ namespace DordaNex
                                 ){ FailBoxIcon = MessageBoxIcon.Error }.ShowDialog();
                         }
                     break;
+                    case Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.BC6x:
+                        OemHttpApiParameter oemParam = new OemHttpApiParameter();
+                        oemParam.RequestCompleted += new HttpApiParameter.RequestCompletedDelegate(OnRequestCompleted);
+                        oemParam.setUsernamePassword(device, UserName, Password);
+                        ++m_requestsSent;
+                    break;
                     default:
+                        m_digestMessageBox.AddErrorMessage(
+                            string.Format(m_resource.GetString("Changing credentials is not supported on this device ({0})."), device.IPAddress.ToString()));
                     break;
                 }
             }
             setEnable(true);
+            // With no request sent no reply shows the digest, so it is shown here.
+            if (m_requestsSent == 0 && m_digestMessageBox.hasErrors)
+            {
+                m_digestMessageBox.ShowDialog();
+                m_digestMessageBox.Clear();
+                Close();
+            }
         }
 
         private void setEnable(bool Enable)

@@ -537,7 +537,8 @@ namespace DordaNex
                 int poll;
                 if (int.TryParse(response[PARAM_DATETIME_NTP_INTERVAL], out poll))
                 {
-                    data.NTPPollPeriod = poll;
+                    // The unit gives minutes; NTPPollPeriod is in seconds, as the OEM family's.
+                    data.NTPPollPeriod = poll * 60;
                 }
 
                 HasAlarm = false;
@@ -811,9 +812,9 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// Parses a rule like "M3.5.0/2" into month 3, week 5, day 0 (Sunday) and 2 o'clock. The
-        /// leading "M" is dropped. If any part is missing or not a number, the fields filled so far
-        /// are kept and the rest stay at their defaults.
+        /// Parses a rule like "M3.5.0/2" into month 3, the last week (POSIX week 5), day 0
+        /// (Sunday) and 2 o'clock. The leading "M" is dropped. If any part is missing or not a
+        /// number, the fields filled so far are kept and the rest stay at their defaults.
         /// </summary>
         private static DstChangeDate ConvertStringToDstChangeDate(string gmtOffset)
         {
@@ -823,7 +824,7 @@ namespace DordaNex
             try
             {
                 dcd.Month = int.Parse(parts[0]);
-                dcd.Week = (DstWeek) int.Parse(parts[1]);
+                dcd.Week = parts[1] == "5" ? DstWeek.Last : (DstWeek) int.Parse(parts[1]);
                 dcd.Day = (DayOfWeek) int.Parse(parts[2]);
                 dcd.Time = new TimeSpan(int.Parse(parts[3]), 0, 0);
             }
@@ -835,12 +836,12 @@ namespace DordaNex
 
         /// <summary>
         /// Inverse of ConvertStringToDstChangeDate. Only whole hours are written, so the minutes of
-        /// Time are lost; for example, month 10, week 5, Sunday, 3:00 gives "M10.5.0/3".
+        /// Time are lost; for example, month 10, last week, Sunday, 3:00 gives "M10.5.0/3".
         /// </summary>
         private static string ConvertDstChangeDateToString(DstChangeDate changeDate)
         {
             return string.Format("M{0}.{1}.{2}/{3}", 
-                changeDate.Month, (int) changeDate.Week, (int) changeDate.Day, changeDate.Time.Hours);
+                changeDate.Month, changeDate.Week == DstWeek.Last ? 5 : (int) changeDate.Week, (int) changeDate.Day, changeDate.Time.Hours);
         }
 
         private static void AddTimezoneAndDstInfoOldWay(ref List<string> parameters, TimeSpan gmtOffset, DaylightSavingsTimeInfo dstInfo)
