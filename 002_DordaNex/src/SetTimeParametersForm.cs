@@ -318,6 +318,9 @@ namespace DordaNex
                     case ErrorCode.OK:
                         {
                             requestSucceeded = true;
+                            // Reads the device again, so its time data (and this dialog, when
+                            // opened next) shows what the device now holds.
+                            device.UpdateDeviceInformation();
                         }
                         break;
                     case ErrorCode.UNAUTHORIZED:
