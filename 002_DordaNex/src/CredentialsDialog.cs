@@ -122,7 +122,8 @@ namespace DordaNex
             foreach (Device device in Devices)
             {
                 // SQSM devices take the new password through the settings API and BC6x devices
-                // through pwdgrp.cgi; other types get no request, only a "not supported" line in the digest.
+                // through pwdgrp.cgi; other types get no request, only a "not supported" line in
+                // the digest.
                 switch (device.DeviceType)
                 {
                     case Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.SQSM:
