@@ -26,7 +26,7 @@ namespace DordaNex.Tests
         /// </summary>
         static List<Device> ListDevices(ArcsDeviceType type, params string[] addresses)
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            WindowsFormsContext.UseThisThread();
             DeviceListData list = new DeviceListData();
             ArcsSettings settings = new ArcsSettings { LocalInterface = IPAddress.Parse("127.0.0.1"), LocalMask = IPAddress.Parse("255.255.255.0") };
             foreach (string address in addresses)

@@ -28,19 +28,10 @@ namespace DordaNex.Tests
             m_devices.ForEach(d => d.Dispose());
         }
 
-        /// <summary>
-        /// Replies and device events come back on the test's thread, in its message loop (set by
-        /// the test itself: xunit may build the class on another thread).
-        /// </summary>
-        static void OnThisThread()
-        {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        }
-
         /// <summary>The devices of the three HTTP families, each after its first read.</summary>
         List<Device> Lantedor_Oem_Hik()
         {
-            OnThisThread();
+            WindowsFormsContext.UseThisThread();
             Func<string, ArcsDeviceType, Device> create = (ip, type) => new Device(IPAddress.Parse(ip), null, Mask, null, null, null, null,
                 "SN-" + ip, null, null, null, type, null, null, AutoDetect.DetectionMethod.UNKNOWN, Local, Mask);
             m_devices.Add(create("127.0.0.2", ArcsDeviceType.SQSM));
@@ -182,7 +173,7 @@ namespace DordaNex.Tests
         [Fact]
         public void InvalidDateAndEmptyNtpServerAreRefused()
         {
-            OnThisThread();
+            WindowsFormsContext.UseThisThread();
             // No device answers at this address: nothing may be sent anyway.
             m_devices.Add(new Device(IPAddress.Parse("127.0.0.9"), null, Mask, null, null, null, null, "SN", null, null, null,
                 ArcsDeviceType.SQSM, null, null, AutoDetect.DetectionMethod.UNKNOWN, Local, Mask));
