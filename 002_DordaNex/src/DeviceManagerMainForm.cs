@@ -180,7 +180,8 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// A row copies the device's values once, so a changed device gets a new row in its place.
+        /// A row copies the device's values once, so a changed device gets a new row in its place,
+        /// selected and focused as the old one was.
         /// </summary>
         private void OnDeviceChanged(object sender, EventArgs e)
         {
@@ -189,7 +190,11 @@ namespace DordaNex
             {
                 if (item.GetDevice() == sender)
                 {
-                    items[item.Index] = new DeviceListViewItem((Device)sender, m_listViewManager.DeviceListView.Font);
+                    DeviceListViewItem row = new DeviceListViewItem((Device)sender, m_listViewManager.DeviceListView.Font);
+                    bool selected = item.Selected, focused = item.Focused;
+                    items[item.Index] = row;
+                    row.Selected = selected;
+                    row.Focused = focused;
                     break;
                 }
             }

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using DeviceStandIn;
 using DordaNex;
+using DordaNex.Helpers;
 using Obnenex.SA.ArcsDriver.Common;
 using Xunit;
 
@@ -57,6 +60,40 @@ namespace DordaNex.Tests
                 // The first HTTP read (with the default credentials) has filled the device in.
                 Assert.Equal("BC-21", oem.DeviceModel);
                 Assert.False(oem.Status_invalidCredentials);
+            }
+        }
+
+        /// <summary>
+        /// The window makes a changed device's row again: the new row keeps the selection and
+        /// the focus, so the Device menu still acts on it.
+        /// </summary>
+        [Fact]
+        public void ChangedDeviceKeepsItsRowSelected()
+        {
+            WindowsFormsContext.UseThisThread();
+            using (DeviceManagerMainForm form = new DeviceManagerMainForm())
+            {
+                form.Show();
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                DeviceListData list = (DeviceListData)typeof(DeviceManagerMainForm).GetField("m_deviceList", flags).GetValue(form);
+                ListView view = ((DeviceListViewManager)typeof(DeviceManagerMainForm).GetField("m_listViewManager", flags).GetValue(form)).DeviceListView;
+                ArcsSettings settings = new ArcsSettings { LocalInterface = Local, LocalMask = Mask };
+                list.AddDeviceFromAutoDetect(new ArcsDeviceBE(Guid.NewGuid()) { IPAddress = IPAddress.Parse("127.0.0.60"), SerialNumber = "SN60", DeviceType = ArcsDeviceType.DEVICE_TYPE_OBNENEX },
+                                             AutoDetect.DetectionMethod.UPNP, settings);
+                view.Items[0].Selected = true;
+                view.Items[0].Focused = true;
+
+                list.Devices.Single().DeviceName = "renamed";
+                DateTime end = DateTime.UtcNow.AddSeconds(5);
+                while (view.Items[0].SubItems[(int)DeviceListViewItem.ColumnIndex.UnitName].Text != "renamed" && DateTime.UtcNow < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+
+                Assert.Equal("renamed", view.Items[0].SubItems[(int)DeviceListViewItem.ColumnIndex.UnitName].Text);
+                Assert.True(view.Items[0].Selected && view.Items[0].Focused);
+                list.ClearList();
             }
         }
 
