@@ -115,6 +115,13 @@ namespace DordaNex
                 MessageBox.Show(localizedString, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
 
+            // Stored before any detector starts, so FilterOnIp drops every device, broadcast
+            // replies included, whose address is not in this list. A start without targets clears
+            // it and reports every detected address.
+            m_targetDevices = null;
+            if (targetDevices != null && targetDevices.Count > 0)
+                m_targetDevices = targetDevices;
+
             // The OEM and SC56x drivers are still created and subscribed even when their broadcast
             // or UPnP scan is not started. Their events are unsubscribed only in StopDetection.
             StartOemDetection(oemDetectionPossible);
@@ -126,9 +133,6 @@ namespace DordaNex
                 StartSadpDetection();
             }
 
-            // Cleared before the unicast branch, so a later start without targets stops filtering
-            // and reports every detected address.
-            m_targetDevices = null;
             if (targetDevices != null && targetDevices.Count > 0)
             {
                 // The MXIP unicast probe needs a working MXIP detector. The SSDP unicast probe
@@ -137,9 +141,6 @@ namespace DordaNex
                     m_mxipDetection.DetectUnicast(targetDevices);
                 SSDPTranceiver tranceiver = new SSDPTranceiver(m_settings.LocalInterface);
                 tranceiver.SendUnicastDiscoverMessageAsync(targetDevices);
-                // Stored only after the probes are sent. From here on, FilterOnIp drops any device
-                // whose address is not in this list.
-                m_targetDevices = targetDevices;
             }
         }
 

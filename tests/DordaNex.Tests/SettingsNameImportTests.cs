@@ -226,6 +226,36 @@ namespace DordaNex.Tests
         }
 
         /// <summary>
+        /// P3 for one address: only that device is listed, though another answers the OEM
+        /// broadcast that the detection sends.
+        /// </summary>
+        [Fact]
+        public void ImportOfOneAddressListsOnlyThatDevice()
+        {
+            using (new StandIn(new[] { "oem@127.0.0.23", "oem@127.0.0.26@FD62" }).Start())
+            {
+                DeviceListData list;
+                DeviceDetector detector = Detector(out list);
+                ImportDevicesFormUPC upc = new ImportDevicesFormUPC(list, detector, new ActionProgress(new StatusStrip()));
+                bool finished = false;
+                upc.ImportFinished += (sender, e) => finished = true;
+                List<string> boxes = new List<string>();
+                try
+                {
+                    Assert.True(Pump(() => finished, 20, boxes, () => upc.ImportSingleDevice(IPAddress.Parse("127.0.0.23"))));
+                }
+                finally
+                {
+                    detector.StopDetection();
+                }
+
+                Assert.Empty(boxes);
+                Assert.Equal(new[] { "127.0.0.23" }, Addresses(list));
+                list.ClearList();
+            }
+        }
+
+        /// <summary>
         /// Waits (up to 10 s) for an ssdp:alive NOTIFY sent from this host for the location.
         /// </summary>
         static bool ReceiveRelayedNotify(UdpClient group, string location)
