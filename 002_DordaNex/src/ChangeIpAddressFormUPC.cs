@@ -196,15 +196,12 @@ namespace DordaNex
             {
                 HttpApiParameter param = m_device.GetHttpApi();
                 // Subscribed before the request is sent so that the completion is not missed.
-                // FD6x reports its success below, so its completion is not reported a second time.
-                if (m_device.DeviceType != Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.FD6x)
-                {
-                    param.RequestCompleted += OnHttpRequestCompleted;
-                }
+                param.RequestCompleted += OnHttpRequestCompleted;
                 param.IpAddressSet(m_device, m_newDeviceSettings.IpAddress, m_newDeviceSettings.Netmask, m_newDeviceSettings.Gateway, m_newDeviceSettings.DhcpEnabled);
 
-                // For FD6x, success is reported as soon as the request is issued. Other device
-                // types report the outcome from OnHttpRequestCompleted.
+                // For FD6x, success is reported as soon as the request is issued, and
+                // OnHttpRequestCompleted reports only a failure. Other device types report the
+                // outcome from OnHttpRequestCompleted.
                 if (m_device.DeviceType == Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.FD6x)
                 {
                     // this is done in OnHttpRequestCompleted method for SC5x Devices
@@ -338,6 +335,9 @@ namespace DordaNex
             // For any other request type, the message stays empty and a failure is raised with it.
             if (sender.Error == ErrorCode.NONE)
             {
+                // An FD6x device's success was reported when the request was sent.
+                if (m_device.DeviceType == Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.FD6x)
+                    return;
                 // PMS2164 : Updated success message
                 message = m_resource.GetString("The change of the network settings was successful");
                 RaiseNetworkSettingsChangeSuccessful(message);

@@ -57,10 +57,11 @@ namespace DordaNex.Tests
 
         /// <summary>
         /// Sends NewIp, Mask and Gateway as the dialog's Change button does, on a thread with the
-        /// window's context (the outcome is posted to it, as in the program), until an outcome has
-        /// come and the device keeps the new address; then waits a second for any further outcome.
+        /// window's context (the outcome is posted to it, as in the program), until the outcomes
+        /// expected have come and the device keeps the new address; then waits a second for any
+        /// further outcome.
         /// </summary>
-        static List<string> Change(Device device, List<Device> listed, Func<bool> kept)
+        static List<string> Change(Device device, List<Device> listed, Func<bool> kept, int expected = 1)
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             PumpedContext window = new PumpedContext();
@@ -74,7 +75,7 @@ namespace DordaNex.Tests
                     upc.NetworkSettingsChangeFailed += (s, e) => outcomes.Add("failed: " + e.Message);
                     upc.SendNewNetworkSettings(NewIp, Mask, Gateway, false);
                     DateTime end = DateTime.UtcNow.AddSeconds(20);
-                    while ((outcomes.Count == 0 || !kept()) && DateTime.UtcNow < end)
+                    while ((outcomes.Count < expected || !kept()) && DateTime.UtcNow < end)
                     {
                         window.Pump();
                     }
@@ -135,6 +136,28 @@ namespace DordaNex.Tests
                 Assert.Equal(NewIp.ToString(), standInDevice[addressKey]);
                 Assert.StartsWith("success: ", Assert.Single(outcomes));
                 Assert.Equal(NewIp, device.IPAddress);
+            }
+        }
+
+        /// <summary>
+        /// An OEM-family device changed over HTTP reports its success when the request is sent;
+        /// the device's refusal (wrong credentials) is reported after it.
+        /// </summary>
+        [Fact]
+        public void RefusedHttpChangeIsReported()
+        {
+            using (StandIn standIn = new StandIn(new[] { "oem@127.0.0.3" }).Start())
+            using (Device device = NewDevice("127.0.0.3", "001A2B000003", "00-1A-2B-00-00-03", ArcsDeviceType.DEVICE_TYPE_OEM, AutoDetect.DetectionMethod.UNKNOWN))
+            {
+                standIn.Devices[0].Password = "other";
+
+                List<string> outcomes = Change(device, new List<Device> { device }, () => true, 2);
+
+                Assert.Equal(2, outcomes.Count);
+                Assert.Equal("success: " + Success, outcomes[0]);
+                Assert.StartsWith("failed: ", outcomes[1]);
+                Assert.EndsWith("because the device credentials are incorrect", outcomes[1]);
+                Assert.Equal("127.0.0.3", standIn.Devices[0]["root.Network.IPAddress"]);
             }
         }
 
