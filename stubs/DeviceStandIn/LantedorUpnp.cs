@@ -73,7 +73,7 @@ namespace DeviceStandIn
 
         static string Udn(StandInDevice device)
         {
-            return "uuid:6c616e74-6564-6f72-8000-" + (device["Network.1.MacAddress"] ?? "").Replace(":", "").ToLowerInvariant();
+            return "uuid:standin-" + (device["Network.1.MacAddress"] ?? "").Replace(":", "").ToLowerInvariant();
         }
 
         static string Location(StandInDevice device)

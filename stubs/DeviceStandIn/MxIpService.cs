@@ -1,5 +1,5 @@
 // Stand-in devices (not product code): MXIP devices on UDP 8655, written from the wire format
-// the tool speaks (frames as in MxIpFrame, the 12-byte header as in MxIpPdu).
+// the program speaks (frames as in MxIpFrame, the 12-byte header as in MxIpPdu).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,7 +38,7 @@ namespace DeviceStandIn
             device["1/1"] = "1001";                                  // art code
             device["1/2"] = "1";                                     // module id (MID)
             device["1/3"] = "MXD-100";                               // model
-            device["1/5"] = "MX" + n.ToString("D4") + "-0";          // serial, as the tool writes it back
+            device["1/5"] = "MX" + n.ToString("D4") + "-0";          // serial, as the program writes it back
             device["1/6"] = "1.2.3";                                 // firmware
             device["1/7"] = "mxip-" + n;                             // label 1 (name)
             device["1/8"] = "stand-in";                              // label 2

@@ -30,6 +30,8 @@ namespace DeviceStandIn
         const string STORE_USER = "Services.UserManagement.StoreUser";
         const string USERS = "Services.UserManagement.Users";
         const string FIRMWARE_VERSION = "General.FirmwareVersion";
+        const string TIME_ZONE = "Services.TimeManagement-1.TimeZone";
+        const string DST_ACTIVE = "Services.TimeManagement-1.DaylightSavingsTimeActive";
 
         /// <summary>Attributes of the settings the device describes exactly.</summary>
         static readonly Dictionary<string, string> s_capabilities = new Dictionary<string, string>
@@ -176,6 +178,11 @@ namespace DeviceStandIn
                     device[setting.Key] = setting.Value;
                 }
                 keys.Add(setting.Key);
+            }
+            // A time zone told without a DST flag carries DST itself: on with rules, off without.
+            if (keys.Contains(TIME_ZONE) && !keys.Contains(DST_ACTIVE))
+            {
+                device[DST_ACTIVE] = device[TIME_ZONE].Contains(",") ? "True" : "False";
             }
             return KeyValues(device, keys);
         }
