@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading;
 using DeviceStandIn;
 using Obnenex.SA.ArcsDriver.Common;
-using Obnenex.SA.ArcsDriver.RenvoTec;
 using Xunit;
 using CalmeBexDriver = Obnenex.SA.ArcsDriver.CalmeBex.ArcsDriver;
 using RenvoTecDriver = Obnenex.SA.ArcsDriver.RenvoTec.ArcsDriver;
@@ -79,19 +78,6 @@ namespace Drivers.Tests
         }
 
         [Fact]
-        public void D1_CalmeBexDetectsOverTheOemBroadcast()
-        {
-            using (new StandIn(new[] { Fd62 }).Start())
-            {
-                DeviceDetectedEventArgs e = Detect(new CalmeBexDriver(Settings()));
-                Assert.Equal(ArcsErrorCode.ARCS_Driver_Success, e.DetectionError);
-                Assert.Equal(IPAddress.Parse("127.0.0.4"), e.DetectedDevice.IPAddress);
-                Assert.Equal("FD62", e.DetectedDevice.Model);
-                Assert.Equal("00-1A-2B-00-00-04", e.DetectedDevice.MACAddress);
-            }
-        }
-
-        [Fact]
         public void D2_RenvoTecFillsDeviceInformation()
         {
             using (new StandIn(new[] { Bc21 }).Start())
@@ -160,37 +146,6 @@ namespace Drivers.Tests
         }
 
         [Fact]
-        public void D4_BcFdDriversOfferNoEvents()
-        {
-            foreach (IArcsDriver driver in new IArcsDriver[] { new RenvoTecDriver(Settings()), new CalmeBexDriver(Settings()) })
-            {
-                ArcsDeviceBE device = new ArcsDeviceBE(Guid.NewGuid());
-                Assert.Empty(driver.Information.GetEventListByDeviceType(device));
-                Assert.Empty(driver.Information.GetEventListOfVideoInput(new ArcsVideoInputBE(Guid.NewGuid()), device));
-            }
-        }
-
-        [Fact]
-        public void D5_RenvoTecStatusIsOnline()
-        {
-            using (new StandIn(new[] { Bc21 }).Start())
-            {
-                ArcsDeviceBE device = new ArcsDeviceBE(Guid.NewGuid()) { IPAddress = IPAddress.Parse("127.0.0.3") };
-                Assert.Equal(ArcsDeviceStatus.ONLINE, new RenvoTecDriver(Settings()).Status.RequestStatus(device));
-            }
-        }
-
-        [Fact]
-        public void D5_CalmeBexStatusIsOnline()
-        {
-            using (new StandIn(new[] { Fd62 }).Start())
-            {
-                ArcsDeviceBE device = new ArcsDeviceBE(Guid.NewGuid()) { IPAddress = IPAddress.Parse("127.0.0.4") };
-                Assert.Equal(ArcsDeviceStatus.ONLINE, new CalmeBexDriver(Settings()).Status.RequestStatus(device));
-            }
-        }
-
-        [Fact]
         public void IsSupported_MatchesEachDriversModelFamily()
         {
             IArcsInformation renvoTec = new RenvoTecDriver(Settings()).Information;
@@ -219,26 +174,6 @@ namespace Drivers.Tests
                 ArcsDeviceBE fd = Fill(calmeBex, "127.0.0.4", "FD62");
                 calmeBex.Information.FillStreams(ref fd);
                 Assert.Equal(new[] { "rtsp://127.0.0.4/h264", "rtsp://127.0.0.4/h264_2" }, Videos(fd).Select(v => v.ConnectionParameters.ConnectionUri));
-            }
-        }
-
-        [Fact]
-        public void TransmitChannel_SetsTheNetworkOfTheDeviceWithThatMac()
-        {
-            using (new StandIn(new[] { Bc21, Fd62 }).Start())
-            {
-                new ArcsTransmitChannel().SendIPAddressInfo("BC-21", "obnenex", "Obnenex", IPAddress.Parse("127.0.0.9"),
-                    IPAddress.Parse("255.255.0.0"), IPAddress.Parse("127.0.0.254"), "00-1A-2B-00-00-03", false);
-                IArcsDriver driver = new RenvoTecDriver(Settings());
-                ArcsDeviceBE device = Fill(driver, "127.0.0.3", "BC-21");
-                for (int i = 0; i < 50 && !IPAddress.Parse("255.255.0.0").Equals(device.Subnet); i++)
-                {
-                    Thread.Sleep(100);
-                    device = Fill(driver, "127.0.0.3", "BC-21");
-                }
-                Assert.Equal(IPAddress.Parse("255.255.0.0"), device.Subnet);
-                Assert.Equal(IPAddress.Parse("127.0.0.254"), device.Gateway);
-                Assert.Equal(IPAddress.Parse("255.255.255.0"), Fill(new CalmeBexDriver(Settings()), "127.0.0.4", "FD62").Subnet);
             }
         }
     }

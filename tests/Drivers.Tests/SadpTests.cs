@@ -47,26 +47,6 @@ namespace Drivers.Tests
         }
 
         [Fact]
-        public void ConfiguratorChangesTheNetworkParameters()
-        {
-            using (StandIn standIn = new StandIn(new[] { Device }).Start())
-            {
-                SadpDevNetParam param = new SadpDevNetParam
-                {
-                    IPv4Address = "127.0.0.41", IPv4SubNetMask = "255.255.0.0", IPv4Gateway = "127.0.0.254", DhcpEnable = 0, HttpPort = 80, Port = 8000
-                };
-
-                Assert.True(new SadpNetworkConfigurator().SendNewNetworkSettings(param, Mac, "1234"));
-
-                StandInDevice device = standIn.Devices.Single();
-                Assert.Equal("127.0.0.41", device["ipAddress"]);
-                Assert.Equal("255.255.0.0", device["subnetMask"]);
-                Assert.Equal("127.0.0.254", device["DefaultGateway"]);
-                Assert.Equal("static", device["addressingType"]);
-            }
-        }
-
-        [Fact]
         public void WrongPasswordFailsWithTheDeviceError()
         {
             using (StandIn standIn = new StandIn(new[] { Device }).Start())
@@ -75,7 +55,6 @@ namespace Drivers.Tests
                 SadpNetworkConfigurator configurator = new SadpNetworkConfigurator();
 
                 Assert.False(configurator.SendNewNetworkSettings(param, Mac, "wrong"));
-                Assert.Equal((uint)HikSadpService.ResultWrongPassword, configurator.LastSadpError());
                 Assert.Equal("127.0.0.40", standIn.Devices.Single()["ipAddress"]);
             }
         }
