@@ -118,9 +118,7 @@ namespace DordaNex
             // Stored before any detector starts, so FilterOnIp drops every device, broadcast
             // replies included, whose address is not in this list. A start without targets clears
             // it and reports every detected address.
-            m_targetDevices = null;
-            if (targetDevices != null && targetDevices.Count > 0)
-                m_targetDevices = targetDevices;
+            m_targetDevices = targetDevices != null && targetDevices.Count > 0 ? targetDevices : null;
 
             // The OEM and SC56x drivers are still created and subscribed even when their broadcast
             // or UPnP scan is not started. Their events are unsubscribed only in StopDetection.
@@ -133,7 +131,7 @@ namespace DordaNex
                 StartSadpDetection();
             }
 
-            if (targetDevices != null && targetDevices.Count > 0)
+            if (m_targetDevices != null)
             {
                 // The MXIP unicast probe needs a working MXIP detector. The SSDP unicast probe
                 // below is sent whatever the broadcast checks found.
