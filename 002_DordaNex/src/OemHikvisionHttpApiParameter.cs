@@ -25,12 +25,11 @@ namespace DordaNex
             ExecuteHttpRequest(target, async client =>
             {
                 // Both requests are started before either is awaited, so the two GETs run
-                // concurrently on the same client; each writes Error, so the last to finish sets
-                // it.
+                // concurrently on the same client; each writes Error only for a failing status,
+                // and both end before the client is disposed.
                 var interfacesTask = GetNetworkInterfaces(client);
                 var deviceInfoTask = GetDeviceInformation(client);
-                await interfacesTask;
-                await deviceInfoTask;
+                await Task.WhenAll(interfacesTask, deviceInfoTask);
             });
         }
 
@@ -137,8 +136,14 @@ namespace DordaNex
                     await actions(client);
                 }
             }
-            catch (HttpRequestException)
+            catch (Exception e)
             {
+                // With no failing status recorded (no connection, a timeout, a reply that does not
+                // parse) Error would still say OK.
+                if (Error == ErrorCode.OK)
+                {
+                    Error = e is HttpRequestException || e is TaskCanceledException ? ErrorCode.NOT_REACHABLE : ErrorCode.INCOMPATIBLE_DEVICE;
+                }
             }
 
             RaiseRequestCompleted(this);
@@ -161,7 +166,7 @@ namespace DordaNex
                 var mask = xmlRoot.SelectSingleNode("./std:subnetMask", ns);
                 mask.InnerText = netmask.ToString();
                 // Each SelectSingleNode here returns null if the element is absent, and setting
-                // InnerText then throws, which the HttpRequestException handler does not catch.
+                // InnerText then throws, which ExecuteHttpRequest reports as INCOMPATIBLE_DEVICE.
                 var defaultGateway = xmlRoot.SelectSingleNode("./std:DefaultGateway/std:ipAddress", ns);
                 defaultGateway.InnerText = gateway.ToString();
             }
@@ -211,7 +216,12 @@ namespace DordaNex
         private async Task GetDeviceInformation(HttpClient client)
         {
             var response = await client.GetAsync("/ISAPI/System/deviceInfo");
-            Error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
+            var error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
+            // Runs alongside the other basic GET, so a success must not overwrite its failure.
+            if (error != ErrorCode.OK)
+            {
+                Error = error;
+            }
             response.EnsureSuccessStatusCode();
             var responseBody = await response.Content.ReadAsStringAsync();
 
@@ -226,7 +236,12 @@ namespace DordaNex
         private async Task GetNetworkInterfaces(HttpClient client)
         {
             var response = await client.GetAsync("/ISAPI/System/Network/interfaces");
-            Error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
+            var error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
+            // Runs alongside the other basic GET, so a success must not overwrite its failure.
+            if (error != ErrorCode.OK)
+            {
+                Error = error;
+            }
             response.EnsureSuccessStatusCode();
             var responseBody = await response.Content.ReadAsStringAsync();
 
