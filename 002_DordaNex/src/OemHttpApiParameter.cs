@@ -124,7 +124,7 @@ namespace DordaNex
                                 target.NewGateway = IPAddress.Parse(e.HTTPVars["root.Network.DefaultRouter"]);
                             }
                             // IPAddress.Parse throws FormatException on an empty or malformed
-                            // mask. That exception is not caught here.
+                            // mask (or router above), caught below.
                             target.NewSubnetMask = IPAddress.Parse(e.HTTPVars["root.Network.SubnetMask"]);
 
                             target.NTPOn = ("NTP" == e.HTTPVars["root.Time.SynSource"]);
@@ -213,6 +213,7 @@ namespace DordaNex
                     case OpType.SUBNETMASKGET:
                         throw new NotImplementedException();
                     case OpType.ALLSETTINGSGET:
+                    case OpType.NETWORKGET:
                         if (e.HTTPVars.Count > 0)
                         {
                             // Vars is replaced only on a non-empty response. Otherwise the
@@ -229,7 +230,6 @@ namespace DordaNex
                     case OpType.IPADDRESSSET:
                     case OpType.UNITNAMESET:
                     case OpType.SETDATETIME:
-                    case OpType.NETWORKGET:
                     case OpType.TREEKEYSET:
                     case OpType.ALLSETTINGSSET:
                         break;
@@ -246,9 +246,12 @@ namespace DordaNex
             }catch(NotImplementedException){
                 string.Format("OemHttpApiParameter::OEMAsyncRequestCompleted(): NotImplementedException exception in {0}", target.RequestType);
                 target.Error = ConvertHttpApiExceptionToErrorCode(e.exception, e.StatusCode);
+            }catch(FormatException ex){
+                // An empty or malformed mask or router: the reply cannot be used.
+                target.Error = ConvertHttpApiExceptionToErrorCode(ex, e.StatusCode);
             }
 
-            // Completion is raised after the normal path and after both caught exception types.
+            // Completion is raised after the normal path and after each caught exception type.
             // The caller therefore gets a result even when parsing failed.
             if (bRaiseEvent)
             {
@@ -462,7 +465,7 @@ namespace DordaNex
             Target = device;
             RequestType = OpType.ALLSETTINGSGET;
             string protocol = device.OemHttpApiInterface;
-            Error = ErrorCode.OK;
+            Error = ErrorCode.INCOMPATIBLE_DEVICE;
 
             //build the command
             HttpApi httpApi = new HttpApi(m_log);
@@ -569,6 +572,10 @@ namespace DordaNex
                 if (e.GetType() == typeof(WebException))
                 {
                     Error = ConvertHttpApiExceptionToErrorCode(e, statusCode);
+                }
+                else
+                {
+                    Error = ErrorCode.INCOMPATIBLE_DEVICE;
                 }
             }
             return Error;
@@ -829,10 +836,10 @@ namespace DordaNex
 
         private static string ConvertTimeSpanToString(TimeSpan gmtOffset)
         {
-            // "N2" always gives two decimals: 5.5 becomes "5.50", or "5,50" in comma cultures.
-            string result = gmtOffset.TotalHours.ToString("N2");
-            // Some cultures use a comma as the decimal separator
-            return result.Replace(",", "%2C");
+            // "N2" always gives two decimals, with a dot in every culture: 5.5 becomes "5.50", as
+            // ConvertTimeZoneStringToTimeSpan reads it back.
+            string result = gmtOffset.TotalHours.ToString("N2", CultureInfo.InvariantCulture);
+            return result;
         }
 
 
@@ -885,7 +892,9 @@ namespace DordaNex
             StringBuilder urlString = new StringBuilder();
             urlString.Append("http://");
             urlString.Append(Target.IPAddress);
-            urlString.Append("/obnenex-cgi/admin/params.cgi?action=list");
+            urlString.Append("/");
+            urlString.Append(inTarget.OemHttpApiInterface);
+            urlString.Append("/admin/params.cgi?action=list");
 
             StringBuilder tempBuf = new StringBuilder();
             try
