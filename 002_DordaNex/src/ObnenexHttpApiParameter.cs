@@ -226,8 +226,8 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// The four fills run through a ParallelTaskQueue on this same object. Each one overwrites
-        /// data.Error, so the error reported afterwards comes from whichever fill finished last.
+        /// The four fills run through a ParallelTaskQueue on this same object. A fill sets
+        /// data.Error only when it fails, so a failure is reported even if a later fill succeeds.
         /// </summary>
         public void GetExtendedSettings(Device inTarget)
         {
@@ -374,6 +374,11 @@ namespace DordaNex
                 // Any missing key aborts the rest of the parsing, so fields read before the gap
                 // keep their new values.
                 data.Error = ConvertHttpApiExceptionToErrorCode(args.exception, args.StatusCode);
+            }
+            catch (FormatException ex)
+            {
+                // An empty or malformed mask or gateway: the reply cannot be used.
+                data.Error = ConvertHttpApiExceptionToErrorCode(ex, args.StatusCode);
             }
             RaiseRequestCompleted(data);
         }
@@ -525,7 +530,7 @@ namespace DordaNex
             };
             string getUriString = CreateMaintenanceApiGetParams(data.Target.IPAddress, parameters);
 
-            data.Error = SendRequestAndProcessResponse(getUriString, data.Target, response =>
+            KeepFailure(data, SendRequestAndProcessResponse(getUriString, data.Target, response =>
             {
                 // These indexers throw KeyNotFoundException when the unit omits a key. That is
                 // caught in SendRequestAndProcessResponse and turned into the returned error code.
@@ -553,47 +558,59 @@ namespace DordaNex
                         }
                     }
                 }
-            });
+            }));
         }
         
         private void FillAdvancedDstSettingsSupported(HttpApiParameter data)
         {
             string getUriString = CreateMaintenanceApiGetParams(data.Target.IPAddress, PARAM_DATETIME_DST_STATUS);
 
-            data.Error = SendRequestAndProcessResponse(getUriString, data.Target, response =>
+            KeepFailure(data, SendRequestAndProcessResponse(getUriString, data.Target, response =>
             {
                 // Support is detected by whether the unit returns the status key at all, not by
                 // what its value is.
                 data.DstInfo.AdvancedSettingsSupported = response.ContainsKey(PARAM_DATETIME_DST_STATUS);
-            });
+            }));
         }
 
         private void FillSlotNumber(HttpApiParameter data)
         {
             string getUriString = CreateMaintenanceApiGetParams(data.Target.IPAddress, PARAM_SLOTNUMBER);
 
-            data.Error = SendRequestAndProcessResponse(getUriString, data.Target, response =>
+            KeepFailure(data, SendRequestAndProcessResponse(getUriString, data.Target, response =>
             {
                 string slotnumber;
                 if (response.TryGetValue(PARAM_SLOTNUMBER, out slotnumber))
                 {
                     data.SlotNumber = slotnumber;
                 }
-            });
+            }));
         }
         
         private void FillAllUsers(HttpApiParameter data)
         {
             string getUriString = CreateMaintenanceApiGetParams(data.Target.IPAddress, PARAM_ALLUSERS);
 
-            data.Error = SendRequestAndProcessResponse(getUriString, data.Target, response =>
+            KeepFailure(data, SendRequestAndProcessResponse(getUriString, data.Target, response =>
             {
                 string users;
                 if (response.TryGetValue(PARAM_ALLUSERS, out users))
                 {
                     data.AllUsers = users;
                 }
-            });
+            }));
+        }
+
+        /// <summary>
+        /// The fills share data.Error, so a fill that succeeds must not overwrite the failure of
+        /// another.
+        /// </summary>
+        private static void KeepFailure(HttpApiParameter data, ErrorCode error)
+        {
+            if (error != ErrorCode.OK)
+            {
+                data.Error = error;
+            }
         }
 
         /// <summary>
