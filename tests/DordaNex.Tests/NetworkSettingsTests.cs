@@ -161,6 +161,73 @@ namespace DordaNex.Tests
             }
         }
 
+        /// <summary>
+        /// Makes a device and starts a request on it on a thread with the window's context (the
+        /// outcomes are posted to it, as in the program): the request's parameters once it has
+        /// completed, or null after 20 s.
+        /// </summary>
+        static HttpApiParameter Request(string ip, ArcsDeviceType type, Action<HttpApiParameter, Device> start)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            PumpedContext window = new PumpedContext();
+            SynchronizationContext.SetSynchronizationContext(window);
+            try
+            {
+                using (Device device = NewDevice(ip, "SN", "00-00-00-00-00-01", type, AutoDetect.DetectionMethod.UNKNOWN))
+                {
+                    HttpApiParameter http = device.GetHttpApi(), completed = null;
+                    http.RequestCompleted += sender => completed = sender;
+                    start(http, device);
+                    DateTime end = DateTime.UtcNow.AddSeconds(20);
+                    while (completed == null && DateTime.UtcNow < end)
+                    {
+                        window.Pump();
+                    }
+                    return completed;
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>
+        /// A read of the network settings that cannot be used ends with an error: a device of each
+        /// family without a default gateway (it reports an empty one), and no device at the address.
+        /// </summary>
+        [Theory]
+        [InlineData("lantedor@127.0.0.2", "127.0.0.2", ArcsDeviceType.DEVICE_TYPE_OBNENEX, "Network.1.CurrentDefaultGateway", ErrorCode.INCOMPATIBLE_DEVICE)]
+        [InlineData("oem@127.0.0.3", "127.0.0.3", ArcsDeviceType.DEVICE_TYPE_OEM, "root.Network.DefaultRouter", ErrorCode.INCOMPATIBLE_DEVICE)]
+        [InlineData("hik@127.0.0.4", "127.0.0.4", ArcsDeviceType.DEVICE_TYPE_HIKVISION, "DefaultGateway", ErrorCode.INCOMPATIBLE_DEVICE)]
+        [InlineData("hik@127.0.0.4", "127.0.0.9", ArcsDeviceType.DEVICE_TYPE_HIKVISION, null, ErrorCode.NOT_REACHABLE)]
+        public void UnusableReadEndsWithAnError(string spec, string ip, ArcsDeviceType type, string gatewayKey, ErrorCode error)
+        {
+            StandIn standIn = new StandIn(new[] { spec });
+            if (gatewayKey != null)
+            {
+                standIn.Devices[0][gatewayKey] = "";
+            }
+            using (standIn.Start())
+            {
+                HttpApiParameter read = Request(ip, type, (http, device) => http.GetBasicSettings(device));
+
+                Assert.NotNull(read);
+                Assert.Equal(error, read.Error);
+            }
+        }
+
+        [Fact]
+        public void OemNetworkReadKeepsTheValuesRead()
+        {
+            using (new StandIn(new[] { "oem@127.0.0.3" }).Start())
+            {
+                HttpApiParameter read = Request("127.0.0.3", ArcsDeviceType.DEVICE_TYPE_OEM, (http, device) => ((OemHttpApiParameter)http).NetworkGet(device));
+
+                Assert.Equal("00:1A:2B:00:00:03", read.Vars["root.Network.eth0.MACAddress"]);
+            }
+        }
+
         [Fact]
         public void AddressAndMaskChecks()
         {

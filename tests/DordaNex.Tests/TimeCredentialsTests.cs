@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -133,7 +134,8 @@ namespace DordaNex.Tests
 
         /// <summary>
         /// Manual time without DST, to an Obnenex unit without advanced DST (the GMT form and the
-        /// DST flag) and to an OEM unit (date.cgi, GMT with decimal hours), and the replies read.
+        /// DST flag) and to an OEM unit (date.cgi, GMT with decimal hours), and the replies read,
+        /// on a machine whose culture writes decimals with a comma.
         /// </summary>
         [Fact]
         public void ManualTimeRequestsOfTheFamiliesAndTheirReplies()
@@ -145,14 +147,23 @@ namespace DordaNex.Tests
             {
                 List<Device> devices = Lantedor_Oem_Hik().Take(2).ToList();
                 TimeSpan offset = new TimeSpan(-5, -30, 0);
-                foreach (Device device in devices)
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
                 {
-                    HttpApiParameter http = device.GetHttpApi();
-                    bool completed = false;
-                    http.RequestCompleted += sender => completed = sender.Error == ErrorCode.OK;
-                    http.SetDateTime(device, new DateTime(2024, 3, 5, 14, 30, 0), false, offset, new DaylightSavingsTimeInfo());
-                    PumpUntil(() => completed);
-                    device.UpdateDeviceInformation();
+                    foreach (Device device in devices)
+                    {
+                        HttpApiParameter http = device.GetHttpApi();
+                        bool completed = false;
+                        http.RequestCompleted += sender => completed = sender.Error == ErrorCode.OK;
+                        http.SetDateTime(device, new DateTime(2024, 3, 5, 14, 30, 0), false, offset, new DaylightSavingsTimeInfo());
+                        PumpUntil(() => completed);
+                        device.UpdateDeviceInformation();
+                    }
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
                 }
 
                 StandInDevice lantedor = standIn.Devices[0], oem = standIn.Devices[1];
@@ -164,6 +175,32 @@ namespace DordaNex.Tests
                 Assert.Equal("no", oem["root.Time.DST.Enabled"]);
                 PumpUntil(() => devices.All(d => d.TimeZoneGmtOffset == offset && !d.NTPOn && !d.DstInfo.Enabled));
                 Assert.False(devices[0].DstInfo.AdvancedSettingsSupported);
+            }
+        }
+
+        /// <summary>
+        /// The extended read of a unit that lacks its NTP switch reports that failure, though the
+        /// parts read after it succeed.
+        /// </summary>
+        [Fact]
+        public void ExtendedReadReportsAFailedPart()
+        {
+            StandIn standIn = new StandIn(Families.Take(1));
+            string ignored;
+            standIn.Devices[0].Params.TryRemove("Services.TimeManagement-1.TimeServiceEnable", out ignored);
+            using (standIn.Start())
+            {
+                WindowsFormsContext.UseThisThread();
+                m_devices.Add(new Device(IPAddress.Parse("127.0.0.2"), null, Mask, null, null, null, null, "SN", null, null, null,
+                    ArcsDeviceType.SQSM, null, null, AutoDetect.DetectionMethod.UNKNOWN, Local, Mask));
+                ObnenexHttpApiParameter http = new ObnenexHttpApiParameter();
+                HttpApiParameter completed = null;
+                http.RequestCompleted += sender => completed = sender;
+
+                http.GetExtendedSettings(m_devices[0]);
+
+                PumpUntil(() => completed != null);
+                Assert.Equal(ErrorCode.INCOMPATIBLE_DEVICE, completed.Error);
             }
         }
 
