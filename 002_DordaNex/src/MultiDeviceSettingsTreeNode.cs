@@ -268,15 +268,18 @@ namespace DordaNex
                         foreach (MultiDeviceSettingsTreeNode childNode in m_children)
                         {
                             // Children are paired by name, not position; a child missing on the
-                            // device stays unmerged, and the child results do not affect the
-                            // returned value.
+                            // device stays unmerged. A missing or mismatching child makes the
+                            // returned value false.
+                            bool childFound = false;
                             foreach (DeviceSettingsTreeNode deviceChild in node.Children)
                             {
                                 if (deviceChild.NodeName == childNode.NodeName)
                                 {
-                                    childNode.MergeData(deviceChild);
+                                    childFound = true;
+                                    isMatch = childNode.MergeData(deviceChild) && isMatch;
                                 }
                             }
+                            isMatch = isMatch && childFound;
                         }
                     }
                 }
@@ -284,7 +287,7 @@ namespace DordaNex
             // Increment the number of devices that participate in multidevice merge
             m_devicesCount++;
             // False means this device's tree did not fit the merged tree, either here or at a
-            // child during the first merge.
+            // child.
             return isMatch;
         }
 
