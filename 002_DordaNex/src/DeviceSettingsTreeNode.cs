@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -114,7 +115,7 @@ namespace DordaNex
             {
                 AddNode(kBpair.Key, kBpair.Value, this);
             }
-            if (m_children.Count > 0)
+            if ((m_children != null) && (m_children.Count > 0))
             {
                 m_whatAmI = NodeType.Branch;
             }
@@ -137,7 +138,7 @@ namespace DordaNex
                 if (found)
                 {
                     DeviceSettingsTreeNode foundFork = null;
-                    foreach (var child in currentNode.m_children)
+                    foreach (var child in currentNode.m_children ?? Enumerable.Empty<DeviceSettingsTreeNode>())
                     {
                         if (child.NodeName == key)
                         {
@@ -178,10 +179,10 @@ namespace DordaNex
             string[] Keys = LeafKey.Split('.');
             foreach (string key in Keys)
             {
-                if (found && (currentNode.Children != null))
+                if (found)
                 {
                     DeviceSettingsTreeNode foundFork = null;
-                    foreach (var child in currentNode.m_children)
+                    foreach (var child in currentNode.m_children ?? Enumerable.Empty<DeviceSettingsTreeNode>())
                     {
                         if (child.NodeName == key)
                         {
@@ -484,7 +485,7 @@ namespace DordaNex
                         }
                         else
                         {
-                            node.m_capabilities.RMinRange = double.Parse(strArr[1]);
+                            node.m_capabilities.RMinRange = double.Parse(strArr[1], CultureInfo.InvariantCulture);
                         }
                     }
                     else if (param.Contains("RangeMax="))
@@ -496,7 +497,7 @@ namespace DordaNex
                         }
                         else
                         {
-                            node.m_capabilities.RMaxRange = double.Parse(strArr[1]);
+                            node.m_capabilities.RMaxRange = double.Parse(strArr[1], CultureInfo.InvariantCulture);
                         }
                     }
                     else if (param.Contains("Unit="))
