@@ -60,13 +60,14 @@ namespace DordaNex
             foreach (Device device in m_devices)
             {
                 // One subscription per device. FillTreeCompleted removes it when that device
-                // reports without a file error.
+                // reports, and from every device on a file error.
                 device.FillTreeCompleted += FillTreeCompleted;
             }
         }
 
         /// <summary>
-        /// The finalizer still releases the wait cursor if the form is never disposed explicitly.
+        /// The finalizer leaves the wait cursor alone: it is a UI object, released only on the UI
+        /// thread.
         /// </summary>
         ~DeviceSettingsTreeView()
         {
@@ -148,7 +149,7 @@ namespace DordaNex
                     components = null;
                 }
 
-                if (m_waitCursor != null)
+                if (disposing && (m_waitCursor != null))
                 {
                     m_waitCursor.Dispose();
                     m_waitCursor = null;
@@ -190,11 +191,15 @@ namespace DordaNex
             {
                 m_multiLoadSuccess = false;
 
-                // A file error closes the window at once, without counting the response or
-                // unsubscribing. Other errors are recorded and still counted, so the final check
-                // below runs once every device has answered.
+                // A file error closes the window at once, without counting the response, and
+                // unsubscribes from every device. Other errors are recorded and still counted, so
+                // the final check below runs once every device has answered.
                 if (ee.Error == ErrorCode.FILE_ERROR)
                 {
+                    foreach (Device device in m_devices)
+                    {
+                        device.FillTreeCompleted -= FillTreeCompleted;
+                    }
                     Close();
                     return;
                 }
