@@ -581,11 +581,14 @@ namespace DordaNex
         public bool UserExistsOnThisDevice(string userName, out string userRole)
         {
             userRole = "";
-            foreach (KeyValuePair<string, string> user in m_allUsersAsList)
+            lock (m_lockObj)
             {
-                if (user.Key == userName)
+                foreach (KeyValuePair<string, string> user in m_allUsersAsList)
                 {
-                    userRole = user.Value;
+                    if (user.Key == userName)
+                    {
+                        userRole = user.Value;
+                    }
                 }
             }
             return userRole.Length > 0;
