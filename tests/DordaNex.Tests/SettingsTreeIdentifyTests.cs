@@ -247,6 +247,47 @@ namespace DordaNex.Tests
         }
 
         /// <summary>
+        /// A later device whose tree differs below a shared branch (a leaf of another type, or a
+        /// leaf missing) is reported as not matching; a device with the same tree matches.
+        /// </summary>
+        [Fact]
+        public void MergeReportsADeviceWhoseChildDiffers()
+        {
+            Func<string, DeviceSettingsTreeNode> tree = brightnessType =>
+            {
+                DeviceSettingsTreeNode node = new DeviceSettingsTreeNode();
+                Dictionary<string, string> capabilities = new Dictionary<string, string> { { "Video.1.Mode", "Type=Enum Access=R/W Range=\"auto,day\"" } };
+                if (brightnessType != null)
+                {
+                    capabilities.Add("Video.1.Brightness", "Type=" + brightnessType + " Access=R/W");
+                }
+                node.FillTreeCapabilities(capabilities);
+                return node;
+            };
+            MultiDeviceSettingsTreeNode merged = new MultiDeviceSettingsTreeNode();
+
+            Assert.True(merged.MergeData(tree("Integer")));
+            Assert.True(merged.MergeData(tree("Integer")));
+            Assert.False(merged.MergeData(tree("Real")));
+            Assert.False(merged.MergeData(tree(null)));
+        }
+
+        /// <summary>
+        /// Reading a key the tree does not hold gives "": before the tree is filled, and on a path
+        /// that goes on below a leaf.
+        /// </summary>
+        [Fact]
+        public void ReadingAKeyTheTreeDoesNotHoldGivesEmpty()
+        {
+            DeviceSettingsTreeNode tree = new DeviceSettingsTreeNode();
+            Assert.Equal("", tree.GetLeafSetting("Video.1.Brightness"));
+
+            tree.FillTreeCapabilities(new Dictionary<string, string> { { "Video.1.Brightness", "Type=Integer Access=R/W" } });
+            tree.FillTreeSettings(new Dictionary<string, string> { { "Video.1.Brightness", "50" } });
+            Assert.Equal("", tree.GetLeafSetting("Video.1.Brightness.Max"));
+        }
+
+        /// <summary>
         /// The set dialog checks a value against its leaf's type and bounds before sending it.
         /// </summary>
         [Fact]
