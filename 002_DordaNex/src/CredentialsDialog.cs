@@ -129,7 +129,13 @@ namespace DordaNex
                     case Obnenex.SA.ArcsDriver.Common.ArcsDeviceType.SQSM:
                         if (device.HasSupportForChangingCredentialsUsingObnenexMAPI())
                         {
-                            if (device.UserExistsOnThisDevice(UserName, out hash))
+                            // The list below has no quoting, so a password holding one of its
+                            // separators is not sent.
+                            if (Password.IndexOfAny(new char[] { ',', '[', ']' }) >= 0)
+                            {
+                                m_digestMessageBox.AddErrorMessage(device.IPAddress.ToString() + ": " + m_resource.GetString("Invalid syntax"));
+                            }
+                            else if (device.UserExistsOnThisDevice(UserName, out hash))
                             {
                                 ObnenexHttpApiParameter param = new ObnenexHttpApiParameter(null);
                                 param.RequestCompleted += new HttpApiParameter.RequestCompletedDelegate(OnRequestCompleted);
@@ -172,7 +178,9 @@ namespace DordaNex
                     break;
                 }
             }
-            setEnable(true);
+            // The inputs stay disabled until the last reply has come, because the replies read
+            // the user name and password from them.
+            setEnable(m_requestsSent == 0);
             // With no request sent no reply shows the digest, so it is shown here.
             if (m_requestsSent == 0 && m_digestMessageBox.hasErrors)
             {

@@ -107,8 +107,15 @@ namespace DordaNex.Tests
                 devices[1].SettingsUpdated += (s, e) => reads[1]++;
 
                 // Set Credentials...: SQSM over the settings API, BC6x over pwdgrp.cgi, ISAPI not.
-                List<string> messages = UserAt(new CredentialsDialog { SendToDevice = true, Devices = devices.ToArray() },
-                    form => TypeCredentials(form, "Admin", "pw2", "pw2"));
+                // While the replies are pending, the inputs cannot be changed.
+                List<string> messages = UserAt(new CredentialsDialog { SendToDevice = true, Devices = devices.ToArray() }, form =>
+                {
+                    TypeCredentials(form, "Admin", "pw2", "pw2");
+                    if (Control<TextBox>(form, "m_textBoxPassword").Enabled)
+                    {
+                        TypeCredentials(form, "Admin", "pw3", "pw3");
+                    }
+                });
 
                 Assert.Single(messages);
                 Assert.Contains("Changing credentials is not supported on this device (127.0.0.4).", messages[0]);
