@@ -42,8 +42,8 @@ namespace DordaNex
                 ProgressLabel = DordaNex.Properties.Resources.PressStartRestore,
                 BackupLocationLinkLabel = BackupFolder
             };
-            // Run blocks until the dialog closes; View is cleared afterwards, so Start and the
-            // completion handler must only run while it is shown.
+            // Run blocks until the dialog closes; View is cleared afterwards, so Start must only
+            // run while it is shown, and the completion handler ignores later replies.
             using (View)
             {
                 View.ShowDialog();
@@ -115,6 +115,9 @@ namespace DordaNex
                 DigestMessageBox.AddErrorMessage(sender.Target.IPAddress + ": " + sender.Error);
             }
             m_deviceRestoreCount++;
+            // Replies arriving after the dialog has closed find no view and are ignored.
+            if (View == null)
+                return;
             View.Title = string.Format(DordaNex.Properties.Resources.RestoreDeviceProgress, m_deviceRestoreCount, m_deviceRestoreTotal);
             // Closes only when every post has replied and the posting loop has finished.
             if (m_deviceRestoreCount == m_deviceRestoreTotal && m_allPosted)
