@@ -22,8 +22,8 @@ namespace DordaNex
         public DigestMessageBox(string message)
         {
             m_message = message;
-            // Defaults to Warning, so the caption reads "Warning" unless the icon is changed
-            // before showing.
+            // Defaults to Warning, so the caption reads "Warning" when errors were collected,
+            // unless the icon is changed before showing.
             m_failBoxIcon = MessageBoxIcon.Warning;
         }
 
@@ -50,20 +50,19 @@ namespace DordaNex
             StringBuilder sb = new StringBuilder();
 
             string caption = LOCRM.GetString("Success");
-            // Only Warning and Error change the caption; any other icon keeps the "Success"
-            // caption but is still shown as the dialog icon.
-            MessageBoxIcon icon = MessageBoxIcon.Asterisk;
+            // The default Warning icon is shown only when errors were collected; a batch without
+            // errors gets the information icon. Only Warning and Error change the caption; any
+            // other icon keeps the "Success" caption but is still shown as the dialog icon.
+            MessageBoxIcon icon = hasErrors || m_failBoxIcon != MessageBoxIcon.Warning ? m_failBoxIcon : MessageBoxIcon.Asterisk;
             
-            if (m_failBoxIcon == MessageBoxIcon.Warning)
+            if (icon == MessageBoxIcon.Warning)
             {
                 caption = LOCRM.GetString("Warning");
             }
-            else if (m_failBoxIcon == MessageBoxIcon.Error)
+            else if (icon == MessageBoxIcon.Error)
             {
                 caption = LOCRM.GetString("Error");
             }
-
-            icon = m_failBoxIcon;
 
             sb.Append(m_message);
 

@@ -95,8 +95,9 @@ namespace DordaNex
                 foreach (WebClientBase client in m_clientList)
                 {
                     // Uploads still running are cancelled before the form goes away so their
-                    // callbacks do not keep updating the form.
+                    // callbacks do not keep updating the form; neither do rebooting devices.
                     client.CancelAsync();
+                    client.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
                 }
 
                 // Enable device refresh.
@@ -200,16 +201,13 @@ namespace DordaNex
                     // client of this run in the list.
                     m_clientList.Add(client);
 
-                    // The using block ends right after the asynchronous start, so the client is
-                    // disposed while its upload is still running.
-                    using(client)
-                    {
-                        // Handlers are attached before StartFileUploadAsync so an early completion
-                        // or progress event is not missed.
-                        client.FileUploadAsyncCompleted += OnFileUploadAsyncCompleted;
-                        client.UploadProgressChanged += OnUploadProgressChanged;
-                        client.StartFileUploadAsync();
-                    }
+                    // The client is disposed when its upload has completed, not here, because
+                    // the upload is still running when StartFileUploadAsync returns.
+                    // Handlers are attached before StartFileUploadAsync so an early completion
+                    // or progress event is not missed.
+                    client.FileUploadAsyncCompleted += OnFileUploadAsyncCompleted;
+                    client.UploadProgressChanged += OnUploadProgressChanged;
+                    client.StartFileUploadAsync();
                 }
                 // With no client started no upload completes, so the run ends here.
                 if (m_clientList.Count == 0)
@@ -219,9 +217,12 @@ namespace DordaNex
             }
             catch (WebException ex)
             {
-                // The message is built but not shown or logged, so a WebException here leaves the
-                // button disabled with no feedback.
-                string errorMessage = String.Format("FirmwareUpgradeForm::Upload(): A webexception occured during upload: {0}", ex.Message);
+                // The error is shown, and the button and the progress bar are reset for another
+                // try.
+                string errorMessage = String.Format(Properties.Resources.ErrorOccuredMessage, ex.Message);
+                MessageBox.Show(errorMessage, m_resource.GetString("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                m_uploadButton.Enabled = true;
+                m_progressBar.Style = ProgressBarStyle.Blocks;
             }
         }
 
@@ -326,6 +327,7 @@ namespace DordaNex
                     }
                     // Enable Refresh
                     client.Device.EnableDeviceRefresh();
+                    client.Dispose();
                 }
 
                 // Check to see if everything has been uploaded.
@@ -345,7 +347,9 @@ namespace DordaNex
                     if ((ErrorCode.OK == ftpClient.ErrorCode) && ftpClient.Rebooting)
                     {
                         rebootsInProgress = true;
-                        // subscribe to receive notifications of settings changed
+                        // subscribe to receive notifications of settings changed; a device
+                        // subscribed at an earlier completion is not subscribed twice
+                        ftpClient.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
                         ftpClient.Device.BasicSettingsUpdated += OnBasicSettingsUpdated;
                     }
                 }

@@ -116,7 +116,7 @@ namespace DordaNex.Tests
 
                 List<string> messages = RunBackupRestore(new RestoreSettingsUpc(devices, m_folder));
 
-                Assert.Equal(new[] { Properties.Resources.BackupFilesNotFound }, messages);
+                Assert.Equal(new[] { "Warning: " + Properties.Resources.BackupFilesNotFound }, messages);
                 Assert.Equal("Lantedor 127.0.0.2", standIn.Devices[0]["General.UnitName"]);
             }
         }
@@ -135,13 +135,113 @@ namespace DordaNex.Tests
                 {
                     List<string> messages = UpgradeAt(form, file, device);
 
-                    Assert.Equal(new[] { "Firmware upgrade completed!" }, messages);
+                    // No error: the digest reads as a success.
+                    Assert.Equal(new[] { "Success: Firmware upgrade completed!" }, messages);
                     Assert.Equal("5.7.0", standIn.Devices[0]["General.FirmwareVersion"]);
                     // The progress of the upload reached the form (Mono gives some events no total).
-                    WebClientBase client = ((List<WebClientBase>)typeof(FirmwareUpgradeForm)
-                        .GetField("m_clientList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Single();
+                    WebClientBase client = Clients(form).Single();
                     Assert.True(client.BytesSent > 300000);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Two devices: the one that finished uploading first comes back from its reboot last; the
+        /// digest is shown once.
+        /// </summary>
+        [Fact]
+        public void FirmwareUpgradeOfTwoDevicesShowsTheDigestOnce()
+        {
+            using (new StandIn(new[] { "lantedor@127.0.0.2", "lantedor@127.0.0.5" }).Start())
+            {
+                List<Device> devices = new List<Device> { NewDevice("127.0.0.2", ArcsDeviceType.HX_Series), NewDevice("127.0.0.5", ArcsDeviceType.HX_Series) };
+                string file = Path.Combine(Directory.CreateDirectory(m_folder).FullName, "SC56_5.7.0.bin");
+                File.WriteAllBytes(file, new byte[300000]);
+                PumpFor(1000);
+
+                using (FirmwareUpgradeForm form = new FirmwareUpgradeForm(devices))
+                {
+                    List<WebClientBase> clients = null;
+                    List<WebClientBase> uploaded = new List<WebClientBase>();
+                    int step = 0;
+                    List<string> messages = UserAt(() => form.ShowDialog(), (shown, shownMessages) =>
+                    {
+                        if (step == 0)
+                        {
+                            shown.Controls["m_firmwareFileTextBox"].Text = file;
+                            Press(shown, "m_uploadButton");
+                            clients = Clients(form).ToList();
+                            clients.ForEach(c => c.FileUploadAsyncCompleted += (s, e) => uploaded.Add(c));
+                            step = 1;
+                        }
+                        else if (step == 1 && uploaded.Count == 2)
+                        {
+                            uploaded[1].Device.UpdateDeviceInformation();
+                            step = 2;
+                        }
+                        else if (step == 2 && !uploaded[1].Rebooting)
+                        {
+                            uploaded[0].Device.UpdateDeviceInformation();
+                            step = 3;
+                        }
+                        else if (step == 3 && shownMessages.Count > 0)
+                        {
+                            step = 4;
+                            PumpFor(1000);
+                            Press(shown, "m_cancelButton");
+                        }
+                    });
+
+                    Assert.Equal(new[] { "Success: Firmware upgrade completed!" }, messages);
+                }
+            }
+        }
+
+        /// <summary>The dialog closed while the device reboots hears nothing of it afterwards.</summary>
+        [Fact]
+        public void FirmwareUpgradeClosedWhileTheDeviceReboots()
+        {
+            using (new StandIn(new[] { "lantedor@127.0.0.2" }).Start())
+            {
+                Device device = NewDevice("127.0.0.2", ArcsDeviceType.HX_Series);
+                string file = Path.Combine(Directory.CreateDirectory(m_folder).FullName, "SC56_5.7.0.bin");
+                File.WriteAllBytes(file, new byte[1000]);
+
+                using (FirmwareUpgradeForm form = new FirmwareUpgradeForm(new List<Device> { device }))
+                {
+                    bool typed = false;
+                    UserAt(() => form.ShowDialog(), (shown, messages) =>
+                    {
+                        if (!typed)
+                        {
+                            typed = true;
+                            shown.Controls["m_firmwareFileTextBox"].Text = file;
+                            Press(shown, "m_uploadButton");
+                        }
+                        else if (Clients(form).All(c => c.UploadCompleted))
+                        {
+                            Press(shown, "m_cancelButton");
+                        }
+                    });
+                }
+                // The device comes back: no dialog reports it.
+                Assert.Empty(UserAt(() => { device.UpdateDeviceInformation(); PumpFor(2000); }, (shown, messages) => { }));
+            }
+        }
+
+        static List<WebClientBase> Clients(FirmwareUpgradeForm form)
+        {
+            return (List<WebClientBase>)typeof(FirmwareUpgradeForm).GetField("m_clientList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>Runs this thread's message loop for the time given.</summary>
+        static void PumpFor(int milliseconds)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
             }
         }
 
@@ -182,7 +282,7 @@ namespace DordaNex.Tests
                 string missing = Path.Combine(m_folder, "SC56_9.9.9.bin");
                 using (FirmwareUpgradeForm form = new FirmwareUpgradeForm(new List<Device> { lantedor }))
                 {
-                    Assert.Equal(new[] { string.Format("The file {0} cannot be found!", missing) }, UpgradeAt(form, missing, lantedor));
+                    Assert.Equal(new[] { string.Format("Warning: The file {0} cannot be found!", missing) }, UpgradeAt(form, missing, lantedor));
                 }
                 Assert.Equal("5.6.1", standIn.Devices[0]["General.FirmwareVersion"]);
 
@@ -231,8 +331,8 @@ namespace DordaNex.Tests
 
         /// <summary>
         /// Runs show (which shows a modal dialog) while a user acts on the dialog every 100 ms (given
-        /// the messages so far) and answers each message box; returns the texts of the message
-        /// boxes. After 60 s every dialog is closed. The acts are posted, so that a message box
+        /// the messages so far) and answers each message box; returns the captions and texts of the
+        /// message boxes ("caption: text"). After 60 s every dialog is closed. The acts are posted, so that a message box
         /// they open runs outside the timer's tick.
         /// </summary>
         static List<string> UserAt(Action show, Action<Form, List<string>> act)
@@ -248,7 +348,7 @@ namespace DordaNex.Tests
                         FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                         if (text != null)
                         {
-                            messages.Add((string)text.GetValue(form));
+                            messages.Add(form.Text + ": " + (string)text.GetValue(form));
                             form.Close();
                         }
                         else if (DateTime.UtcNow > end)
