@@ -662,12 +662,15 @@ namespace DordaNex
                     // place.
                     Applied = correctSyntax;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     if (m_waitCursor != null)
                     {
                         m_waitCursor.Dispose();
                     }
+
+                    string message = string.Format(DordaNex.Properties.Resources.ErrorOccuredMessage, ex.Message);
+                    MessageBox.Show(message, m_resourceManager.GetString("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
