@@ -14,18 +14,18 @@ namespace DordaNex.Helpers
 
         public static NetworkInterfaceAndIpAddress FromHumanReadableString(string humanReadableString)
         {
-            // Splits on every colon, so an IPv6 address or a name containing ':' gives more than
-            // two parts and takes the fallback.
-            string[] split = humanReadableString.Split(':');
-            if (split.Length != 2)
+            // Splits at the last ": ", which no address contains, so an IPv6 address or a name
+            // containing ':' stays whole.
+            int separator = humanReadableString.LastIndexOf(": ", System.StringComparison.Ordinal);
+            if (separator < 0)
             {
-                // Any input not of the form "name: address" gets IPAddress.Any; a string with no
-                // colon keeps the whole string as Name.
-                return new NetworkInterfaceAndIpAddress { Name = split[0], Address = IPAddress.Any };
+                // Any input not of the form "name: address" gets IPAddress.Any and keeps the
+                // whole string as Name.
+                return new NetworkInterfaceAndIpAddress { Name = humanReadableString, Address = IPAddress.Any };
             }
             return new NetworkInterfaceAndIpAddress {
-                Name = split[0],
-                Address = IPAddress.Parse(split[1].Trim())
+                Name = humanReadableString.Substring(0, separator),
+                Address = IPAddress.Parse(humanReadableString.Substring(separator + 2).Trim())
             };
         }
     }
