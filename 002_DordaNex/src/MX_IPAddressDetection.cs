@@ -120,6 +120,11 @@ namespace DordaNex
         private static MxIpDetector m_detector;
 
         /// <summary>
+        /// Set while this instance holds a start of the shared detector.
+        /// </summary>
+        private bool m_started;
+
+        /// <summary>
         /// Delegate and event required for registration of event handler. 
         /// Generated whenever a device has been detected.
         /// </summary>
@@ -173,6 +178,7 @@ namespace DordaNex
             m_detector.DeviceDetected += RaiseDeviceDetected;
             m_detector.IpChanged += RaiseIpChanged;
             m_detector.Start(scanInterval);
+            m_started = true;
         }
 
         /// <summary>
@@ -180,7 +186,11 @@ namespace DordaNex
         /// </summary>
         public void StopDetection()
         {
-            // Stops the shared detector for every instance, not just this one.
+            // Releases only a start this instance holds; the shared detector stops with the last
+            // started instance.
+            if (!m_started)
+                return;
+            m_started = false;
             m_detector.Stop();
             m_detector.DeviceDetected -= RaiseDeviceDetected;
             m_detector.IpChanged -= RaiseIpChanged;
@@ -214,11 +224,11 @@ namespace DordaNex
         /// </summary>
         protected void RaiseDeviceDetected(object obj, Obnenex.SA.ArcsDriver.Common.DeviceDetectedEventArgs args)
         {
-            // The event is read twice here; a handler removed between the check and the call
-            // leaves it null.
-            if (DeviceDetected != null)
+            // The event is read once, so a handler removed on another thread cannot leave it null.
+            var handler = DeviceDetected;
+            if (handler != null)
             {
-                DeviceDetected(this, args);
+                handler(this, args);
             }
         }
 
@@ -227,9 +237,10 @@ namespace DordaNex
         /// </summary>
         protected void RaiseIpChanged(object obj, EventIpChangedArgs args)
         {
-            if (IpChanged != null)
+            var handler = IpChanged;
+            if (handler != null)
             {
-                IpChanged(this, args);
+                handler(this, args);
             }
         }
     }
