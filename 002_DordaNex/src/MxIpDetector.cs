@@ -93,8 +93,8 @@ namespace DordaNex
 
         private void Initialize()
         {
-            // Subscribing again on each Start is balanced by the unsubscribe in TearDown, so
-            // restarts do not double the handler.
+            // Subscribing again on each Start is balanced by the unsubscribes in TearDown, so
+            // restarts do not double the handlers.
             m_timerRequestId.Elapsed += TimerElapsedHandler;
             m_timerRequestId.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds; // wait 1 second for the first request, this gives the UI chance to setup the events
             // The timer is one-shot; TimerElapsedHandler restarts it, so polling continues without
@@ -113,6 +113,7 @@ namespace DordaNex
             m_timerRequestId.Stop();
             IsStarted = false;
             m_mxIpTranceiver.StopReceiving();
+            m_mxIpTranceiver.OnMessageReceived -= MessageReceivedHandler;
         }
 
         /// <summary>
@@ -319,8 +320,8 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// Not atomic; the timer thread and unicast calls may both get here. After uint.MaxValue -
-        /// 1 it returns 0 without storing it, so every later call also returns 0.
+        /// Called under m_locker, as the timer thread and unicast calls may both get here. After
+        /// uint.MaxValue - 1 it returns 0 without storing it, so every later call also returns 0.
         /// </summary>
         private static uint GetNewRequestId()
         {
@@ -355,8 +356,11 @@ namespace DordaNex
 
         private MxIpPdu CreateRequestPdu(ushort moduleAddress = 0)
         {
-            var pdu = new MxIpPdu { Version = 1, PduType = MxIpPdu.PDUTYPE.REQUEST, MID = 0xffff, RequestId = GetNewRequestId(), NS = m_senderSequenceNumber++, ModuleAddress = moduleAddress };
-            return pdu;
+            lock (m_locker)
+            {
+                var pdu = new MxIpPdu { Version = 1, PduType = MxIpPdu.PDUTYPE.REQUEST, MID = 0xffff, RequestId = GetNewRequestId(), NS = m_senderSequenceNumber++, ModuleAddress = moduleAddress };
+                return pdu;
+            }
         }
 
         #endregion Implementation
