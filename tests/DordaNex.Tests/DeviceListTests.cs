@@ -64,6 +64,53 @@ namespace DordaNex.Tests
         }
 
         /// <summary>
+        /// MXIP detection of one instance goes on when another instance, never started (MXIP off
+        /// in the settings), is stopped; after a stop and a start it reports each reply once.
+        /// </summary>
+        [Fact]
+        public void MxIpDetectionReportsEachReplyOnceToTheInstanceStillDetecting()
+        {
+            using (new StandIn(new[] { "mxip@127.0.0.5" }).Start())
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+                MxIpDetection idle = new MxIpDetection();
+                MxIpDetection scanning = new MxIpDetection();
+                int reports = 0;
+                scanning.DeviceDetected += (sender, e) => Interlocked.Increment(ref reports);
+                idle.Initialize(Local);
+                scanning.Initialize(Local);
+                scanning.StartDetection(TimeSpan.FromMinutes(1));
+                idle.StopDetection();
+                idle.Teardown();
+                // The first poll goes out after a second; the stand-in answers one of its requests.
+                Thread.Sleep(3000);
+                Assert.Equal(1, Interlocked.Exchange(ref reports, 0));
+
+                scanning.StopDetection();
+                scanning.StartDetection(TimeSpan.FromMinutes(1));
+                Thread.Sleep(3000);
+                scanning.StopDetection();
+                scanning.Teardown();
+                Assert.Equal(1, reports);
+            }
+        }
+
+        /// <summary>
+        /// The interface box's text gives back the interface's name and address, an IPv6 address
+        /// or a name with a colon included.
+        /// </summary>
+        [Fact]
+        public void InterfaceTextGivesBackNameAndAddress()
+        {
+            foreach (string[] entry in new[] { new[] { "lo", "127.0.0.1" }, new[] { "eth0", "fe80::1" }, new[] { "eth0:1", "10.0.0.1" } })
+            {
+                NetworkInterfaceAndIpAddress parsed = NetworkInterfaceAndIpAddress.FromHumanReadableString(
+                    NetworkInterfaceAndIpAddress.ToHumanReadableString(entry[0], IPAddress.Parse(entry[1])));
+                Assert.Equal(entry, new[] { parsed.Name, parsed.Address.ToString() });
+            }
+        }
+
+        /// <summary>
         /// The window makes a changed device's row again: the new row keeps the selection and
         /// the focus, so the Device menu still acts on it.
         /// </summary>
