@@ -83,8 +83,9 @@ namespace DordaNex
                 // SetWaiting(false).
                 SetWaiting(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.Forms.MessageBox.Show(ex.Message, resource.GetString("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -137,13 +138,13 @@ namespace DordaNex
 
         private void OnFormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
-            CloseThisForm();
+            // Every close path ends here, including the Close after success, so m_upc is disposed
+            // whenever the form closes.
+            m_upc.Dispose();
         }
 
         private void CloseThisForm()
         {
-            // Every close path ends here through FormClosed, including the Close after success, so
-            // m_upc is disposed whenever the form closes.
             m_upc.Dispose();
             Close();
         }
@@ -165,7 +166,7 @@ namespace DordaNex
         {
             // Setting is true when you are waiting
 
-            SetEnableFields(!Setting);
+            SetEnableFields(!Setting && m_radioStaticIP.Checked);
             // The radios and buttons are locked as well, so no second request or cancel can start
             // while one is pending.
             m_radioStaticIP.Enabled = !Setting;
