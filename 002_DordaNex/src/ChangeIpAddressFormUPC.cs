@@ -127,7 +127,10 @@ namespace DordaNex
                 if (m_mxipDetect != null)
                 {
                     // REQ 7125024. Dispose responsibility taken overfrom GUI class DeviceManagerForm which is cleared-up via Dispose(bool).
-                    m_mxipDetect.StopDetection();
+                    // Still waiting for the device's reply: the wait ends here as on its timeout.
+                    m_responseTimeoutTimer.Stop();
+                    m_responseTimeoutTimer.Tick -= WaitForMxIpResponse_Tick;
+                    StopMxIpDetection();
                 }
             }
 
