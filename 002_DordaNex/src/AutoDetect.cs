@@ -321,8 +321,9 @@ namespace DordaNex
                     FireDeviceDetectedEvent(e.DetectedDevice, DetectionMethod.MXIP);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error("OnDeviceDetectedByMxIpDetector (): An exception occured: {0}", ex.Message);
             }            
         }
 

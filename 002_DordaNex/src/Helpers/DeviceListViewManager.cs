@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Resources;
 using System.Reflection;
 using System.Windows.Forms;
+using Obnenex.OM.Logging;
 
 namespace DordaNex.Helpers
 {
@@ -49,9 +50,9 @@ namespace DordaNex.Helpers
             }
             catch (Exception e)
             {
-                // The formatted message is built and discarded, so any exception while creating or
-                // adding the item is swallowed and the device is simply not listed.
-                string.Format("AddDeviceToListView (): An exception occured: {0}", e.Message);
+                // Any exception while creating or adding the item is logged and the device is not
+                // listed.
+                Log.Error("AddDeviceToListView (): An exception occured: {0}", e.Message);
             }
         }
 
