@@ -113,8 +113,8 @@ namespace DordaNex
             m_progressBar.SetActionText(Resources.ImportingDevices);
             m_progressBar.Show();
 
-            // If every address is already listed, the list is empty here, yet the scan still runs
-            // and only ends when the timer expires.
+            // If every address is already listed, the list is empty here and the import ends
+            // right after the start below.
             m_remainingDevices = m_remainingDevices.Where(i => !m_deviceList.Exists(i)).ToList();
 
             UpdateProgressBar();
@@ -126,6 +126,10 @@ namespace DordaNex
             // StartDetection finds m_isDetecting still false and HandleImportFinished returns
             // without doing anything.
             m_isDetecting = true;
+            if (m_remainingDevices.Count == 0)
+            {
+                HandleImportFinished();
+            }
         }
 
         private void ClearDeviceList()
