@@ -116,6 +116,7 @@ namespace DordaNex
             // If every address is already listed, the list is empty here and the import ends
             // right after the start below.
             m_remainingDevices = m_remainingDevices.Where(i => !m_deviceList.Exists(i)).ToList();
+            bool nothingToDetect = m_remainingDevices.Count == 0;
 
             UpdateProgressBar();
 
@@ -126,7 +127,7 @@ namespace DordaNex
             // StartDetection finds m_isDetecting still false and HandleImportFinished returns
             // without doing anything.
             m_isDetecting = true;
-            if (m_remainingDevices.Count == 0)
+            if (nothingToDetect)
             {
                 HandleImportFinished();
             }
