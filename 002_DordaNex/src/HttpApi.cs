@@ -66,6 +66,14 @@ namespace DordaNex
             onGetPostHTTPVarsCompletedDelegate = new SendOrPostCallback(GetHTTPVarsCompletedCallback);
         }
 
+        /// <summary>
+        /// The certificate check is registered once for the process, not again by each request.
+        /// </summary>
+        static HttpApi()
+        {
+            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
+        }
+
         public static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors policyErrors)
         {
             return policyErrors == SslPolicyErrors.None;
@@ -97,7 +105,6 @@ namespace DordaNex
             request.Timeout = HTTP_TIMEOUT;
             request.Credentials = CredentialCacheProvider.CreateCredentialCache(uri, username, password);
             request.Method = "GET";
-            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
             try
             {
                 webResponse = request.GetResponse();
@@ -218,7 +225,6 @@ namespace DordaNex
             request.AllowAutoRedirect = true;
             request.Credentials = CredentialCacheProvider.CreateCredentialCache(uriX, username, password);
             request.Method = "GET";
-            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
             WebResponse response = request.GetResponse();
 
             string unformatedBeginPattern = String.Format(UNFORMATTED_BEGIN_PATTERN, delimiter);
@@ -267,7 +273,6 @@ namespace DordaNex
             request.AllowAutoRedirect = true;
             request.Credentials = CredentialCacheProvider.CreateCredentialCache(uri, username, password);
             request.Method = "POST";
-            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
             try
             {
                 ASCIIEncoding encoding = new ASCIIEncoding();
@@ -344,7 +349,6 @@ namespace DordaNex
 
             request.ContentType = "multipart/form-data; boundary=" + boundary;
             request.Method = "POST";
-            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
             try
             {
                 using (FileStream fileStream = new FileStream(FileToPost, FileMode.Open, FileAccess.Read))

@@ -327,5 +327,25 @@ namespace DordaNex.Tests
                 }, messages);
             }
         }
+
+        /// <summary>
+        /// The settings reads go through HttpApi: however many requests it makes, one certificate
+        /// check stays registered.
+        /// </summary>
+        [Fact]
+        public void RequestsLeaveOneCertificateCheck()
+        {
+            using (new StandIn(new[] { "lantedor@127.0.0.2" }).Start())
+            {
+                HttpStatusCode code = 0;
+                for (int i = 0; i < 2; i++)
+                {
+                    new HttpApi().ExecuteHTTPGetRequest(new Uri("http://127.0.0.2/api/param.cgi?req=General.UnitName"), "Admin", "1234", ref code);
+                }
+                Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList(),
+                    check => check.Method.Name == "ValidateRemoteCertificate");
+            }
+        }
+
     }
 }
