@@ -232,12 +232,12 @@ namespace DordaNex
             string unformatedEndPattern = String.Format(UNFORMATTED_END_PATTERN, delimiter);
             Regex endRegex = new Regex(unformatedEndPattern, RegexOptions.IgnoreCase);
             StreamReader sreader = new StreamReader(response.GetResponseStream());
-            while (!DoesLineMatch(line, beginRegex))
+            while (line != null && !DoesLineMatch(line, beginRegex))
             {
                 line = sreader.ReadLine();
             }
             foundXmlContent.Append(line);
-            while (!DoesLineMatch(line, endRegex))
+            while (line != null && !DoesLineMatch(line, endRegex))
             {
                 line = sreader.ReadLine();
                 foundXmlContent.Append(line);

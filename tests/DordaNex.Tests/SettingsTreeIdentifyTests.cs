@@ -347,5 +347,17 @@ namespace DordaNex.Tests
             }
         }
 
+        /// <summary>A page part is the element of the given tag; a page without the tag gives nothing.</summary>
+        [Fact]
+        public void PagePartIsTheTaggedElementOrNothing()
+        {
+            using (new StandIn(new[] { "hik@127.0.0.4" }).Start())
+            {
+                HttpApi api = new HttpApi();
+                string uri = "http://127.0.0.4/ISAPI/System/deviceInfo";
+                Assert.Contains("<model>HK-300</model>", api.GetHTTPPageXMLPart(uri, "Admin", "1234", "model"));
+                Assert.Equal("", api.GetHTTPPageXMLPart(uri, "Admin", "1234", "serialNumber"));
+            }
+        }
     }
 }
