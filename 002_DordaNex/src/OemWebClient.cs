@@ -27,6 +27,7 @@ namespace DordaNex
                 m_message = ex.Message;
                 m_errorCode = ErrorCode.NOT_REACHABLE;
                 UploadFileCompleted -= new UploadFileCompletedEventHandler(OnUploadFileCompleted);
+                RaiseFileUploadAsyncCompleted();
             }
         }
         private void OnUploadCompleted(HttpApiParameter sender)

@@ -271,6 +271,30 @@ namespace DordaNex.Tests
             }
         }
 
+        /// <summary>An OEM upgrade whose first step cannot start (a device without the OEM interface) completes at once with the failure.</summary>
+        [Fact]
+        public void OemFirmwareUpgradeThatCannotStartCompletes()
+        {
+            Device device = NewDevice("127.0.0.4", ArcsDeviceType.DEVICE_TYPE_HIKVISION);
+            bool answered = false;
+            device.BasicSettingsUpdated += (s, e) => answered = true;
+            OemWebClient client = new OemWebClient(device, "uImage");
+            bool completed = false;
+            client.FileUploadAsyncCompleted += (s, e) => completed = true;
+
+            client.StartFileUploadAsync();
+
+            Assert.True(completed);
+            Assert.Equal(ErrorCode.NOT_REACHABLE, client.ErrorCode);
+            // The device's own first request (unanswered here) ends before the test does.
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            while (!answered && DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
         /// <summary>A missing file is refused before anything is sent; a type without upload client is not supported.</summary>
         [Fact]
         public void FirmwareUpgradeRefusesAMissingFileAndAnUnsupportedDevice()
