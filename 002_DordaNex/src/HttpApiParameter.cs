@@ -85,11 +85,12 @@ namespace DordaNex
 
         protected virtual void RaiseRequestCompleted(HttpApiParameter task)
         {
-            // Handlers may be removed from another thread; with no local copy of the field, the
-            // field could become null between the check and the call.
-            if (m_requestCompleted != null)
+            // Handlers may be removed from another thread, so the field is copied once and the
+            // copy is checked and called.
+            RequestCompletedDelegate handler = m_requestCompleted;
+            if (handler != null)
             {
-                m_requestCompleted(task);
+                handler(task);
             }
         }
 
