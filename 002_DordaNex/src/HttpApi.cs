@@ -279,9 +279,11 @@ namespace DordaNex
                 byte[] postdata = encoding.GetBytes(PostContent);
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postdata.Length;
-                Stream newStream = request.GetRequestStream();
-                newStream.Write(postdata, 0, postdata.Length);
-                newStream.Close();
+                using (Stream newStream = request.GetRequestStream())
+                {
+                    newStream.Write(postdata, 0, postdata.Length);
+                    newStream.Close();
+                }
 
                 webResponse = request.GetResponse();
                 using (reader = new StreamReader(webResponse.GetResponseStream()))
@@ -429,7 +431,7 @@ namespace DordaNex
         public byte[] BuildFirstPartFile(string boundary)
         {
             string formItem = string.Format("--{0}\r\n", boundary) + "Content-Disposition: form-data; name=\"filename\"; filename=\"uImage_userland\"\r\n" +
-                " Content-Type: application/octet-stream\r\n\r\n";
+                "Content-Type: application/octet-stream\r\n\r\n";
             return System.Text.Encoding.UTF8.GetBytes(formItem);
         }
 
@@ -509,7 +511,11 @@ namespace DordaNex
         /// <param name="taskID">Object uniquely identifing this task</param>
         public void CancelAsync(object taskID)
         {
-            AsyncOperation asyncOp = m_userStateToLifetime[taskID] as AsyncOperation;
+            AsyncOperation asyncOp;
+            lock (m_userStateToLifetime.SyncRoot)
+            {
+                asyncOp = m_userStateToLifetime[taskID] as AsyncOperation;
+            }
             if (asyncOp != null)
             {
                 lock (m_userStateToLifetime.SyncRoot)
