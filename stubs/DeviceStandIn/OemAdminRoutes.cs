@@ -177,7 +177,7 @@ namespace DeviceStandIn
 
     /// <summary>
     /// The parts of a multipart/form-data body. A header line that starts with a space or a tab
-    /// continues the one before it (the OEM upload folds its Content-Type into Content-Disposition).
+    /// continues the one before it.
     /// </summary>
     public static class MultipartForm
     {
