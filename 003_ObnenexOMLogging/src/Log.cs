@@ -163,10 +163,12 @@ namespace Obnenex.OM.Logging
 
         /// <summary>
         /// Logger.Reset releases the rolling listener's handle on the file so the delete can
-        /// succeed. If no instance exists yet, GetLogFullFileName creates one first.
+        /// succeed. If no instance exists yet, one is created first, so its header is written
+        /// before the reset.
         /// </summary>
         public static void ClearLog()
         {
+            CheckInstance();
             // make sure the log file is not locked by ENTLIB
             Logger.Reset();
 

@@ -20,23 +20,7 @@ namespace Libraries.Tests
         {
             // The folder comes from HKLM\Software\Obnenex\LoggingPath, read by Initialize.
             string folder = Path.Combine(Path.GetTempPath(), "LogTests." + Guid.NewGuid().ToString("N"));
-            using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Obnenex"))
-            {
-                object previous = key.GetValue("LoggingPath");
-                key.SetValue("LoggingPath", folder);
-                // Mono reads "Software\Obnenex\" (Log's spelling) through a handle of its own that
-                // sees only what is on disk.
-                key.Flush();
-                try
-                {
-                    Log.Initialize("LibrariesTests");
-                }
-                finally
-                {
-                    if (previous == null) key.DeleteValue("LoggingPath");
-                    else key.SetValue("LoggingPath", previous);
-                }
-            }
+            InLoggingPath(folder, () => Log.Initialize("LibrariesTests"));
             string file = Log.GetLogFullFileName();
             Assert.Equal(Path.Combine(folder, "LibrariesTests.log"), file);
 
@@ -59,6 +43,21 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void ClearLogAsTheFirstCallLeavesALogThatWrites()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "LogTests." + Guid.NewGuid().ToString("N"));
+            NoLog.Forget();
+            InLoggingPath(folder, Log.ClearLog);
+            string file = Log.GetLogFullFileName();
+            Assert.False(File.Exists(file));
+
+            Log.Error("after clear");
+            Assert.True(File.Exists(file));
+            Log.ClearLog();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void TestModeRoutesEntriesToItsLogger()
         {
             var logger = new RecordingLogger();
@@ -67,6 +66,39 @@ namespace Libraries.Tests
             Log.Warning("warning {0}", 3);
 
             Assert.Equal("Information Warning warning {0} 3", Assert.Single(logger.Entries));
+        }
+
+        /// <summary>
+        /// Runs start (which creates the Log) with HKLM\Software\Obnenex\LoggingPath set to folder.
+        /// </summary>
+        private static void InLoggingPath(string folder, Action start)
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Obnenex"))
+            {
+                object previous = key.GetValue("LoggingPath");
+                key.SetValue("LoggingPath", folder);
+                // Mono reads "Software\Obnenex\" (Log's spelling) through a handle of its own that
+                // sees only what is on disk.
+                key.Flush();
+                try
+                {
+                    start();
+                }
+                finally
+                {
+                    if (previous == null) key.DeleteValue("LoggingPath");
+                    else key.SetValue("LoggingPath", previous);
+                }
+            }
+        }
+
+        /// <summary>Drops the process-wide instance, as at the start of a program.</summary>
+        private class NoLog : Log
+        {
+            public static void Forget()
+            {
+                s_instance = null;
+            }
         }
 
         private class RecordingLogger : TestableLog.ILogger
