@@ -74,6 +74,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             // first.
             ThrowIfNotInitialized();
             m_isInitialised = false;
+            m_autoDetect.StopDetecting();
             m_event.Teardown();
         }
 

@@ -59,7 +59,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             {
                 m_eventListenerManager.SubscribeEvent(eventProducer, type);
             }
-            if (m_producerType.ContainsKey(eventProducer.ID))
+            if (m_producerTypeRefCounter.ContainsKey(eventProducer.ID))
             {
                 m_producerTypeRefCounter[eventProducer.ID] = m_producerTypeRefCounter[eventProducer.ID] + 1;
                 return;

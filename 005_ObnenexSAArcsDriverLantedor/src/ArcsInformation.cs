@@ -267,8 +267,8 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 
                 if (!String.IsNullOrEmpty(overwritePath))
                 {
-                    connectionParams.ConnectionUri = string.Format("rtsp://{0}:{1}/{2}",
-                                                                   overwriteIPAddress,
+                    connectionParams.ConnectionUri = string.Format(String.IsNullOrEmpty(overwritePort) ? "rtsp://{0}/{2}" : "rtsp://{0}:{1}/{2}",
+                                                                   String.IsNullOrEmpty(overwriteIPAddress) ? device.IPAddress.ToString() : overwriteIPAddress,
                                                                    overwritePort,
                                                                    overwritePath);
                 }
@@ -310,8 +310,8 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 
                 if (!String.IsNullOrEmpty(overwritePath))
                 {
-                    connectionParams.ConnectionUri = string.Format("rtsp://{0}:{1}/{2}",
-                                                                   overwriteIPAddress,
+                    connectionParams.ConnectionUri = string.Format(String.IsNullOrEmpty(overwritePort) ? "rtsp://{0}/{2}" : "rtsp://{0}:{1}/{2}",
+                                                                   String.IsNullOrEmpty(overwriteIPAddress) ? device.IPAddress.ToString() : overwriteIPAddress,
                                                                    overwritePort,
                                                                    overwritePath);
                 }

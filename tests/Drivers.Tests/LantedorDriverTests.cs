@@ -244,5 +244,26 @@ namespace Drivers.Tests
             Assert.Equal(new DateTime(2024, 5, 1, 10, 0, 7, DateTimeKind.Utc), events[0].TimeStamp.ToUniversalTime());
             Assert.All(events, e => Assert.Equal(producer, e.ProducerID));
         }
+
+        /// <summary>A producer of none of Common's three producer classes.</summary>
+        class OtherProducer : IArcsEventProducer
+        {
+            public Guid ID { get; set; }
+            public ArcsDeviceBE Device { get { return null; } }
+        }
+
+        [Fact]
+        public void Receivers_AProducerOfAnotherClassIsCountedAcrossAddsAndRemoves()
+        {
+            ArcsEvent arcsEvent = new ArcsEvent(new ArcsSettings { Log = new ArcsLogging() });
+            arcsEvent.EventListenerManagerSeam = new EventSource();
+            IArcsEventProducer producer = new OtherProducer { ID = Guid.NewGuid() };
+            List<ArcsEventType> events = new List<ArcsEventType> { ArcsEventType.Motion };
+            arcsEvent.AddReceiver(producer, events);
+            arcsEvent.AddReceiver(producer, events);
+            arcsEvent.RemoveReceiver(producer);
+            arcsEvent.RemoveReceiver(producer);
+            Assert.Throws<KeyNotFoundException>(() => arcsEvent.RemoveReceiver(producer));
+        }
     }
 }
