@@ -18,6 +18,12 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         private OnDeviceFind callback;
         private bool initialized = false;
         private bool started = false;
+        /// <summary>
+        /// Numbers the starts of all instances, so the finalizer can tell whether the shared session
+        /// is still the one this instance started.
+        /// </summary>
+        private static int s_lastStart;
+        private int m_start;
 
         public event EventHandler<SadpDeviceDetectedEventArgs> DeviceDetected
         {
@@ -48,12 +54,13 @@ namespace Obnenex.SA.ArcsDriver.Sadp
 
         /// <summary>
         /// The finalizer clears the callback and stops the shared wrapper only if this instance's
-        /// detection is still running, so a detection started later by another instance goes on.
+        /// detection is still running and no other instance started one since, so a detection
+        /// started later by another instance goes on.
         /// </summary>
         ~SadpDetection()
         {
             callback = null;
-            if (started)
+            if (started && m_start == s_lastStart)
             {
                 StopDetecting();
             }
@@ -77,6 +84,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
             SadpWrapper.Start(callback, 0, System.IntPtr.Zero);
             SadpWrapper.Running = true;
             started = true;
+            m_start = ++s_lastStart;
         }
 
         public void StopDetecting()
@@ -95,10 +103,11 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         /// </summary>
         private void onDeviceFind(DeviceInfo device, IntPtr userData)
         {
-            if (null != m_deviceDetected)
+            EventHandler<SadpDeviceDetectedEventArgs> handler = m_deviceDetected;
+            if (null != handler)
             {
                 SadpDeviceDetectedEventArgs eventArgs = new SadpDeviceDetectedEventArgs(device);
-                m_deviceDetected(this, eventArgs);
+                handler(this, eventArgs);
             }
         }
 

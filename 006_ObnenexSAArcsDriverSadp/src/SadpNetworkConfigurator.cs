@@ -7,7 +7,7 @@ namespace Obnenex.SA.ArcsDriver.Sadp
     /// Opens a native session without a callback only when none is running, so settings can be sent
     /// without detection.
     /// </summary>
-    public class SadpNetworkConfigurator
+    public class SadpNetworkConfigurator : IDisposable
     {
         bool _sadpStartedByConfigurator;
 
@@ -29,6 +29,19 @@ namespace Obnenex.SA.ArcsDriver.Sadp
             {
                 SadpWrapper.Stop();
             }
+        }
+
+        /// <summary>
+        /// Stops the session now, on the same terms as the finalizer.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_sadpStartedByConfigurator && !SadpWrapper.Running)
+            {
+                SadpWrapper.Stop();
+            }
+            _sadpStartedByConfigurator = false;
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>

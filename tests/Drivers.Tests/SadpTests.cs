@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DeviceStandIn;
 using Obnenex.SA.ArcsDriver.Sadp;
@@ -44,6 +45,22 @@ namespace Drivers.Tests
                 Assert.Equal(80, found.HttpPort);
                 Assert.Equal(8000u, found.Port);
             }
+        }
+
+        [Fact]
+        public void AFinalizedEarlierDetectionLeavesTheRunningOneOn()
+        {
+            SadpDetection earlier = new SadpDetection();
+            earlier.StartDetecting();
+            SadpDetection detection = new SadpDetection();
+            detection.StartDetecting();
+
+            // What the collector runs once the earlier instance is dropped (called here, as a
+            // collection's timing under Mono's conservative stack scan cannot be relied on).
+            typeof(SadpDetection).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(earlier, null);
+            GC.SuppressFinalize(earlier);
+            Assert.True(SadpWrapper.Running);
+            detection.StopDetecting();
         }
 
         [Fact]
