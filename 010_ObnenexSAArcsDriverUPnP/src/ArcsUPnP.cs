@@ -43,8 +43,8 @@ namespace Obnenex.SA.ArcsDriver.UPnP
         }
 
         /// <summary>
-        /// Detaches the handlers and empties the store. Calling it again with nothing set up does
-        /// nothing, so the finalizer can call it safely.
+        /// Stops discovery, detaches the handlers and empties the store. Calling it again with
+        /// nothing set up does nothing, so the finalizer can call it safely.
         /// </summary>
         public void Teardown()
         {
@@ -52,6 +52,7 @@ namespace Obnenex.SA.ArcsDriver.UPnP
             {
                 if (null != m_discovery)
                 {
+                    m_discovery.Active = false;
                     m_discovery.DeviceAdded -= OnUpnpAddedDevice;
                     m_discovery.DeviceRemoved -= OnUpnpRemovedDevice;
                     m_discovery = null;
@@ -99,10 +100,9 @@ namespace Obnenex.SA.ArcsDriver.UPnP
             lock (m_detected)
             {
                 ArcsDeviceType _type = ArcsDeviceType.Unknown;
-                // A device is accepted when one of the allowed names contains the lowercased
-                // manufacturer name, so the manufacturer must be a substring of an entry, not the
-                // other way round.
-                if (_allowedCams.Any(s => s.Contains(e.Device.ManufacturerName.ToLower())))
+                // A device is accepted when the lowercased manufacturer name contains one of the
+                // allowed names.
+                if (_allowedCams.Any(s => e.Device.ManufacturerName.ToLower().Contains(s)))
                 {
                     // The kind comes from the file name of the description document. A URL that
                     // matches none of the three names stays Unknown but is still stored and

@@ -38,7 +38,10 @@ namespace Drivers.Tests
         [Fact]
         public void D1_DetectsTheCameraOverUPnP()
         {
-            using (new StandIn(new[] { "lantedor@127.0.0.2" }).Start())
+            StandIn standIn = new StandIn(new[] { "lantedor@127.0.0.2" });
+            // A manufacturer name that holds an allowed brand, as devices announce it.
+            standIn.Devices[0]["General.Brand.CompanyName"] = "Obnenex Security";
+            using (standIn.Start())
             {
                 IArcsDriver driver = NewDriver();
                 BlockingCollection<DeviceDetectedEventArgs> detected = new BlockingCollection<DeviceDetectedEventArgs>();
