@@ -253,7 +253,12 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
 
             // A missing entry means the task was removed before this worker ran, so the query is
             // skipped and the completion is reported as cancelled.
-            if (null != m_userStateToLifetime[asyncOp.UserSuppliedState])
+            bool isActive;
+            lock (m_userStateToLifetime.SyncRoot)
+            {
+                isActive = null != m_userStateToLifetime[asyncOp.UserSuppliedState];
+            }
+            if (isActive)
             {
                 try
                 {
@@ -267,7 +272,11 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
 
             // Cancellation is judged by whether the task entry is still present, not by the error
             // code.
-            this.CompleteFillDeviceInformation(device, errorCode, e, (null == m_userStateToLifetime[asyncOp.UserSuppliedState]), asyncOp);
+            lock (m_userStateToLifetime.SyncRoot)
+            {
+                isActive = null != m_userStateToLifetime[asyncOp.UserSuppliedState];
+            }
+            this.CompleteFillDeviceInformation(device, errorCode, e, !isActive, asyncOp);
         }
 
         private void CompleteFillDeviceInformation(ArcsDeviceBE device, ArcsErrorCode errorCode, Exception exception, bool canceled, AsyncOperation asyncOp)
