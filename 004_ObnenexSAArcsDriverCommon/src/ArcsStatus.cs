@@ -59,7 +59,17 @@ namespace Obnenex.SA.ArcsDriver.Common
                     // The ping is registered before SendAsync. The completion handler looks it up
                     // by task ID and waits on this lock until this method leaves it.
                     m_asyncPings.Add(taskID, asyncPing);
-                    asyncPing.SendAsync(device.IPAddress, taskID);
+                    try
+                    {
+                        asyncPing.SendAsync(device.IPAddress, taskID);
+                    }
+                    catch
+                    {
+                        // A request that could not be sent frees its task ID again.
+                        m_asyncPings.Remove(taskID);
+                        asyncPing.Dispose();
+                        throw;
+                    }
                 }
             }
         }
