@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web;
@@ -591,7 +592,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 
             // If parsing fails, framerate is left at 0, so a non-numeric value produces a stream
             // with FrameRate 0.
-            decimal.TryParse(valueFramerate, out framerate);
+            decimal.TryParse(valueFramerate, NumberStyles.Number, CultureInfo.InvariantCulture, out framerate);
 
             string resolution;
             collectedData.TryGetValue(resolutionQuestion, out resolution);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -397,7 +398,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
             decimal frameRate = 0;
             // A missing or non-numeric frame rate rejects the device; both streams share this one
             // value.
-            if (!decimal.TryParse(GetValue(keyValues, "Image.I0.RateControl.MaxFPS"), out frameRate))
+            if (!decimal.TryParse(GetValue(keyValues, "Image.I0.RateControl.MaxFPS"), NumberStyles.Number, CultureInfo.InvariantCulture, out frameRate))
             {
                 throw new ApplicationException(Resources.M_Device_Invalid);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Obnenex.SA.ArcsDriver.Common;
 using Obnenex.SA.ArcsDriver.HTTP;
@@ -423,9 +424,9 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
             string frameRate = RetrieveProperty(ConstValues.KEY_VIDEO_FPS, device);
             if (!String.IsNullOrEmpty(frameRate))
             {
-                // The parse uses the current culture, so the decimal separator depends on the
-                // host's locale settings.
-                decimal.TryParse(frameRate, out FrameRate);
+                // Parsed with the invariant culture, so a point-separated value reads the same
+                // whatever the host's locale.
+                decimal.TryParse(frameRate, NumberStyles.Number, CultureInfo.InvariantCulture, out FrameRate);
             }
             stream.FrameRate = FrameRate;
 

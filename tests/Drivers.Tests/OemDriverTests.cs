@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -142,6 +143,20 @@ namespace Drivers.Tests
                 ArcsMediaStreamBE stream = videos[1];
                 Assert.Equal(ArcsErrorCode.None, driver.Information.UpdateStream(device, ref stream));
                 Assert.Equal("H.264 (1280X720 12fps)", videos[1].Name);
+
+                // A host whose locale writes a comma as decimal separator.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    standIn.Devices[0]["root.Image.I0.RateControl.MaxFPS"] = "12.5";
+                    Assert.Equal(ArcsErrorCode.None, driver.Information.UpdateStream(device, ref stream));
+                    Assert.Equal(12.5m, videos[1].FrameRate);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
             }
         }
 
