@@ -132,6 +132,9 @@ namespace DordaNex
                     m_responseTimeoutTimer.Tick -= WaitForMxIpResponse_Tick;
                     StopMxIpDetection();
                 }
+                // The SADP session the configurator opened is released now, not at some later
+                // garbage collection.
+                sadpNetConf.Dispose();
             }
 
             m_disposed = true;
