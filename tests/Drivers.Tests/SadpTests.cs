@@ -69,9 +69,10 @@ namespace Drivers.Tests
             using (StandIn standIn = new StandIn(new[] { Device }).Start())
             {
                 SadpDevNetParam param = new SadpDevNetParam { IPv4Address = "127.0.0.41", IPv4SubNetMask = "255.255.255.0", IPv4Gateway = "127.0.0.1" };
-                SadpNetworkConfigurator configurator = new SadpNetworkConfigurator();
-
-                Assert.False(configurator.SendNewNetworkSettings(param, Mac, "wrong"));
+                using (SadpNetworkConfigurator configurator = new SadpNetworkConfigurator())
+                {
+                    Assert.False(configurator.SendNewNetworkSettings(param, Mac, "wrong"));
+                }
                 Assert.Equal("127.0.0.40", standIn.Devices.Single()["ipAddress"]);
             }
         }
