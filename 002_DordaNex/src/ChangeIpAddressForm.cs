@@ -145,7 +145,6 @@ namespace DordaNex
 
         private void CloseThisForm()
         {
-            m_upc.Dispose();
             Close();
         }
 

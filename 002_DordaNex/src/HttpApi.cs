@@ -511,14 +511,10 @@ namespace DordaNex
         /// <param name="taskID">Object uniquely identifing this task</param>
         public void CancelAsync(object taskID)
         {
-            AsyncOperation asyncOp;
             lock (m_userStateToLifetime.SyncRoot)
             {
-                asyncOp = m_userStateToLifetime[taskID] as AsyncOperation;
-            }
-            if (asyncOp != null)
-            {
-                lock (m_userStateToLifetime.SyncRoot)
+                AsyncOperation asyncOp = m_userStateToLifetime[taskID] as AsyncOperation;
+                if (asyncOp != null)
                 {
                     m_userStateToLifetime.Remove(taskID);
                 }

@@ -244,6 +244,18 @@ namespace DordaNex
         /// Any status not listed here, including other 2xx and 3xx codes, maps to
         /// INCOMPATIBLE_DEVICE.
         /// </summary>
+        /// <summary>
+        /// For requests that share data.Error: one that succeeds must not overwrite the failure of
+        /// another.
+        /// </summary>
+        protected static void KeepFailure(HttpApiParameter data, ErrorCode error)
+        {
+            if (error != ErrorCode.OK)
+            {
+                data.Error = error;
+            }
+        }
+
         protected static ErrorCode ConvertHttpStatusCodeToErrorCode(HttpStatusCode statusCode)
         {
             ErrorCode result;

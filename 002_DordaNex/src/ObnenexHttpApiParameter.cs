@@ -602,18 +602,6 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// The fills share data.Error, so a fill that succeeds must not overwrite the failure of
-        /// another.
-        /// </summary>
-        private static void KeepFailure(HttpApiParameter data, ErrorCode error)
-        {
-            if (error != ErrorCode.OK)
-            {
-                data.Error = error;
-            }
-        }
-
-        /// <summary>
         /// Synchronous request whose response is handed to handleResponse. Any exception from the
         /// request or the handler becomes the returned ErrorCode, with the last status code seen,
         /// and nothing is thrown further.

@@ -216,12 +216,8 @@ namespace DordaNex
         private async Task GetDeviceInformation(HttpClient client)
         {
             var response = await client.GetAsync("/ISAPI/System/deviceInfo");
-            var error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
             // Runs alongside the other basic GET, so a success must not overwrite its failure.
-            if (error != ErrorCode.OK)
-            {
-                Error = error;
-            }
+            KeepFailure(this, HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode));
             response.EnsureSuccessStatusCode();
             var responseBody = await response.Content.ReadAsStringAsync();
 
@@ -236,12 +232,8 @@ namespace DordaNex
         private async Task GetNetworkInterfaces(HttpClient client)
         {
             var response = await client.GetAsync("/ISAPI/System/Network/interfaces");
-            var error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
             // Runs alongside the other basic GET, so a success must not overwrite its failure.
-            if (error != ErrorCode.OK)
-            {
-                Error = error;
-            }
+            KeepFailure(this, HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode));
             response.EnsureSuccessStatusCode();
             var responseBody = await response.Content.ReadAsStringAsync();
 
