@@ -9,10 +9,10 @@ namespace Obnenex.OM.Utility
         /// Hours and minutes are padded with zero's if requested.
         /// Format: (+|-)hh:mm
         /// </summary>
-        /// <param name="prefix">Pads the hours with a leading zero: "+02:00" rather than "+2:00".</param>
+        /// <param name="hoursLeadingZero">Pads the hours with a leading zero: "+02:00" rather than "+2:00".</param>
         /// <param name="minutesLeadingZero">Pads the minutes with a leading zero.</param>
         /// <param name="alwaysShowPositive">Writes '+' before a positive span too; a negative one always gets '-'.</param>
-        public static string HoursMinutesToString(this TimeSpan timeSpan, bool prefix = true, bool minutesLeadingZero = true, bool alwaysShowPositive = true)
+        public static string HoursMinutesToString(this TimeSpan timeSpan, bool hoursLeadingZero = true, bool minutesLeadingZero = true, bool alwaysShowPositive = true)
         {
             // Zero is shown as positive.
             string sign = alwaysShowPositive ? "+" : string.Empty;
@@ -24,9 +24,9 @@ namespace Obnenex.OM.Utility
                 timeSpan = timeSpan.Negate();
             }
             string format;
-            if (prefix && minutesLeadingZero)
+            if (hoursLeadingZero && minutesLeadingZero)
                 format = @"hh\:mm";
-            else if (prefix)
+            else if (hoursLeadingZero)
                 format = @"hh\:m";
             else if (minutesLeadingZero)
                 format = @"h\:mm";

@@ -72,7 +72,7 @@ namespace DordaNex {
 		public TimeSpan GmtOffset { get; set; }
 
 		public override string ToString() {
-			return string.Format("GMT{0}", TimeSpanConvert.HoursMinutesToString(GmtOffset, prefix: true, alwaysShowPositive: true));
+			return string.Format("GMT{0}", TimeSpanConvert.HoursMinutesToString(GmtOffset, hoursLeadingZero: true, alwaysShowPositive: true));
 		}
 
 		public static IEnumerable<TimeZoneComboBoxItem> CreateItems() {
