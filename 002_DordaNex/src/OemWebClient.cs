@@ -69,7 +69,7 @@ namespace DordaNex
         /// Completion is reported through RaiseFileUploadAsyncCompleted from the HTTP API
         /// callbacks, so this base event does nothing here.
         /// </summary>
-        protected override void OnUploadFileCompleted(object bla, UploadFileCompletedEventArgs blabla)
+        protected override void OnUploadFileCompleted(object sender, UploadFileCompletedEventArgs args)
         {
             return; //NOOP for OemWebClient
         }
@@ -86,7 +86,7 @@ namespace DordaNex
                     (sender.Error != ErrorCode.NOT_IMPLEMENTED) &&
                     (sender.Error != ErrorCode.INCOMPATIBLE_DEVICE))
                 {
-                    m_device.Status_ipError = false; ;
+                    m_device.Status_ipError = false;
 
                     // Device could be in the middle of a software upgrade
                     if (sender.Error != ErrorCode.SERVICE_UNAVAILABLE)
