@@ -725,11 +725,10 @@ namespace DordaNex
         public Device(IPAddress ipAddress, string deviceName, IPAddress subnetMask, IPAddress gateway, string brand, string deviceModel, string firmwareVersion, string serialNumber, string slotPosition, string MACAddress, string OEMProject, ArcsDeviceType DeviceType, string username, string password,
             AutoDetect.DetectionMethod method, IPAddress LocalAddress, IPAddress LocalMask)
         {
-            Random randomGenerator = s_randomGenerator;
             // Random.Next excludes its upper bound, so the first delay falls between 5000 and
             // 14999 ms. Each device draws its own value, which spreads out the polls of devices
             // created at the same moment.
-            int delayMilliseconds = randomGenerator.Next((int)DeviceRefreshIntervalMin.TotalMilliseconds, (int)DeviceRefreshIntervalMax.TotalMilliseconds);
+            int delayMilliseconds = s_randomGenerator.Next((int)DeviceRefreshIntervalMin.TotalMilliseconds, (int)DeviceRefreshIntervalMax.TotalMilliseconds);
             m_firstDeviceRefreshInterval = TimeSpan.FromMilliseconds(delayMilliseconds);
             // The running interval keeps the same offset. For example, a first delay of 7300 ms
             // gives 170 s + 7.3 s = 177.3 s between steady-state polls.

@@ -301,8 +301,7 @@ namespace DordaNex
             {
                 if (wex.GetType() == typeof(WebException))
                 {
-                    WebException we = wex;
-                    WebResponse webResp = we.Response;
+                    WebResponse webResp = wex.Response;
                     if (webResp != null)
                     {
                         HttpWebResponse responseHttp = (HttpWebResponse)webResp;
@@ -401,8 +400,7 @@ namespace DordaNex
             {
                 if (wex.GetType() == typeof(WebException))
                 {
-                    WebException we = wex;
-                    WebResponse webResp = we.Response;
+                    WebResponse webResp = wex.Response;
                     if (webResp != null)
                     {
                         HttpWebResponse responseHttp = (HttpWebResponse)webResp;

@@ -188,8 +188,7 @@ namespace DordaNex
             var response = await client.GetAsync($"/ISAPI/System/Network/interfaces/1/ipAddress");
             Error = HttpApiParameter.ConvertHttpStatusCodeToErrorCode(response.StatusCode);
             response.EnsureSuccessStatusCode();
-            var responseBodyAsText = await response.Content.ReadAsStringAsync();
-            return responseBodyAsText;
+            return await response.Content.ReadAsStringAsync();
         }
 
         private static XmlDocument XmlDocument(string content, out XmlNamespaceManager ns)

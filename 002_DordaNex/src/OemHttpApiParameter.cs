@@ -731,28 +731,25 @@ namespace DordaNex
 
         private static string GetDstOffsetQuery(TimeSpan offset)
         {
-            string offsetString = string.Format("&dst_offset={0}", ConvertTimespanToString(offset));
-            return offsetString;
+            return string.Format("&dst_offset={0}", ConvertTimespanToString(offset));
         }
 
         private static string GetStartEndQuery(DstChangeDate dstChangeDate, bool isStart)
         {
-            string offsetString = string.Format(
+            return string.Format(
                 "&dst_{0}_month={1}&dst_{0}_day={2}w&dst_{0}_weekday={3}&dst_{0}_time={4}",
                 (isStart ? "start" : "end"),
                 (dstChangeDate.Month - 1),  // Month is countet from 0 to 11
                 (int) dstChangeDate.Week,   // We count day weeks from 1 to 4, but if Week is last, that's -1
                 (int) dstChangeDate.Day,    // We count week days from 0 to 6, same as DayOfWeek
                 ConvertTimespanToString(dstChangeDate.Time));
-            return offsetString;
         }
 
         private static string ConvertTimespanToString(TimeSpan timeSpan)
         {
             // Custom TimeSpan format with %3A for ':'. For example, 1 h 30 min becomes
             // "01%3A30%3A00". Whole days are not part of the output.
-            string result = string.Format("{0:hh}%3A{0:mm}%3A{0:ss}", timeSpan);
-            return result;
+            return string.Format("{0:hh}%3A{0:mm}%3A{0:ss}", timeSpan);
         }
 
         private static TimeSpan ConvertStringToTimeSpan(string time)
@@ -838,8 +835,7 @@ namespace DordaNex
         {
             // "N2" always gives two decimals, with a dot in every culture: 5.5 becomes "5.50", as
             // ConvertTimeZoneStringToTimeSpan reads it back.
-            string result = gmtOffset.TotalHours.ToString("N2", CultureInfo.InvariantCulture);
-            return result;
+            return gmtOffset.TotalHours.ToString("N2", CultureInfo.InvariantCulture);
         }
 
 

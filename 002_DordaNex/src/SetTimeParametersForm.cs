@@ -292,10 +292,9 @@ namespace DordaNex
                 // removed.
                 m_requestDict.Remove(device.IPAddress.ToString());
 
-                var resourceManager = m_resourceManager;
-                string failedString = resourceManager.GetString("Failed to set time parameters");
+                string failedString = m_resourceManager.GetString("Failed to set time parameters");
                 StringBuilder message = new StringBuilder();
-                string firstLineOfMessage = string.Format(resourceManager.GetString("Could not set time parameters for {0}:"), device.IPAddress);
+                string firstLineOfMessage = string.Format(m_resourceManager.GetString("Could not set time parameters for {0}:"), device.IPAddress);
                 message.Append(firstLineOfMessage);
 
                 bool requestSucceeded = false;
@@ -335,7 +334,7 @@ namespace DordaNex
                         break;
                     case ErrorCode.SERVICE_UNAVAILABLE:
                         {
-                            message.Append(resourceManager.GetString("The service is unavailable"));
+                            message.Append(m_resourceManager.GetString("The service is unavailable"));
                             break;
                         }
                     default:
@@ -545,8 +544,6 @@ namespace DordaNex
 
                 try
                 {
-                    var resourceManager = m_resourceManager;
-
                     TimeZoneComboBoxItem selectedTimeZoneItem = m_timeZoneComboBox.SelectedItem as TimeZoneComboBoxItem;
                     TimeSpan gmtOffset = selectedTimeZoneItem.GmtOffset;
 
@@ -566,8 +563,8 @@ namespace DordaNex
                                 m_waitCursor.Dispose();
                             }
 
-                            string logMsg = resourceManager.GetString("The syntax of the date and/or time of the Daylight Saving Time is invalid");
-                            string title = resourceManager.GetString("Warning");
+                            string logMsg = m_resourceManager.GetString("The syntax of the date and/or time of the Daylight Saving Time is invalid");
+                            string title = m_resourceManager.GetString("Warning");
                             MessageBox.Show(logMsg, title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                     }
@@ -601,8 +598,8 @@ namespace DordaNex
                                     m_waitCursor.Dispose();
                                 }
 
-                                string logMsg = resourceManager.GetString("The syntax of the date and/or time is invalid");
-                                string title = resourceManager.GetString("Warning");
+                                string logMsg = m_resourceManager.GetString("The syntax of the date and/or time is invalid");
+                                string title = m_resourceManager.GetString("Warning");
                                 MessageBox.Show(logMsg, title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
                         }
@@ -637,8 +634,8 @@ namespace DordaNex
                                     m_waitCursor.Dispose();
                                 }
 
-                                string message = resourceManager.GetString("The NTP server is invalid or empty. Please enter a valid NTP server");
-                                string title = resourceManager.GetString("Warning");
+                                string message = m_resourceManager.GetString("The NTP server is invalid or empty. Please enter a valid NTP server");
+                                string title = m_resourceManager.GetString("Warning");
                                 MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
                                 // The early return leaves Applied false, so the buttons stay
@@ -696,8 +693,7 @@ namespace DordaNex
                 // Any parse failure or missing combo selection in the DST fields is reported as a
                 // syntax error instead of being thrown.
                 dstSyntaxCorrect = false;
-                var resorucManager = m_resourceManager;
-                errorMessage = resorucManager.GetString("The syntax of the Daylight Savings date and/or time is invalid");
+                errorMessage = m_resourceManager.GetString("The syntax of the Daylight Savings date and/or time is invalid");
             }
 
             return dstSyntaxCorrect;
@@ -708,15 +704,13 @@ namespace DordaNex
             // Only the hour, minute and second of the parsed text are kept. For example, "02:00"
             // becomes 02:00:00.
             DateTime selectedDateTime = DateTime.Parse(time.Text, CultureInfo.InvariantCulture);
-            DstChangeDate dstChangeDate = 
-                new DstChangeDate()
+            return new DstChangeDate()
                 {
                     Month = (month.SelectedItem as DstMonthComboBoxItem).Month,
                     Week = (week.SelectedItem as DstWeekComboBoxItem).Week,
                     Day = (day.SelectedItem as DstDayComboBoxItem).Day,
                     Time = new TimeSpan(selectedDateTime.Hour, selectedDateTime.Minute, selectedDateTime.Second)
                 };
-            return dstChangeDate;
         }
 
         private static void FillDstControls(ComboBox monthControl, ComboBox weekControl, ComboBox dayControl, RichTextBox timeControl, DstChangeDate dstChangeDate)
