@@ -83,7 +83,7 @@ namespace DordaNex
         private string m_password = "";
         private bool m_ntpOn;
         private IPAddress m_subnetMask = IPAddress.Any;
-        private TimeSpan m_timeZoneDstOffset;
+        private TimeSpan m_timeZoneGmtOffset;
         private IPAddress m_gateway = IPAddress.Any;
         private string m_subnetAddress = "";
         /// <summary>
@@ -654,13 +654,13 @@ namespace DordaNex
 
         public TimeSpan TimeZoneGmtOffset
         {
-            get { lock (m_lockObj) { return m_timeZoneDstOffset; } }
+            get { lock (m_lockObj) { return m_timeZoneGmtOffset; } }
 
             set
             {
                 lock (m_lockObj)
                 {
-                    m_timeZoneDstOffset = value;
+                    m_timeZoneGmtOffset = value;
                 }
             }
         }
@@ -722,7 +722,7 @@ namespace DordaNex
 
         #region Constructors
 
-        public Device(IPAddress ipAddress, string deviceName, IPAddress subnetMask, IPAddress gateway, string brand, string deviceModel, string firmwareVersion, string serialNumber, string slotPosition, string MACAddress, string OEMProject, ArcsDeviceType DeviceType, string username, string password,
+        public Device(IPAddress ipAddress, string deviceName, IPAddress subnetMask, IPAddress gateway, string brand, string deviceModel, string firmwareVersion, string serialNumber, string slotPosition, string MACAddress, string OEMProject, ArcsDeviceType deviceType, string username, string password,
             AutoDetect.DetectionMethod method, IPAddress LocalAddress, IPAddress LocalMask)
         {
             // Random.Next excludes its upper bound, so the first delay falls between 5000 and
@@ -783,7 +783,7 @@ namespace DordaNex
 
                 Status_new = true;
                 Status_OK = true;
-                m_deviceType = DeviceType;
+                m_deviceType = deviceType;
 
                 // Must exist before the GetHTTPBasicVars call at the end, because the reply
                 // handler drives this state machine.
@@ -936,9 +936,9 @@ namespace DordaNex
             {
                 if (DeviceType == ArcsDeviceType.DEVICE_TYPE_OBNENEX)
                 {
-                    ObnenexHttpApiParameter Param = new ObnenexHttpApiParameter(null);
-                    Param.RequestCompleted += ObnenexCapabilitiesTreeCompleted;
-                    Param.getCapabilities(this);
+                    ObnenexHttpApiParameter param = new ObnenexHttpApiParameter(null);
+                    param.RequestCompleted += ObnenexCapabilitiesTreeCompleted;
+                    param.getCapabilities(this);
                 }
                 else if (DeviceType == ArcsDeviceType.DEVICE_TYPE_OEM && bcFdTemplate.Count > 0)
                 {
