@@ -182,9 +182,9 @@ namespace DordaNex
 
             try
             {
-                Uri getUriString = new Uri(CreateMaintenanceApiGetParams(device.IPAddress, "*"));
+                Uri uri = new Uri(CreateMaintenanceApiGetParams(device.IPAddress, "*"));
                 HttpApi httpApi = new HttpApi(m_log);
-                responseLines = httpApi.ExecuteHTTPGetRequest(getUriString, device.UserName, device.Password, ref statusCode);
+                responseLines = httpApi.ExecuteHTTPGetRequest(uri, device.UserName, device.Password, ref statusCode);
                 // A fresh WebException is passed, so the result depends on statusCode alone. If
                 // the call throws something other than a WebException, Error stays
                 // INCOMPATIBLE_DEVICE.
@@ -449,11 +449,11 @@ namespace DordaNex
                                     httpApi.GetPostHTTPVarsAsyncCompleted += SiqAsyncRequestCompleted;
 
                                     req.RequestType = OpType.IDENTIFYDEVICE;
-                                    StringBuilder getUriBoot = new StringBuilder();
-                                    getUriBoot.Append("http://");
-                                    getUriBoot.Append(req.Target.IPAddress);
-                                    getUriBoot.Append("/api/identify.cgi");
-                                    httpApi.GetHTTPVarsAsync("", getUriBoot.ToString(), req.Target, args.UserState, false);
+                                    StringBuilder getUriIdentify = new StringBuilder();
+                                    getUriIdentify.Append("http://");
+                                    getUriIdentify.Append(req.Target.IPAddress);
+                                    getUriIdentify.Append("/api/identify.cgi");
+                                    httpApi.GetHTTPVarsAsync("", getUriIdentify.ToString(), req.Target, args.UserState, false);
                                     eventRaised = false;
                                     break;
                                 }
@@ -547,11 +547,11 @@ namespace DordaNex
                 }
 
                 HasAlarm = false;
-                foreach (var varp in response)
+                foreach (var httpVar in response)
                 {
-                    if (varp.Key.Contains("Alarm"))
+                    if (httpVar.Key.Contains("Alarm"))
                     {
-                        if (varp.Value.Contains("ON"))
+                        if (httpVar.Value.Contains("ON"))
                         {
                             HasAlarm = true;
                             break;
@@ -821,11 +821,11 @@ namespace DordaNex
         /// (Sunday) and 2 o'clock. The leading "M" is dropped. If any part is missing or not a
         /// number, the fields filled so far are kept and the rest stay at their defaults.
         /// </summary>
-        private static DstChangeDate ConvertStringToDstChangeDate(string gmtOffset)
+        private static DstChangeDate ConvertStringToDstChangeDate(string rule)
         {
             DstChangeDate dcd = new DstChangeDate();
-            gmtOffset = gmtOffset.Remove(0, 1);
-            string[] parts = gmtOffset.Split(new [] { '.', '/' });
+            rule = rule.Remove(0, 1);
+            string[] parts = rule.Split(new [] { '.', '/' });
             try
             {
                 dcd.Month = int.Parse(parts[0]);
