@@ -331,31 +331,29 @@ namespace DordaNex
                 }
 
                 // Check to see if everything has been uploaded.
-                bool uploadsInProgress = true;
-                // Despite its name, uploadsInProgress ends true only when every client has
-                // completed.
+                bool allUploadsCompleted = true;
                 bool rebootsInProgress = false;
-                foreach (WebClientBase ftpClient in m_clientList)
+                foreach (WebClientBase uploadClient in m_clientList)
                 {
-                    if (!ftpClient.UploadCompleted)
+                    if (!uploadClient.UploadCompleted)
                     {
                         // One unfinished client is enough to postpone the final handling.
-                        uploadsInProgress = false;
+                        allUploadsCompleted = false;
                     }
                     // Only successful uploads whose device is rebooting are waited on; failed ones
                     // are already final.
-                    if ((ErrorCode.OK == ftpClient.ErrorCode) && ftpClient.Rebooting)
+                    if ((ErrorCode.OK == uploadClient.ErrorCode) && uploadClient.Rebooting)
                     {
                         rebootsInProgress = true;
                         // subscribe to receive notifications of settings changed; a device
                         // subscribed at an earlier completion is not subscribed twice
-                        ftpClient.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
-                        ftpClient.Device.BasicSettingsUpdated += OnBasicSettingsUpdated;
+                        uploadClient.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
+                        uploadClient.Device.BasicSettingsUpdated += OnBasicSettingsUpdated;
                     }
                 }
 
                 // only handle "completed" when all uploads are completed
-                if (uploadsInProgress)
+                if (allUploadsCompleted)
                 {
                     // Reached once per run, when the last upload finishes.
                     m_progressBar.Value = 100;
@@ -391,16 +389,16 @@ namespace DordaNex
             bool rebootsInProgress = false;
             // Devices are matched by serial number, since a rebooted device may come back as a
             // different object or address.
-            foreach (WebClientBase ftpClient in m_clientList)
+            foreach (WebClientBase uploadClient in m_clientList)
             {
-                if (ftpClient.Device.SerialNumber == args.Device.SerialNumber)
+                if (uploadClient.Device.SerialNumber == args.Device.SerialNumber)
                 {
                     // The device has reported settings again after reboot, so its reboot wait ends
                     // and it stops being listened to.
-                    ftpClient.Rebooting = false;
-                    ftpClient.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
+                    uploadClient.Rebooting = false;
+                    uploadClient.Device.BasicSettingsUpdated -= OnBasicSettingsUpdated;
                 }
-                if (ftpClient.Rebooting)
+                if (uploadClient.Rebooting)
                 {
                     rebootsInProgress = true;
                 }
@@ -448,10 +446,10 @@ namespace DordaNex
             // calculate total
             double totalBytes = 0;
             double bytesSent = 0;
-            foreach (WebClientBase ftpClient in m_clientList)
+            foreach (WebClientBase uploadClient in m_clientList)
             {
-                totalBytes += ftpClient.TotalBytes;
-                bytesSent += ftpClient.BytesSent;
+                totalBytes += uploadClient.TotalBytes;
+                bytesSent += uploadClient.BytesSent;
             }
 
             // update progress
