@@ -819,19 +819,19 @@ namespace DordaNex
                 // The sign is written once and the magnitude negated, so -3 h becomes "GMT-3.00"
                 // rather than a doubled minus.
                 region += "-";
-                region += ConvertTimeSpanToString(gmtOffset.Negate());
+                region += ConvertTimeSpanToHoursString(gmtOffset.Negate());
             }
             else
             {
                 // '+' is sent percent-encoded because a raw '+' in a query string is read as a
                 // space. For example, +5.5 h becomes "GMT%2B5.50".
                 region += "%2B";
-                region += ConvertTimeSpanToString(gmtOffset);
+                region += ConvertTimeSpanToHoursString(gmtOffset);
             }
             return string.Format("timezone=GMT{0}", region);
         }
 
-        private static string ConvertTimeSpanToString(TimeSpan gmtOffset)
+        private static string ConvertTimeSpanToHoursString(TimeSpan gmtOffset)
         {
             // "N2" always gives two decimals, with a dot in every culture: 5.5 becomes "5.50", as
             // ConvertTimeZoneStringToTimeSpan reads it back.
