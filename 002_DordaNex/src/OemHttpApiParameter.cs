@@ -241,10 +241,8 @@ namespace DordaNex
                 // and the HTTP status.
                 target.Error = ConvertHttpApiExceptionToErrorCode(e.exception, e.StatusCode);
             }catch(KeyNotFoundException){
-                string.Format("OemHttpApiParameter::OEMAsyncRequestCompleted(): KeyNotFoundException exception in {0}", target.RequestType);
                 target.Error = ConvertHttpApiExceptionToErrorCode(e.exception, e.StatusCode);
             }catch(NotImplementedException){
-                string.Format("OemHttpApiParameter::OEMAsyncRequestCompleted(): NotImplementedException exception in {0}", target.RequestType);
                 target.Error = ConvertHttpApiExceptionToErrorCode(e.exception, e.StatusCode);
             }catch(FormatException ex){
                 // An empty or malformed mask or router: the reply cannot be used.
