@@ -152,7 +152,7 @@ namespace DordaNex
         private async Task<HttpResponseMessage> SetNetworkSettings(IPAddress ipAddress, IPAddress netmask, IPAddress gateway, bool dhcpOn, string content, HttpClient client)
         {
             XmlNamespaceManager ns;
-            var xmlDocument = XmlDocument(content, out ns);
+            var xmlDocument = LoadXmlDocument(content, out ns);
             var xmlRoot = xmlDocument.SelectSingleNode("/std:IPAddress", ns);
             var addressing = xmlRoot.SelectSingleNode("./std:addressingType", ns);
             // With DHCP on, the address, mask and gateway elements are left as the device reported
@@ -191,7 +191,7 @@ namespace DordaNex
             return await response.Content.ReadAsStringAsync();
         }
 
-        private static XmlDocument XmlDocument(string content, out XmlNamespaceManager ns)
+        private static XmlDocument LoadXmlDocument(string content, out XmlNamespaceManager ns)
         {
             var xmlDocument = new XmlDocument();
             // A null resolver stops the parser fetching external DTDs or entities referenced by
@@ -221,7 +221,7 @@ namespace DordaNex
             var responseBody = await response.Content.ReadAsStringAsync();
 
             XmlNamespaceManager ns;
-            var xmlDocument = XmlDocument(responseBody, out ns);
+            var xmlDocument = LoadXmlDocument(responseBody, out ns);
 
             UnitName = xmlDocument.SelectSingleNode("/std:DeviceInfo/std:deviceName", ns).InnerText;
             ModelName = xmlDocument.SelectSingleNode("/std:DeviceInfo/std:model", ns).InnerText;
@@ -237,7 +237,7 @@ namespace DordaNex
             var responseBody = await response.Content.ReadAsStringAsync();
 
             XmlNamespaceManager ns;
-            var xmlDocument = XmlDocument(responseBody, out ns);
+            var xmlDocument = LoadXmlDocument(responseBody, out ns);
 
             // Only the interface whose id is 1 is read, matching the interface the IP set path
             // writes to.
