@@ -168,29 +168,29 @@ namespace DordaNex
         {
             add
             {
-                RequestCompletedDelegate requestCompletedDelegate = m_requestCompleted;
-                RequestCompletedDelegate requestCompletedDelegate2;
+                RequestCompletedDelegate current = m_requestCompleted;
+                RequestCompletedDelegate expected;
                 do
                 {
-                    requestCompletedDelegate2 = requestCompletedDelegate;
-                    RequestCompletedDelegate value2 =
-                        (RequestCompletedDelegate) Delegate.Combine(requestCompletedDelegate2, value);
-                    requestCompletedDelegate =
-                        Interlocked.CompareExchange(ref m_requestCompleted, value2, requestCompletedDelegate2);
-                } while (requestCompletedDelegate != requestCompletedDelegate2);
+                    expected = current;
+                    RequestCompletedDelegate updated =
+                        (RequestCompletedDelegate) Delegate.Combine(expected, value);
+                    current =
+                        Interlocked.CompareExchange(ref m_requestCompleted, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                RequestCompletedDelegate requestCompletedDelegate = m_requestCompleted;
-                RequestCompletedDelegate requestCompletedDelegate2;
+                RequestCompletedDelegate current = m_requestCompleted;
+                RequestCompletedDelegate expected;
                 do
                 {
-                    requestCompletedDelegate2 = requestCompletedDelegate;
-                    RequestCompletedDelegate value2 =
-                        (RequestCompletedDelegate) Delegate.Remove(requestCompletedDelegate2, value);
-                    requestCompletedDelegate =
-                        Interlocked.CompareExchange(ref m_requestCompleted, value2, requestCompletedDelegate2);
-                } while (requestCompletedDelegate != requestCompletedDelegate2);
+                    expected = current;
+                    RequestCompletedDelegate updated =
+                        (RequestCompletedDelegate) Delegate.Remove(expected, value);
+                    current =
+                        Interlocked.CompareExchange(ref m_requestCompleted, updated, expected);
+                } while (current != expected);
             }
         }
 
