@@ -241,10 +241,6 @@ namespace DordaNex
         }
 
         /// <summary>
-        /// Any status not listed here, including other 2xx and 3xx codes, maps to
-        /// INCOMPATIBLE_DEVICE.
-        /// </summary>
-        /// <summary>
         /// For requests that share data.Error: one that succeeds must not overwrite the failure of
         /// another.
         /// </summary>
@@ -256,6 +252,10 @@ namespace DordaNex
             }
         }
 
+        /// <summary>
+        /// Any status not listed here, including other 2xx and 3xx codes, maps to
+        /// INCOMPATIBLE_DEVICE.
+        /// </summary>
         protected static ErrorCode ConvertHttpStatusCodeToErrorCode(HttpStatusCode statusCode)
         {
             ErrorCode result;
