@@ -26,7 +26,7 @@ namespace DordaNex
             if (m_context != null)
             {
                 // Post is asynchronous, so the raiser returns before handlers run.
-                m_context.Post(Object =>
+                m_context.Post(state =>
                 {
                     RaiseEvent(handler, args);
                 }, null);

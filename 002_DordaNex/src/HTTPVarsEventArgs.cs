@@ -20,12 +20,12 @@ namespace DordaNex
         }
 
         public HTTPVarsEventArgs(Dictionary<string, string> httpVars, 
-            object state, Exception m_exception, HttpStatusCode Status)
+            object state, Exception exception, HttpStatusCode statusCode)
             : base(null, false, state)
         {
             m_httpVars = httpVars;
-            exception = m_exception;
-            StatusCode = Status;
+            this.exception = exception;
+            StatusCode = statusCode;
         }
     }
 }
