@@ -10,8 +10,7 @@ namespace DordaNex
     public class ObnenexWebClient : WebClientBase
     {
         /// <summary>
-        /// The upload resource. The files name none for this family: this one sits beside the
-        /// family's other /api/ resources.
+        /// The upload resource, beside the family's other /api/ resources.
         /// </summary>
         private const string UPGRADE_PATH = "/api/upgrade.cgi";
 
