@@ -92,23 +92,23 @@ namespace DordaNex
             Log.Info("Using network interface '{0}' (Netmask: {1})", m_settings.LocalInterface, m_settings.LocalMask);
             // Set when a broadcast check fails while binary detection is switched on. It shows one
             // warning covering both the MXIP and the OEM checks.
-            bool mBroadcast = false;
+            bool broadcastCheckFailed = false;
             bool mxipDetectionPossible = Settings.Default.Binary_autodetect;
             // The port probe runs only when the binary autodetect setting is on. With the setting
             // off, nothing is probed and no warning is shown.
             if (mxipDetectionPossible && !IsMXIPDetectionPossible())
             {
                 mxipDetectionPossible = false;
-                mBroadcast = true;
+                broadcastCheckFailed = true;
             }
             bool oemDetectionPossible = Settings.Default.Binary_autodetect;
             if (oemDetectionPossible && !IsOemDetectionPossible())
             {
                 oemDetectionPossible = false;
-                mBroadcast = true;
+                broadcastCheckFailed = true;
             }
 
-            if (mBroadcast)
+            if (broadcastCheckFailed)
             {
                 String localizedString = m_resourceManager.GetString("Broadcast detection is not possible.");
                 String title = m_resourceManager.GetString("Warning");
@@ -167,8 +167,7 @@ namespace DordaNex
                 m_mxipDetection.DeviceDetected += OnDeviceDetectedByMxIpDetector;
                 if (startMXIPDetect)
                 {
-                    // 1 minute 14 seconds, which is 74 s and matches DetectIntervalMxIp.
-                    m_mxipDetection.StartDetection(new TimeSpan(0, 1, 14));
+                    m_mxipDetection.StartDetection(DetectIntervalMxIp);
                 }
             }
 
@@ -203,9 +202,9 @@ namespace DordaNex
                 bool upnpDetectionPossible = Settings.Default.UPNP_autodetect;
                 if (upnpDetectionPossible)
                 {
-                    // 1 minute 16 seconds, which is 76 s. UPnP scanning depends only on its own
+                    // UPnP scanning depends only on its own
                     // setting and not on the broadcast checks.
-                    m_sc56xDetection.AutoDetect.StartDetecting(new TimeSpan(0, 1, 16));
+                    m_sc56xDetection.AutoDetect.StartDetecting(DetectIntervalSc56x);
                 }                               
             }
         }
@@ -235,8 +234,7 @@ namespace DordaNex
                 m_oemDetection.Initialize();
                 m_oemDetection.AutoDetect.DeviceDetected += OnDeviceDetectedByOemDetector;
                 if(startOEMDetect){
-                    // 1 minute 15 seconds, which is 75 s.
-                    m_oemDetection.AutoDetect.StartDetecting(new TimeSpan(0, 1, 15));
+                    m_oemDetection.AutoDetect.StartDetecting(DetectIntervalOem);
                 }
                 // Remembers whether StartDetecting ran, so that StopOemDetection calls
                 // StopDetecting only on a scan that was started.
@@ -374,15 +372,15 @@ namespace DordaNex
                 // A serial number with "CCWR" in it keeps the text after the first occurrence. For
                 // example, "ABCCCWR1234" gives "1234", and a serial number without it is kept
                 // whole.
-                String[] splittedMac = e.Device.SerialNO.Split(new string[] { "CCWR" }, StringSplitOptions.None);
-                String macAddress = "";
-                if (splittedMac.Length < 2)
+                String[] serialParts = e.Device.SerialNO.Split(new string[] { "CCWR" }, StringSplitOptions.None);
+                String serialNumber = "";
+                if (serialParts.Length < 2)
                 {
-                    macAddress = e.Device.SerialNO;
+                    serialNumber = e.Device.SerialNO;
                 }
                 else
                 {
-                    macAddress = splittedMac[1];
+                    serialNumber = serialParts[1];
                 }
 
                 // Each SADP report gets a new Guid, so the same camera seen twice produces two
@@ -392,7 +390,7 @@ namespace DordaNex
                     Subnet = IPAddress.Parse(e.Device.IPv4SubnetMask),
                     Gateway = IPAddress.Parse(e.Device.IPv4Gateway),
                     Firmware = e.Device.DeviceSoftwareVersion,
-                    SerialNumber = macAddress,
+                    SerialNumber = serialNumber,
                     Brand = e.Device.OEMinfo,
                     Status = ArcsDeviceStatus.ARCS_Device_Status_Detected,
                     Model = e.Device.DevDesc,
