@@ -26,7 +26,7 @@ namespace DordaNex
 
         private readonly IPAddress m_localIpAddress;
         private readonly MxIpTranceiver m_mxIpTranceiver;
-        private readonly Timer m_timerRequestId = new Timer();
+        private readonly Timer m_pollTimer = new Timer();
         private readonly EventRaiser m_eventRaiser;
 
         private TimeSpan m_pollInterval;
@@ -95,12 +95,12 @@ namespace DordaNex
         {
             // Subscribing again on each Start is balanced by the unsubscribes in TearDown, so
             // restarts do not double the handlers.
-            m_timerRequestId.Elapsed += TimerElapsedHandler;
-            m_timerRequestId.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds; // wait 1 second for the first request, this gives the UI chance to setup the events
+            m_pollTimer.Elapsed += TimerElapsedHandler;
+            m_pollTimer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds; // wait 1 second for the first request, this gives the UI chance to setup the events
             // The timer is one-shot; TimerElapsedHandler restarts it, so polling continues without
             // overlapping ticks.
-            m_timerRequestId.AutoReset = false;
-            m_timerRequestId.Start();
+            m_pollTimer.AutoReset = false;
+            m_pollTimer.Start();
 
             m_mxIpTranceiver.OnMessageReceived += MessageReceivedHandler;
             // IsStarted reports whether the receiver could bind, not whether the poll timer runs.
@@ -109,8 +109,8 @@ namespace DordaNex
 
         private void TearDown()
         {
-            m_timerRequestId.Elapsed -= TimerElapsedHandler;
-            m_timerRequestId.Stop();
+            m_pollTimer.Elapsed -= TimerElapsedHandler;
+            m_pollTimer.Stop();
             IsStarted = false;
             m_mxIpTranceiver.StopReceiving();
             m_mxIpTranceiver.OnMessageReceived -= MessageReceivedHandler;
@@ -128,15 +128,15 @@ namespace DordaNex
             try
             {
                 var encoder = new ASCIIEncoding();
-                pdu.AddFrame(new MxIpFrame(1, 5, MxIpFrame.ACTION.IDENTIFY, encoder.GetBytes(serialNumber))); // Identify target device
-                pdu.AddFrame(new MxIpFrame(1, 5, MxIpFrame.ACTION.GET));  // Serial
-                pdu.AddFrame(new MxIpFrame(9, 3, MxIpFrame.ACTION.SETGET, encoder.GetBytes(newAddress.ToString())));   // IP address
-                pdu.AddFrame(new MxIpFrame(9, 4, MxIpFrame.ACTION.SETGET, encoder.GetBytes(netMask.ToString())));      // Subnet
-                pdu.AddFrame(new MxIpFrame(9, 5, MxIpFrame.ACTION.SETGET, encoder.GetBytes(gateway.ToString())));      // Gateway
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.SERIALNO_GROUP, MxIpFrame.SERIALNO_VAR, MxIpFrame.ACTION.IDENTIFY, encoder.GetBytes(serialNumber))); // Identify target device
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.SERIALNO_GROUP, MxIpFrame.SERIALNO_VAR, MxIpFrame.ACTION.GET));  // Serial
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.IPADDRESS_GROUP, MxIpFrame.IPADDRESS_VAR, MxIpFrame.ACTION.SETGET, encoder.GetBytes(newAddress.ToString())));   // IP address
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.NETMASK_GROUP, MxIpFrame.NETMASK_VAR, MxIpFrame.ACTION.SETGET, encoder.GetBytes(netMask.ToString())));      // Subnet
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.GATEWAY_GROUP, MxIpFrame.GATEWAY_VAR, MxIpFrame.ACTION.SETGET, encoder.GetBytes(gateway.ToString())));      // Gateway
                 // The device takes DHCP as the single character T or F;
                 // HandleDeviceIpAddressChange reads it back the same way.
                 var dhcpBytes = hasDhcp ? encoder.GetBytes("T") : encoder.GetBytes("F");
-                pdu.AddFrame(new MxIpFrame(9, 2, MxIpFrame.ACTION.SETGET, dhcpBytes));                                 // Dhcp
+                pdu.AddFrame(new MxIpFrame(MxIpFrame.DHCP_GROUP, MxIpFrame.DHCP_VAR, MxIpFrame.ACTION.SETGET, dhcpBytes));                                 // Dhcp
                 pdu.AddFrame(new MxIpFrame(7, 1, MxIpFrame.ACTION.SET, encoder.GetBytes("1")));  // Confirmation
             }
             catch (Exception)
@@ -153,7 +153,7 @@ namespace DordaNex
         {
             lock (m_locker)
             {
-                if (m_mxIpTranceiver != null && m_timerRequestId != null && m_timerRequestId.Enabled)
+                if (m_mxIpTranceiver != null && m_pollTimer != null && m_pollTimer.Enabled)
                 {
                     foreach (var address in addresses)
                     {
@@ -204,7 +204,7 @@ namespace DordaNex
         private static EventIpChangedArgs HandleDeviceIpAddressChange(MxIpPdu pdu)
         {
             var eventArgs = new EventIpChangedArgs();
-            bool testDone = false, gatewayDone = false, subnetDone = false, ipDone = false, dhcpDone = false;
+            bool serialDone = false, gatewayDone = false, subnetDone = false, ipDone = false, dhcpDone = false;
 
             foreach (var frame in pdu)
             {
@@ -216,7 +216,7 @@ namespace DordaNex
                 {
                     case 0x0105: // Serial
                         eventArgs.SerialNumber = data;
-                        testDone = true;
+                        serialDone = true;
                         break;
                     case 0x0903: // IP Address
                         eventArgs.NewIp = IPAddress.Parse(data);
@@ -239,7 +239,7 @@ namespace DordaNex
                 }
             }
 
-            if (testDone && ipDone && subnetDone && gatewayDone && dhcpDone)
+            if (serialDone && ipDone && subnetDone && gatewayDone && dhcpDone)
                 return eventArgs;
 
             return null;
@@ -304,7 +304,7 @@ namespace DordaNex
         {
             try
             {
-                m_timerRequestId.Interval = m_pollInterval.TotalMilliseconds;
+                m_pollTimer.Interval = m_pollInterval.TotalMilliseconds;
                 // Range(65, 79) yields 79 values, 65 to 143, so each poll broadcasts 79 requests.
                 foreach (var alarmStatus in Enumerable.Range(65, 79))
                 {
@@ -315,7 +315,7 @@ namespace DordaNex
             finally
             {
                 // Restart is in finally so an exception while broadcasting does not end polling.
-                m_timerRequestId.Start();
+                m_pollTimer.Start();
             }
         }
 
@@ -340,17 +340,17 @@ namespace DordaNex
                 pdu.AddFrame(new MxIpFrame(2, 1, MxIpFrame.ACTION.IDENTIFY, new[] { alarmStatus })); // Identify alarm status only
             }
 
-            pdu.AddFrame(new MxIpFrame(1, 5, MxIpFrame.ACTION.GET));  // Serial
-            pdu.AddFrame(new MxIpFrame(1, 1, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(1, 11, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(1, 7, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(1, 8, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(1, 6, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(1, 3, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(2, 2, MxIpFrame.ACTION.GET));
-            pdu.AddFrame(new MxIpFrame(9, 4, MxIpFrame.ACTION.GET));  // Subnet
-            pdu.AddFrame(new MxIpFrame(9, 5, MxIpFrame.ACTION.GET));  // Gateway
-            pdu.AddFrame(new MxIpFrame(9, 1, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.SERIALNO_GROUP, MxIpFrame.SERIALNO_VAR, MxIpFrame.ACTION.GET));  // Serial
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.ARTCODE_GROUP, MxIpFrame.ARTCODE_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.PARENTMODADDR_GROUP, MxIpFrame.PARENTMODADDR_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.LABEL_GROUP, MxIpFrame.LABEL1_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.LABEL_GROUP, MxIpFrame.LABEL2_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.FW_GROUP, MxIpFrame.FW_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.DEVTYPE_GROUP, MxIpFrame.DEVTYPE_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.SLOT_GROUP, MxIpFrame.SLOT_VAR, MxIpFrame.ACTION.GET));
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.NETMASK_GROUP, MxIpFrame.NETMASK_VAR, MxIpFrame.ACTION.GET));  // Subnet
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.GATEWAY_GROUP, MxIpFrame.GATEWAY_VAR, MxIpFrame.ACTION.GET));  // Gateway
+            pdu.AddFrame(new MxIpFrame(MxIpFrame.MAC_GROUP, MxIpFrame.MAC_VAR, MxIpFrame.ACTION.GET));
             return pdu;
         }
 
@@ -358,8 +358,7 @@ namespace DordaNex
         {
             lock (m_locker)
             {
-                var pdu = new MxIpPdu { Version = 1, PduType = MxIpPdu.PDUTYPE.REQUEST, MID = 0xffff, RequestId = GetNewRequestId(), NS = m_senderSequenceNumber++, ModuleAddress = moduleAddress };
-                return pdu;
+                return new MxIpPdu { Version = 1, PduType = MxIpPdu.PDUTYPE.REQUEST, MID = 0xffff, RequestId = GetNewRequestId(), NS = m_senderSequenceNumber++, ModuleAddress = moduleAddress };
             }
         }
 
