@@ -57,9 +57,7 @@ namespace DordaNex
             string message = "";
 
             SetEnableFields(true);
-            HttpApiParameter.OpType httpOpType = sender.RequestType;
-
-            switch (httpOpType)
+            switch (sender.RequestType)
             {
                 #region UNITNAMESET
                 case HttpApiParameter.OpType.UNITNAMESET:

@@ -174,8 +174,7 @@ namespace DordaNex
         private static ErrorCode GetDeviceSettings(Device device, out List<string> settings)
         {
             settings = null;
-            var ApiParam = device.GetHttpApi();
-            return ApiParam.GetAllPlainSettings(device, ref settings);
+            return device.GetHttpApi().GetAllPlainSettings(device, ref settings);
         }
 
         private static string CreateErrorMessage(ErrorCode errorCode, Device device)

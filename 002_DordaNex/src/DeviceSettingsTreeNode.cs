@@ -111,9 +111,9 @@ namespace DordaNex
         /// </summary>
         public void FillTreeCapabilities(Dictionary<string, string> CapabsDict)
         {
-            foreach (var kBpair in CapabsDict)
+            foreach (var pair in CapabsDict)
             {
-                AddNode(kBpair.Key, kBpair.Value, this);
+                AddNode(pair.Key, pair.Value, this);
             }
             if ((m_children != null) && (m_children.Count > 0))
             {
@@ -215,9 +215,9 @@ namespace DordaNex
 		/// </summary>
 		public void FillTreeSettings(Dictionary<string, string> SettingsDict)
 		{
-			foreach (var kBpair in SettingsDict)
+			foreach (var pair in SettingsDict)
 			{
-				this.UpdateLeafSetting(kBpair.Key, kBpair.Value);
+				this.UpdateLeafSetting(pair.Key, pair.Value);
 			}
 		}
         public void ClearTree()
@@ -472,8 +472,7 @@ namespace DordaNex
                         }
                         else
                         {
-                            var contentsToParse = param;
-                            FillEnums(contentsToParse, node);
+                            FillEnums(param, node);
                         }
                     }
                     else if (param.Contains("RangeMin="))
@@ -515,8 +514,7 @@ namespace DordaNex
                     if (param.Contains('"'))
                     {
                         isOpen = false;
-                        var contentsToParse = multiValue.ToString();
-                        FillEnums(contentsToParse, node);
+                        FillEnums(multiValue.ToString(), node);
                     }
                 }
             }

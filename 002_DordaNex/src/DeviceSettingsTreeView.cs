@@ -181,20 +181,20 @@ namespace DordaNex
 
         private void FillTreeCompleted(object sender, EventArgs e)
         {
-            ErrorEventArgs ee = (ErrorEventArgs)e;
+            ErrorEventArgs errorArgs = (ErrorEventArgs)e;
 
             Device callBackSender = (Device)sender;
 
             //if there was an error filling the tree, we don't want to update the label, and we want to avoid showing the tree
             //(but we still want to wait for all the callbacks to avoid subtle bugs)
-            if (ee.Error != ErrorCode.NONE)
+            if (errorArgs.Error != ErrorCode.NONE)
             {
                 m_multiLoadSuccess = false;
 
                 // A file error closes the window at once, without counting the response, and
                 // unsubscribes from every device. Other errors are recorded and still counted, so
                 // the final check below runs once every device has answered.
-                if (ee.Error == ErrorCode.FILE_ERROR)
+                if (errorArgs.Error == ErrorCode.FILE_ERROR)
                 {
                     foreach (Device device in m_devices)
                     {
@@ -204,7 +204,7 @@ namespace DordaNex
                     return;
                 }
 
-                m_digestMessageBox.AddErrorMessage(callBackSender.IPAddress.ToString() + ": " + ee.Error);
+                m_digestMessageBox.AddErrorMessage(callBackSender.IPAddress.ToString() + ": " + errorArgs.Error);
             }
 
             // Each device's handler is removed once it reports, so a late repeat event is not
@@ -295,8 +295,7 @@ namespace DordaNex
         /// </summary>
         private int ParseOnMultiline(string value)
         {
-            String match = MULTILINE_DIV;
-            Regex regEx = new Regex(match);
+            Regex regEx = new Regex(MULTILINE_DIV);
             int startIndex = 0;
             if (value != null)
             {
@@ -663,14 +662,11 @@ namespace DordaNex
                     // Blank and whitespace-only lines are skipped.
                     if (!(trimmedLine.Equals("")))
                     {
-                        KeyValuePair<String, String> tempPair = HttpApi.MakeKeyPairVars(trimmedLine, ' ');
-
-                        string Key = tempPair.Key;
-                        string Value = tempPair.Value;
+                        KeyValuePair<String, String> pair = HttpApi.MakeKeyPairVars(trimmedLine, ' ');
 
                         // A duplicate key makes Add throw. The catch then reports it and returns
                         // false, but entries added before the throw stay in the dictionary.
-                        m_bcFdCapabilities.Add(Key, Value);
+                        m_bcFdCapabilities.Add(pair.Key, pair.Value);
                     }
                 }
                 // True only after the whole file has been read without an exception.

@@ -125,8 +125,7 @@ namespace DordaNex
             set {
                 // UNKNOWN, or any value not listed below, is written as 0x00.
                 byte action = 0x00;
-                ACTION value1 = value;
-                switch (value1)
+                switch (value)
                 {
                     case ACTION.SET:
                         action = 0x01;
@@ -310,8 +309,7 @@ namespace DordaNex
             // For a negative input such as -3, integer division and the remainder give 0.
             int count = Number / 4;
             if (Number % 4 > 0) count++;
-            Number = count * 4;
-            return Number;
+            return count * 4;
         }
 
         public string GetDataString()
