@@ -161,18 +161,16 @@ namespace DordaNex
             m_newNetmask.Update();
         }
 
-        private void SetWaiting(bool Setting)
+        private void SetWaiting(bool waiting)
         {
-            // Setting is true when you are waiting
-
-            SetEnableFields(!Setting && m_radioStaticIP.Checked);
+            SetEnableFields(!waiting && m_radioStaticIP.Checked);
             // The radios and buttons are locked as well, so no second request or cancel can start
             // while one is pending.
-            m_radioStaticIP.Enabled = !Setting;
-            m_radioEnableDCHP.Enabled = !Setting;
-            m_cancelIPButton.Enabled = !Setting;
-            m_changeIPButton.Enabled = !Setting;
-            System.Windows.Forms.Cursor.Current = Setting ? Cursors.WaitCursor : Cursors.Default;
+            m_radioStaticIP.Enabled = !waiting;
+            m_radioEnableDCHP.Enabled = !waiting;
+            m_cancelIPButton.Enabled = !waiting;
+            m_changeIPButton.Enabled = !waiting;
+            System.Windows.Forms.Cursor.Current = waiting ? Cursors.WaitCursor : Cursors.Default;
         }
 
         /// <summary>
@@ -210,7 +208,7 @@ namespace DordaNex
         }
 
         //Callback for successful change of network settings by user
-        private void OnNetworkSettingsChangeSuccessful(Object obj, NetworkSettingsChangeEventArgs e)
+        private void OnNetworkSettingsChangeSuccessful(Object sender, NetworkSettingsChangeEventArgs e)
         {
             System.Windows.Forms.MessageBox.Show(e.Message, resource.GetString("Success"), MessageBoxButtons.OK,
                                 MessageBoxIcon.Information);
@@ -220,7 +218,7 @@ namespace DordaNex
         }
 
         //Callback for unsuccessful change of network settings by user
-        private void OnNetworkSettingsChangeFailed(Object obj, NetworkSettingsChangeEventArgs e)
+        private void OnNetworkSettingsChangeFailed(Object sender, NetworkSettingsChangeEventArgs e)
         {
             System.Windows.Forms.MessageBox.Show(e.Message, resource.GetString("Error"), MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);

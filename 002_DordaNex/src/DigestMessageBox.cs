@@ -45,11 +45,11 @@ namespace DordaNex
 
         public void ShowDialog()
         {
-            ResourceManager LOCRM = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
+            ResourceManager resources = new ResourceManager("DordaNex.LocalizationStrings", Assembly.GetExecutingAssembly());
 
             StringBuilder sb = new StringBuilder();
 
-            string caption = LOCRM.GetString("Success");
+            string caption = resources.GetString("Success");
             // The default Warning icon is shown only when errors were collected; a batch without
             // errors gets the information icon. Only Warning and Error change the caption; any
             // other icon keeps the "Success" caption but is still shown as the dialog icon.
@@ -57,11 +57,11 @@ namespace DordaNex
             
             if (icon == MessageBoxIcon.Warning)
             {
-                caption = LOCRM.GetString("Warning");
+                caption = resources.GetString("Warning");
             }
             else if (icon == MessageBoxIcon.Error)
             {
-                caption = LOCRM.GetString("Error");
+                caption = resources.GetString("Error");
             }
 
             sb.Append(m_message);
@@ -71,7 +71,7 @@ namespace DordaNex
             if (m_digestMessages.Count() > 0)
             {
                 sb.Append("\n\n");
-                sb.Append(LOCRM.GetString("The following errors have occured:"));
+                sb.Append(resources.GetString("The following errors have occured:"));
                 sb.Append("\n");
 
                 foreach (string msg in m_digestMessages)

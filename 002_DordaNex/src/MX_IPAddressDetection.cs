@@ -222,7 +222,7 @@ namespace DordaNex
         /// <summary>
         /// Raise Device Detected Event.
         /// </summary>
-        protected void RaiseDeviceDetected(object obj, Obnenex.SA.ArcsDriver.Common.DeviceDetectedEventArgs args)
+        protected void RaiseDeviceDetected(object sender, Obnenex.SA.ArcsDriver.Common.DeviceDetectedEventArgs args)
         {
             // The event is read once, so a handler removed on another thread cannot leave it null.
             var handler = DeviceDetected;
@@ -235,7 +235,7 @@ namespace DordaNex
         /// <summary>
         /// Raise IP Changed Event.
         /// </summary>
-        protected void RaiseIpChanged(object obj, EventIpChangedArgs args)
+        protected void RaiseIpChanged(object sender, EventIpChangedArgs args)
         {
             var handler = IpChanged;
             if (handler != null)

@@ -16,7 +16,7 @@ namespace DordaNex.Helpers
                                                                 Assembly.GetExecutingAssembly());
         private DeviceListView _deviceListView = new DeviceListView();
         private ArrayList _columnSizes = new ArrayList();
-        private Dictionary<ContextMenus, int> _contextMenuIdexes;
+        private Dictionary<ContextMenus, int> _contextMenuIndexes;
 
         public DeviceListViewManager()
         {
@@ -45,8 +45,8 @@ namespace DordaNex.Helpers
                 // ConfigureColumns it sets ColumnSizes to null.
                 _columnSizes = m_defaultColumnSizes;
 
-                DeviceListViewItem dlvis = new DeviceListViewItem(device, _deviceListView.Font);
-                _deviceListView.Items.Add(dlvis);
+                DeviceListViewItem item = new DeviceListViewItem(device, _deviceListView.Font);
+                _deviceListView.Items.Add(item);
             }
             catch (Exception e)
             {
@@ -127,11 +127,11 @@ namespace DordaNex.Helpers
         {
             get
             {
-                return _contextMenuIdexes;
+                return _contextMenuIndexes;
             }
             set
             {
-                _contextMenuIdexes = value;
+                _contextMenuIndexes = value;
             }
         }
     }
