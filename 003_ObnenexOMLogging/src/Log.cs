@@ -37,7 +37,7 @@ namespace Obnenex.OM.Logging
         private readonly Array m_loggingCategories = Enum.GetValues(typeof (LoggingCategory));
 
         private const string CATEGORY_WINDOWS_EVENT_LOG = "WindowsEventLog";
-        private const string WINDOWS_EVENT_LOG_CATEGORY = "Vamos";
+        private const string WINDOWS_EVENT_LOG_NAME = "Vamos";
         private const string DEFAULT_EXT = ".log";
         private static readonly string LOG_FILE_DIRECTORY = Path.Combine("Obnenex", "Logging");
         private const string DEFAULT_NAME = "vamos_{0}";
@@ -348,7 +348,7 @@ namespace Obnenex.OM.Logging
                 .LogToCategoryNamed(CATEGORY_WINDOWS_EVENT_LOG)
                 .SendTo.EventLog("WindowsEventLogListener")
                 .FormatWith(new FormatterBuilder().TextFormatterNamed(CATEGORY_WINDOWS_EVENT_LOG).UsingTemplate("{message}"))
-                .ToLog(WINDOWS_EVENT_LOG_CATEGORY).UsingEventLogSource(LogFileName);
+                .ToLog(WINDOWS_EVENT_LOG_NAME).UsingEventLogSource(LogFileName);
 
             return source;
         }
