@@ -21,17 +21,17 @@ namespace Obnenex.SA.ArcsDriver.Common
       ipAddress = IPAddress.None;
       port = 0;
 
-      ushort portTemp = 0;
+      ushort parsedPort = 0;
       IPAddress parsedAddress;
       if (IPAddress.TryParse(ipAddressString, out parsedAddress))
       {
         //ipv4 class D range
         if ((224 <= parsedAddress.GetAddressBytes()[0]) && (240 > parsedAddress.GetAddressBytes()[0]))
         {
-          if (ushort.TryParse(portString, out portTemp))
+          if (ushort.TryParse(portString, out parsedPort))
           {
             ipAddress = parsedAddress;
-            port = portTemp;
+            port = parsedPort;
             return true;
           }
         }
@@ -44,12 +44,12 @@ namespace Obnenex.SA.ArcsDriver.Common
 		/// </summary>
 		/// <param name="networkIP">The network ip.</param>
 		/// <param name="netmask">The netmask.</param>
-		/// <param name="iPAddress">The IP address.</param>
+		/// <param name="ipAddress">The IP address.</param>
 		/// <param name="devMask">The device mask.</param>
 		/// <returns>
 		///   <c>true</c> if [is ip in network] [the specified network ip]; otherwise, <c>false</c>.
 		/// </returns>
-    public static bool IsIPInNetwork(IPAddress networkIP, IPAddress netmask, IPAddress iPAddress, IPAddress devMask)
+    public static bool IsIPInNetwork(IPAddress networkIP, IPAddress netmask, IPAddress ipAddress, IPAddress devMask)
 		{
 			// A single shared lock serializes every call to this method.
 			lock (locker)
@@ -63,7 +63,7 @@ namespace Obnenex.SA.ArcsDriver.Common
 						case AddressFamily.InterNetwork:
 							byte[] networkBytes = networkIP.GetAddressBytes(); //Network ip
 							byte[] netmaskBytes = netmask.GetAddressBytes(); //Netmask
-							byte[] ipBytes = iPAddress.GetAddressBytes();//ip
+							byte[] ipBytes = ipAddress.GetAddressBytes();//ip
 							byte[] deviceMaskBytes = devMask.GetAddressBytes(); //Device mask
 
 							for (var i = 0; i < 4; i++)
@@ -100,9 +100,9 @@ namespace Obnenex.SA.ArcsDriver.Common
       var result = IPAddress.Any;
       try
       {
-        NetworkInterface[] networkInteraces = NetworkInterface.GetAllNetworkInterfaces();
+        NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 
-        foreach (NetworkInterface anyInterface in networkInteraces)
+        foreach (NetworkInterface anyInterface in networkInterfaces)
         {
           foreach (UnicastIPAddressInformation addressInfo in anyInterface.GetIPProperties().UnicastAddresses)
           {
