@@ -354,9 +354,9 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     String.Format(ConstValues.PROPERTY_NUMBER_OF, ConstValues.PROPERTY_PTZ),
                     ConstValues.URI_HTTP_GET, device.IPAddress, device.UserName, device.Password);
             }
-            catch (Exception ex_)
+            catch (Exception ex)
             {
-                settings.Log.Warning("Arcs Lantedor driver - FillPTZCapabilities; ({0}) exception on query API: {1}", device.IPAddress, ex_.Message);
+                settings.Log.Warning("Arcs Lantedor driver - FillPTZCapabilities; ({0}) exception on query API: {1}", device.IPAddress, ex.Message);
                 // A failed query aborts the caller with a generic connect-failed message. The
                 // cause is logged only as a warning.
                 throw new ApplicationException(Resources.M_Connect_Device_Failed);
@@ -436,12 +436,12 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 {
                     // The loop variable is copied into a local so the anonymous delegate captures
                     // a single value for this iteration.
-                    int temp_ = mediaStreamIndex;
+                    int physicalInput = mediaStreamIndex;
                     // The stream is linked to the audio input with the same physical number, if
                     // there is one. Output streams are only added to ProducedStreams.
                     ArcsAudioInputBE input = device.AudioInputs.Find(delegate(ArcsAudioInputBE inputInList)
                     {
-                        return (inputInList.PhysicalInput == temp_);
+                        return (inputInList.PhysicalInput == physicalInput);
                     });
 
                     if (null != input)
@@ -481,7 +481,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
         private void ParseVideo(ref ArcsDeviceBE device, ArcsStreamDirection direction)
         {
             // The category is chosen the opposite way from ParseAudio: Output reads VideoInput and
-            // Input reads VideoOutput. Line 489 flips the direction back, so streams found under
+            // Input reads VideoOutput. The loop below flips the direction back, so streams found under
             // VideoInput end up with Direction Input, which UpdateVideo and GetConnectionParams
             // map back to VideoInput.
             string category = (direction == ArcsStreamDirection.Output) ?
@@ -520,7 +520,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                             // A stream entry
                             ArcsVideoStreamBE stream = new ArcsVideoStreamBE(device.ID, device.ProducedStreams.Count);
                             stream.MediaSubType = this.ConvertVideoSubType(mediaSubtype);
-                            // This reverses the swap at line 456, so stream.Direction matches the
+                            // This reverses the swap at the top of ParseVideo, so stream.Direction matches the
                             // category the data was read from. Both places must change together,
                             // or UpdateVideo and GetConnectionParams will query the wrong
                             // category.
@@ -529,11 +529,11 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                             stream.PhysicalInput = mediaStreamIndex;
                             stream.WebPage = device.IPAddress.ToString();
 
-                            int temp_ = mediaStreamIndex;
+                            int physicalInput = mediaStreamIndex;
                             ArcsVideoInputBE cam = device.VideoInputs.Find(
-                                delegate(ArcsVideoInputBE cam_)
+                                delegate(ArcsVideoInputBE camInList)
                                 {
-                                    return (cam_.PhysicalInput == temp_);
+                                    return (camInList.PhysicalInput == physicalInput);
                                 });
 
                             if (null != cam)
@@ -565,7 +565,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     ConstValues.PROPERTY_VIDEO_OUTPUT : 
                     ConstValues.PROPERTY_VIDEO_INPUT);
             
-            string fameRateQuestion = string.Format(ConstValues.PROPERTY_FRAMERATE,
+            string frameRateQuestion = string.Format(ConstValues.PROPERTY_FRAMERATE,
                 category,
                 stream.PhysicalInput,
                 ConstValues.URI_VIDEO[(int)stream.MediaSubType],
@@ -578,11 +578,11 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 stream.InputIndex);
 
             Dictionary<string, string> collectedData = RetrieveProperties(device,                                                                          
-                                                                          fameRateQuestion,
+                                                                          frameRateQuestion,
                                                                           resolutionQuestion);
             decimal framerate;
             string valueFramerate;
-            collectedData.TryGetValue(fameRateQuestion, out valueFramerate);
+            collectedData.TryGetValue(frameRateQuestion, out valueFramerate);
             // A missing frame rate marks the stream disabled, but the stream is still kept and its
             // name is set to Resources.Disabled below.
             if(String.IsNullOrEmpty(valueFramerate))
