@@ -250,25 +250,25 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 ueDoc.XmlResolver = null;
                 ueDoc.Load(new StringReader(xmlContent));
 
-                XmlNodeList ueNode = ueDoc.GetElementsByTagName("UnitEvents");
+                XmlNodeList unitEventsNodes = ueDoc.GetElementsByTagName("UnitEvents");
 
-                if (ueNode.Count == 0 || ueNode[0].ChildNodes.Count == 0)
+                if (unitEventsNodes.Count == 0 || unitEventsNodes[0].ChildNodes.Count == 0)
                 {
                     m_settings.Log.Warning("Invalid event state information received");
                 }
                 else
                 {
-                    XmlNode eventStateNode = ueNode[0].ChildNodes[0];
+                    XmlNode eventStateNode = unitEventsNodes[0].ChildNodes[0];
                     XmlAttribute eventActionNode = eventStateNode.Attributes["State"];
                     if (eventActionNode == null || String.IsNullOrEmpty(eventActionNode.Value))
                     {
                         m_settings.Log.Warning("Invalid event state information received (no event state)");
                     }
-                    else if ((int)ArcsEventType.ContactClose == (int)eventType && "InputPin" == eventStateNode.Name)
+                    else if (ArcsEventType.ContactClose == eventType && "InputPin" == eventStateNode.Name)
                     {
                         payload = RetrieveEventState(eventActionNode.Value, ArcsEventType.ContactClose);
                     }
-                    else if ((int)ArcsEventType.VideoMotion == (int)eventType && "MotionEvent" == eventStateNode.Name)
+                    else if (ArcsEventType.VideoMotion == eventType && "MotionEvent" == eventStateNode.Name)
                     {
                         payload = RetrieveEventState(eventActionNode.Value, ArcsEventType.VideoMotion);
                     }

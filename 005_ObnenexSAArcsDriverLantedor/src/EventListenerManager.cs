@@ -144,12 +144,12 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             // an empty string back.
             string requestString = string.Empty;
 
-            //d is the device that we are interested in
+            //The device is what we are interested in
 			if (eventProducer is ArcsEventProducerDevice)
 			{
                 requestString = GetCurrentEventState(eventProducer.Device, eventType);
 			}
-            //v is the device or input we are interested in.
+            //The video input is what we are interested in.
             else if (eventProducer is ArcsEventProducerVideoInput)
 			{
                 // The producer's Device supplies the address and credentials, while the input only
