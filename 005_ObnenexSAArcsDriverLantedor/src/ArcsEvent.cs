@@ -114,7 +114,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 xmlDocument.XmlResolver = null;
                 xmlDocument.Load(new StringReader(xmlContent));
 
-                XmlNodeList unitEventsNodes = xmlDocument.GetElementsByTagName("UnitEvents");
+                XmlNodeList unitEventsNodes = xmlDocument.GetElementsByTagName(ConstValues.HTTP_UNIT_EVENTS);
 
                 // Only logs; the loop below then has nothing to iterate.
                 if (unitEventsNodes.Count == 0)
@@ -125,7 +125,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 
                 foreach (XmlNode ueNode in unitEventsNodes)
                 {
-                    XmlAttribute timestampNode = ueNode.Attributes["Timestamp"];
+                    XmlAttribute timestampNode = ueNode.Attributes[ConstValues.HTTP_TIMESTAMP];
                     var timestampIsValid = false;
                     var eventTimeStamp = DateTime.MinValue;
                     if (timestampNode != null)
@@ -158,10 +158,10 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                                 // VideoMotion; all other child elements are only logged.
                                 switch (eventNode.Name)
                                 {
-                                    case "InputPin":
+                                    case ConstValues.HTTP_INPUT_PIN_EVENT:
                                         ase = ParseEvent(eventNode, e.ProducerID, eventTimeStamp, ArcsEventType.ContactClose);
                                         break;
-                                    case "MotionEvent":
+                                    case ConstValues.HTTP_MOTION_EVENT:
                                         ase = ParseEvent(eventNode, e.ProducerID, eventTimeStamp, ArcsEventType.VideoMotion);
                                         break;
                                     default:
@@ -199,7 +199,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
         {
             ArcsSystemEventBE ase = null;
 
-            XmlAttribute eventState = eventNode.Attributes["State"];
+            XmlAttribute eventState = eventNode.Attributes[ConstValues.HTTP_STATE];
             if (eventState == null || String.IsNullOrEmpty(eventState.Value))
             {
                 m_settings.Log.Warning("No event state found");
@@ -250,7 +250,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 ueDoc.XmlResolver = null;
                 ueDoc.Load(new StringReader(xmlContent));
 
-                XmlNodeList unitEventsNodes = ueDoc.GetElementsByTagName("UnitEvents");
+                XmlNodeList unitEventsNodes = ueDoc.GetElementsByTagName(ConstValues.HTTP_UNIT_EVENTS);
 
                 if (unitEventsNodes.Count == 0 || unitEventsNodes[0].ChildNodes.Count == 0)
                 {
@@ -259,16 +259,16 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 else
                 {
                     XmlNode eventStateNode = unitEventsNodes[0].ChildNodes[0];
-                    XmlAttribute eventActionNode = eventStateNode.Attributes["State"];
+                    XmlAttribute eventActionNode = eventStateNode.Attributes[ConstValues.HTTP_STATE];
                     if (eventActionNode == null || String.IsNullOrEmpty(eventActionNode.Value))
                     {
                         m_settings.Log.Warning("Invalid event state information received (no event state)");
                     }
-                    else if (ArcsEventType.ContactClose == eventType && "InputPin" == eventStateNode.Name)
+                    else if (ArcsEventType.ContactClose == eventType && ConstValues.HTTP_INPUT_PIN_EVENT == eventStateNode.Name)
                     {
                         payload = RetrieveEventState(eventActionNode.Value, ArcsEventType.ContactClose);
                     }
-                    else if (ArcsEventType.VideoMotion == eventType && "MotionEvent" == eventStateNode.Name)
+                    else if (ArcsEventType.VideoMotion == eventType && ConstValues.HTTP_MOTION_EVENT == eventStateNode.Name)
                     {
                         payload = RetrieveEventState(eventActionNode.Value, ArcsEventType.VideoMotion);
                     }
@@ -298,11 +298,11 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             switch(eventType)
             {
                 case ArcsEventType.ContactClose:
-                    if ("open" == value)
+                    if (ConstValues.HTTP_INPUT_PIN_EVENT_STATE_OPEN == value)
                     {
                         payLoad = new ArcsBooleanSystemEventPayload(true);
                     }
-                    else if ("close" == value)
+                    else if (ConstValues.HTTP_INPUT_PIN_EVENT_STATE_CLOSE == value)
                     {
                         payLoad = new ArcsBooleanSystemEventPayload(false);
                     }
@@ -312,11 +312,11 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     }
                     break;
                 case ArcsEventType.VideoMotion:
-                    if ("on" == value)
+                    if (ConstValues.HTTP_VMD_EVENT_STATE_ON == value)
                     {
                         payLoad = new ArcsBooleanSystemEventPayload(true);
                     }
-                    else if ("off" == value)
+                    else if (ConstValues.HTTP_VMD_EVENT_STATE_OFF == value)
                     {
                         payLoad = new ArcsBooleanSystemEventPayload(false);
                     }
@@ -345,7 +345,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 // Everything before the first "<UnitEvents" is dropped, e.g. "xx<UnitEvents/>"
                 // becomes "<UnitEvents/>". Input without that tag gives an empty string, which the
                 // callers treat as nothing to parse.
-                int position = input.IndexOf("<UnitEvents");
+                int position = input.IndexOf(ConstValues.HTTP_UNIT_EVENTS_BEGIN);
                 if (0 <= position && position < input.Length)
                 {
                     result = input.Substring(position, input.Length - position);

@@ -24,7 +24,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             // so that TearDownListener finds one.
             return
                 CreateAndInitializeListener(device.ID, device.IPAddress, device.UserName, device.Password, string.Empty,
-                                            "GET {0} HTTP/1.1\r\nAuthorization: Basic {1}\r\n\r\n");
+                                            ConstValues.HTTP_LANTEDOR_EVENT);
         }
 
         /// <summary>

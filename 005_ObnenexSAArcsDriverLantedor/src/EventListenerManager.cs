@@ -179,7 +179,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 	    public string GetCurrentEventState(ArcsVideoInputBE videoInput, ArcsDeviceBE device, ArcsEventType eventType)
 	    {
             //Build address
-	        string address = string.Format("http://{0}", device.IPAddress.ToString());
+	        string address = string.Format(ConstValues.URI_HTTP, device.IPAddress.ToString());
             //Get the input number
             int inputNumber = videoInput.PhysicalInput;
             //Create a string
@@ -193,7 +193,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     //Means we have a motion
                 case ArcsEventType.Motion:
                     //api/events.cgi?MotionEvent:X=on.
-	                getCurrentEventStateRequest = string.Format(address + "/api/events.cgi?{0}:{1}={2}", "MotionEvent", inputNumber, "on");
+	                getCurrentEventStateRequest = string.Format(address + ConstValues.LANTEDOR_EVENTS_URI, ConstValues.LANTEDOR_MOTION_EVENT, inputNumber, ConstValues.LANTEDOR_SUBSCRIBE_EVENT_ON);
                     break;
             }
             
@@ -202,7 +202,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                 // A fresh listener is created for each query. It is not stored in m_listeners and
                 // gets no event handler, so it does not touch the reference counts.
                 IArcsHTTPEventListener listener = m_factory.CreateListener(m_logging);
-                currentState = listener.GetCurrentEventState(getCurrentEventStateRequest, device.UserName, device.Password, "UnitEvents");
+                currentState = listener.GetCurrentEventState(getCurrentEventStateRequest, device.UserName, device.Password, ConstValues.HTTP_UNIT_EVENTS);
 		    }
 
             return currentState;
@@ -220,7 +220,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
         public string GetCurrentEventState(ArcsDigitalInput digitalInput, ArcsDeviceBE device, ArcsEventType eventType)
         {
             //Build address
-            string address = string.Format("http://{0}", device.IPAddress.ToString());
+            string address = string.Format(ConstValues.URI_HTTP, device.IPAddress.ToString());
             //Get the input number
             int inputNumber = digitalInput.InputIndex;
             //Create a string
@@ -234,14 +234,14 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     //Means we have a alarm
                 case ArcsEventType.Alarm:
                     //api/events.cgi?InputPin:X=on.
-                    getCurrentEventStateRequest = string.Format(address + "/api/events.cgi?{0}:{1}={2}", "InputPin", inputNumber, "on");
+                    getCurrentEventStateRequest = string.Format(address + ConstValues.LANTEDOR_EVENTS_URI, ConstValues.LANTEDOR_INPUT_PIN_EVENT, inputNumber, ConstValues.LANTEDOR_SUBSCRIBE_EVENT_ON);
                     break;
             }
 
             if (!string.IsNullOrEmpty(getCurrentEventStateRequest))
             {
                 IArcsHTTPEventListener listener = m_factory.CreateListener(m_logging);
-                currentState = listener.GetCurrentEventState(getCurrentEventStateRequest, device.UserName, device.Password, "UnitEvents");
+                currentState = listener.GetCurrentEventState(getCurrentEventStateRequest, device.UserName, device.Password, ConstValues.HTTP_UNIT_EVENTS);
             }
 
             return currentState;
@@ -416,7 +416,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     //Got an motion event
                 case ArcsEventType.Motion:
                     //api/events.cgi?MotionEvent:X=on
-                    eventRequest = string.Format("/api/events.cgi?{0}:{1}={2}", "MotionEvent", inputNumber, "on");
+                    eventRequest = string.Format(ConstValues.LANTEDOR_EVENTS_URI, ConstValues.LANTEDOR_MOTION_EVENT, inputNumber, ConstValues.LANTEDOR_SUBSCRIBE_EVENT_ON);
                     // For any event type other than Motion, eventRequest stays empty but the
                     // listener is still created and initialized with it.
                     break;
@@ -425,7 +425,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
 
             return
                 CreateAndInitializeListener(videoInput.ID, device.IPAddress, device.UserName, device.Password, eventRequest,
-                                            "GET {0} HTTP/1.1\r\nAuthorization: Basic {1}\r\n\r\n");
+                                            ConstValues.HTTP_LANTEDOR_EVENT);
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
                     //Got an alarm event
                 case ArcsEventType.Alarm:
                     //api/events.cgi?InputPin:X=on
-                    eventRequest = string.Format("/api/events.cgi?{0}:{1}={2}", "InputPin", inputNumber, "on");
+                    eventRequest = string.Format(ConstValues.LANTEDOR_EVENTS_URI, ConstValues.LANTEDOR_INPUT_PIN_EVENT, inputNumber, ConstValues.LANTEDOR_SUBSCRIBE_EVENT_ON);
                     // For any event type other than Alarm, eventRequest stays empty but the
                     // listener is still created and initialized with it.
                     break;
@@ -454,7 +454,7 @@ namespace Obnenex.SA.ArcsDriver.Lantedor
             //Send the request and get the response
             return
                 CreateAndInitializeListener(digitalInput.ID, device.IPAddress, device.UserName, device.Password, eventRequest,
-                                            "GET {0} HTTP/1.1\r\nAuthorization: Basic {1}\r\n\r\n");
+                                            ConstValues.HTTP_LANTEDOR_EVENT);
         }
 
         /// <summary>
