@@ -29,26 +29,26 @@ namespace Obnenex.SA.ArcsDriver.Sadp
         {
             add
             {
-                EventHandler<SadpDeviceDetectedEventArgs> m_event;
-                EventHandler<SadpDeviceDetectedEventArgs> m_compare;
+                EventHandler<SadpDeviceDetectedEventArgs> current;
+                EventHandler<SadpDeviceDetectedEventArgs> updated;
 
                 do
                 {
-                    m_event = m_deviceDetected;
-                    m_compare = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Combine(m_event, value);
+                    current = m_deviceDetected;
+                    updated = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Combine(current, value);
                 }
-                while (m_event != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, m_compare, m_event));
+                while (current != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, updated, current));
             }
             remove
             {
-                EventHandler<SadpDeviceDetectedEventArgs> m_event;
-                EventHandler<SadpDeviceDetectedEventArgs> m_compare;
+                EventHandler<SadpDeviceDetectedEventArgs> current;
+                EventHandler<SadpDeviceDetectedEventArgs> updated;
                 do
                 {
-                    m_event = m_deviceDetected;
-                    m_compare = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Remove(m_event, value);
+                    current = m_deviceDetected;
+                    updated = (EventHandler<SadpDeviceDetectedEventArgs>)Delegate.Remove(current, value);
                 }
-                while (m_event != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, m_compare, m_event));
+                while (current != System.Threading.Interlocked.CompareExchange<EventHandler<SadpDeviceDetectedEventArgs>>(ref m_deviceDetected, updated, current));
             }
         }
 
