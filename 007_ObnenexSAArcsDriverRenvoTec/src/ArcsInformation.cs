@@ -77,8 +77,8 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         {
             // Default login filled in before device information and streams are read; both HTTP
             // calls use these values unless changed.
-            device.UserName = "Admin";
-            device.Password = "1234";
+            device.UserName = ConstValues.DEFAULT_USERNAME;
+            device.Password = ConstValues.DEFAULT_PASSWORD;
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
             {
                 // An empty group suffix lists every parameter, which covers both the video and
                 // audio keys needed below.
-                var httpVars = m_arcsHttp.GetHTTPVars(string.Empty, "http://{0}/obnenex-cgi/admin/param.cgi?action=list{1}", device.IPAddress, device.UserName, device.Password);
+                var httpVars = m_arcsHttp.GetHTTPVars(string.Empty, ConstValues.URI_FORMATTER_HTTP_GET, device.IPAddress, device.UserName, device.Password);
 
                 // An empty list is taken to mean the login lacks admin rights rather than that the
                 // device has no settings.
@@ -155,7 +155,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
                 if (stream is ArcsAudioStreamBE)
                 {
                     // Only the audio groups are requested, which hold the keys UpdateAudio reads.
-                    var httpVars = m_arcsHttp.GetHTTPVars("&group=Properties.Audio&group=AudioSource", "http://{0}/obnenex-cgi/admin/param.cgi?action=list{1}", device.IPAddress, device.UserName, device.Password);
+                    var httpVars = m_arcsHttp.GetHTTPVars(ConstValues.KEY_GET_AUDIO, ConstValues.URI_FORMATTER_HTTP_GET, device.IPAddress, device.UserName, device.Password);
                     if (0 == httpVars.Count)
                     {
                         m_settings.Log.Error("BC_2x_FD_2x driver - UpdateStream; got empty response, so this is probably a user account, not an administrator account.");
@@ -169,7 +169,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
                 {
                     // Only the image appearance and rate control groups are requested, holding
                     // resolution and frame rate.
-                    var httpVars = m_arcsHttp.GetHTTPVars("&group=Image.I0.Appearance&group=Image.I0.RateControl", "http://{0}/obnenex-cgi/admin/param.cgi?action=list{1}", device.IPAddress, device.UserName, device.Password);
+                    var httpVars = m_arcsHttp.GetHTTPVars(ConstValues.KEY_GET_VIDEO, ConstValues.URI_FORMATTER_HTTP_GET, device.IPAddress, device.UserName, device.Password);
                     if (0 == httpVars.Count)
                     {
                         m_settings.Log.Error("BC_2x_FD_2x driver - UpdateStream; got empty response, so this is probably a user account, not an administrator account.");
@@ -199,7 +199,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         {
             // Model must start with BC or FD, an optional dash, a 2 and one digit, then no further
             // digits; e.g. "BC-21", "fd25x" match, "BC-210" does not.
-            return Regex.IsMatch(devicePrototype.Model, "^(BC|FD)-?2\\d(\\D*)$", RegexOptions.IgnoreCase);
+            return Regex.IsMatch(devicePrototype.Model, ConstValues.SUPPORTED_MODELS_REGEX, RegexOptions.IgnoreCase);
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
                     parameters.ConnectionType = ArcsConnectionType.URI;
                     // The video subtype's numeric value indexes the URI table, so MPEG4 and MJPEG
                     // must map to valid table entries.
-                    parameters.ConnectionUri = String.Format("rtsp://{0}/{1}", device.IPAddress, ConstValues.URI_VIDEO[(int)video.MediaSubType]);
+                    parameters.ConnectionUri = String.Format(ConstValues.URI_FORMAT, device.IPAddress, ConstValues.URI_VIDEO[(int)video.MediaSubType]);
                 }
                 else
                 {
@@ -257,7 +257,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
                 //Connect
                 parameters.ConnectionType = ArcsConnectionType.URI;
                 // Audio uses entry 2 of the same URI table.
-                parameters.ConnectionUri = String.Format("rtsp://{0}/{1}", device.IPAddress, ConstValues.URI_VIDEO[2]);
+                parameters.ConnectionUri = String.Format(ConstValues.URI_FORMAT, device.IPAddress, ConstValues.URI_VIDEO[2]);
             }
             else
             {
@@ -281,7 +281,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         {
             // Device keys carry a "root." prefix, so "Image.I0.RateControl.MaxFPS" is looked up as
             // "root.Image.I0.RateControl.MaxFPS". Missing keys give null.
-            string tmp = string.Format("root.{0}", key);
+            string tmp = string.Format(ConstValues.KEY_PREFIX, key);
             if (keyValues.ContainsKey(tmp))
             {
                 return keyValues[tmp];
@@ -324,9 +324,9 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         /// <param name="keyValues"></param>
         private void AddAudio(ArcsDeviceBE device, ArcsAudioInputBE audioInput, Dictionary<string, string> keyValues)
         {
-            string encoder = GetValue(keyValues, "Properties.Audio.Audio");
+            string encoder = GetValue(keyValues, ConstValues.KEY_HAS_AUDIO);
             // Audio is added only when the value is exactly "yes", case sensitive.
-            if (!string.IsNullOrEmpty(encoder) && encoder.Equals("yes"))
+            if (!string.IsNullOrEmpty(encoder) && encoder.Equals(ConstValues.VALUE_YES))
             {
                 //Create audio stream element
                 ArcsAudioStreamBE stream = new ArcsAudioStreamBE(device.ID, (int)ArcsAudioMediaSubType.ALAW);
@@ -356,9 +356,9 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         {
             switch (typeAsString)
             {
-                case "alaw":
+                case ConstValues.PROP_AUDIO_A_LAW:
                     return ArcsAudioMediaSubType.ALAW;
-                case "ulaw":
+                case ConstValues.PROP_AUDIO_U_LAW:
                     return ArcsAudioMediaSubType.ULAW;
 
                 default:
@@ -374,11 +374,11 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         private void UpdateAudio(ArcsDeviceBE device, ref ArcsAudioStreamBE stream, Dictionary<string, string> keyValues)
         {
             //Fill audio stream information
-            stream.MediaSubType = ConvertAudioSubType(GetValue(keyValues, "AudioSource.A0.BitRate"));
+            stream.MediaSubType = ConvertAudioSubType(GetValue(keyValues, ConstValues.KEY_AUDIO_BITRATE));
             stream.ConnectionParameters = GetConnectionParams(device, stream);
 
             // Build stream Name
-            stream.Name = string.Format("{0} {1}", device.Name, stream.MediaSubType);
+            stream.Name = string.Format(ConstValues.FORMATTER_AUDIO_STREAM_NAME, device.Name, stream.MediaSubType);
             stream.WebPage = device.IPAddress.ToString();
         }
 
@@ -398,14 +398,14 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
             decimal frameRate = 0;
             // A missing or non-numeric frame rate rejects the device; both streams share this one
             // value.
-            if (!decimal.TryParse(GetValue(keyValues, "Image.I0.RateControl.MaxFPS"), NumberStyles.Number, CultureInfo.InvariantCulture, out frameRate))
+            if (!decimal.TryParse(GetValue(keyValues, ConstValues.KEY_VIDEO_FPS), NumberStyles.Number, CultureInfo.InvariantCulture, out frameRate))
             {
                 throw new ApplicationException(Resources.M_Device_Invalid);
             }
             stream.FrameRate = frameRate;
 
             // parse resolution
-            string resolution = GetValue(keyValues, "Image.I0.Appearance.Resolution");
+            string resolution = GetValue(keyValues, ConstValues.KEY_VIDEO_RESOLUTION);
             if (string.IsNullOrEmpty(resolution))
             {
                 throw new ApplicationException(Resources.M_Device_Invalid);
@@ -417,7 +417,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
             String[] subResolutions = resolution.ToUpper().Split(",".ToCharArray());
             stream.Resolution = subResolutions[stream.InputIndex];
 
-            stream.Enabled = !stream.Resolution.Equals("disable", StringComparison.InvariantCultureIgnoreCase);
+            stream.Enabled = !stream.Resolution.Equals(ConstValues.VALUE_VIDEO_DISABLED, StringComparison.InvariantCultureIgnoreCase);
             // A disabled stream gets no subtype, but its connection parameters were already set
             // from the earlier subtype.
             if (!stream.Enabled)
