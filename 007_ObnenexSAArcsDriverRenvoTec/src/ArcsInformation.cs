@@ -281,10 +281,10 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         {
             // Device keys carry a "root." prefix, so "Image.I0.RateControl.MaxFPS" is looked up as
             // "root.Image.I0.RateControl.MaxFPS". Missing keys give null.
-            string tmp = string.Format(ConstValues.KEY_PREFIX, key);
-            if (keyValues.ContainsKey(tmp))
+            string full = string.Format(ConstValues.KEY_PREFIX, key);
+            if (keyValues.ContainsKey(full))
             {
-                return keyValues[tmp];
+                return keyValues[full];
             }
             return null;
         }

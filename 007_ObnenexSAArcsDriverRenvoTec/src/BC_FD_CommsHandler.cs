@@ -16,7 +16,7 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
 
         private int m_subscribers;
 
-        private bool Initialized;
+        private bool m_initialized;
 
         private ICommsHandler m_commsHandler;
 
@@ -39,9 +39,9 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
         public void Initialize(IArcsLogging log)
         {
             // Only the first call creates the underlying handler; the log argument is not used.
-            if (!Initialized)
+            if (!m_initialized)
             {
-                Initialized = true;
+                m_initialized = true;
                 InternalInitialize();
             }
         }

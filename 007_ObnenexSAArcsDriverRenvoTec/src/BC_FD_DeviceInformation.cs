@@ -285,15 +285,15 @@ namespace Obnenex.SA.ArcsDriver.RenvoTec
             // task ID for reuse.
             if (!canceled)
             {
-                bool sucesss = false;
+                bool isSuccess = false;
                 try
                 {
-                    Monitor.Enter(m_userStateToLifetime.SyncRoot, ref sucesss);
+                    Monitor.Enter(m_userStateToLifetime.SyncRoot, ref isSuccess);
                     m_userStateToLifetime.Remove(asyncOp.UserSuppliedState);
                 }
                 finally
                 {
-                    if (sucesss)
+                    if (isSuccess)
                     {
                         Monitor.Exit(m_userStateToLifetime.SyncRoot);
                     }
