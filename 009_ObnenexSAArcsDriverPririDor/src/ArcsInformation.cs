@@ -143,11 +143,11 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
         /// <param name="stream">IN: The stream object currently being played.</param>
         public ArcsConnectionParamsBE GetConnectionParams( ArcsDeviceBE device, ArcsMediaStreamBE stream)
         {
-            ArcsConnectionParamsBE result = new ArcsConnectionParamsBE();;
+            ArcsConnectionParamsBE result = new ArcsConnectionParamsBE();
 
             if( ArcsMediaType.Video == stream.MediaType )
             {
-                ArcsVideoStreamBE videoStream = (ArcsVideoStreamBE)(stream as ArcsVideoStreamBE);
+                ArcsVideoStreamBE videoStream = stream as ArcsVideoStreamBE;
 
                 if (ArcsVideoMediaSubType.Mpeg4 == videoStream.MediaSubType ||
                     ArcsVideoMediaSubType.Jpeg == videoStream.MediaSubType ||
@@ -158,7 +158,7 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
                     // URI_VIDEO is indexed by the numeric value of the subtype, so the order of
                     // that array must follow the enum; for example, H264 maps to "h264" at index
                     // 4.
-                    result.ConnectionUri = string.Format("rtsp://{0}/{1}", device.IPAddress, ConstValues.URI_VIDEO[(int)videoStream.MediaSubType]);
+                    result.ConnectionUri = string.Format(ConstValues.FORMATTER_URI_VIDEO, device.IPAddress, ConstValues.URI_VIDEO[(int)videoStream.MediaSubType]);
 
                     // The second H264 stream gets "_2" appended, but only when a first H264 stream
                     // with input index 1 is already listed on input 0.
@@ -186,7 +186,7 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
             else if( ArcsMediaType.Audio == stream.MediaType )
             {
                 result.ConnectionType = ArcsConnectionType.RTSP_Stream;
-                result.ConnectionUri = string.Format("rtsp://{0}/audio", device.IPAddress);
+                result.ConnectionUri = string.Format(ConstValues.FORMATTER_URI_AUDIO, device.IPAddress);
             }
             else
             {
@@ -233,7 +233,7 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
         private string RetrieveProperty(string propertyName, ArcsDeviceBE device)
         {
             Dictionary<string, string> keyValues = m_arcsHttp.GetHTTPVars(propertyName,
-                                                    "http://{0}/obnenex-cgi/admin/param.cgi?action=list&group={1}", 
+                                                    ConstValues.FORMATTER_URI_HTTP_GET, 
                                                     device.IPAddress, device.UserName, device.Password);
 
             // A name such as "Image.I0.RateControl.MaxFPS" is looked up as
@@ -420,17 +420,17 @@ namespace Obnenex.SA.ArcsDriver.CalmeBex_Info
             
             // If parsing fails, TryParse sets the output to 0, which is the same as the default
             // value here.
-            decimal FrameRate = ConstValues.DEFAULT_FRAMERATE;
+            decimal frameRateValue = ConstValues.DEFAULT_FRAMERATE;
             string frameRate = RetrieveProperty(ConstValues.KEY_VIDEO_FPS, device);
             if (!String.IsNullOrEmpty(frameRate))
             {
                 // Parsed with the invariant culture, so a point-separated value reads the same
                 // whatever the host's locale.
-                decimal.TryParse(frameRate, NumberStyles.Number, CultureInfo.InvariantCulture, out FrameRate);
+                decimal.TryParse(frameRate, NumberStyles.Number, CultureInfo.InvariantCulture, out frameRateValue);
             }
-            stream.FrameRate = FrameRate;
+            stream.FrameRate = frameRateValue;
 
-            stream.Name = string.Format(Properties.Resources.Formatter_VideoStreamName, EnumConvert.ToHumanReadable(stream.MediaSubType), stream.Resolution, FrameRate);
+            stream.Name = string.Format(Properties.Resources.Formatter_VideoStreamName, EnumConvert.ToHumanReadable(stream.MediaSubType), stream.Resolution, frameRateValue);
         }
 
     }
