@@ -177,7 +177,7 @@ namespace Obnenex.SA.ArcsDriver.UPnP
         {
             // For TransMUX the unique device name is passed as the serial number, and the event
             // args then cut it down to its last 12 characters.
-            var _args = new UpnpDeviceDetectedEventArgs(device.ManufacturerName,
+            return new UpnpDeviceDetectedEventArgs(device.ManufacturerName,
                                                   device.FriendlyName,
                                                   device.ModelName,
                                                   System.Net.IPAddress.Parse(new Uri(device.DocumentURL).Host),
@@ -186,9 +186,6 @@ namespace Obnenex.SA.ArcsDriver.UPnP
                                                   deviceType,
                                                   device.Description,
                                                   deviceType == ArcsDeviceType.TransMUX ? device.UniqueDeviceName : device.SerialNumber); //unique name for transmux
-                                                  
-                                                  
-            return _args;
         }
 
         #endregion
