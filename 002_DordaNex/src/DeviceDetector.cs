@@ -78,8 +78,8 @@ namespace DordaNex
 
         private void OnDeviceDetected(ArcsDeviceBE info, AutoDetect.DetectionMethod usedMethod, ArcsSettings settings)
         {
-            // The list is updated before DeviceDetected is raised, so subscribers already find the
-            // device in the list.
+            // The device is handed to the list before DeviceDetected is raised. The list adds it on
+            // the window's thread, so when this runs on a detector's thread the add may come later.
             m_deviceList.AddDeviceFromAutoDetect(info, usedMethod, settings);
 
             if (DeviceDetected != null)
