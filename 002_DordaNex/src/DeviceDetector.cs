@@ -78,14 +78,17 @@ namespace DordaNex
 
         private void OnDeviceDetected(ArcsDeviceBE info, AutoDetect.DetectionMethod usedMethod, ArcsSettings settings)
         {
-            // The device is handed to the list before DeviceDetected is raised. The list adds it on
-            // the window's thread, so when this runs on a detector's thread the add may come later.
+            // The list is updated before DeviceDetected is raised, so subscribers already find the
+            // device in the list: both run on the list's window thread, the add first.
             m_deviceList.AddDeviceFromAutoDetect(info, usedMethod, settings);
 
-            if (DeviceDetected != null)
+            m_deviceList.RunOnGuiThread(() =>
             {
-                DeviceDetected(info.IPAddress);
-            }
+                if (DeviceDetected != null)
+                {
+                    DeviceDetected(info.IPAddress);
+                }
+            });
         }
     }
 }

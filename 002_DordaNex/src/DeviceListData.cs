@@ -163,7 +163,11 @@ namespace DordaNex
             return (macAddress ?? string.Empty).Replace(":", string.Empty).Replace("-", string.Empty).ToUpperInvariant();
         }
 
-        private void RunOnGuiThread(Action action)
+        /// <summary>
+        /// Runs the action on the list's window thread: at once when called there (or when the list
+        /// has none), else posted behind the work already posted, such as an add.
+        /// </summary>
+        internal void RunOnGuiThread(Action action)
         {
             if (m_context != null && SynchronizationContext.Current != m_context)
             {

@@ -249,8 +249,6 @@ namespace DordaNex.Tests
                     detector.StopDetection();
                 }
 
-                // The detector's thread posts the add to this thread, which may not have run it yet.
-                Pump(() => list.Count > 0, 5, boxes);
                 Assert.Empty(boxes);
                 Assert.Equal(new[] { "127.0.0.23" }, Addresses(list));
                 list.ClearList();
